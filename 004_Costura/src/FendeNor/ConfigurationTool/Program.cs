@@ -1,0 +1,128 @@
+using System;
+using CommandLine;
+
+using FendeNor.Install.Printer;
+
+namespace FendeNor.ConfigurationTool
+{
+    /// <summary>
+    /// Console entry point; the outcome is reported only through Environment.ExitCode, 0 for
+    /// success and 1 for failure.
+    /// </summary>
+    class Program
+    {
+        /// <summary>
+        /// Options in different SetName groups cannot be combined, so driver, add and delete are
+        /// mutually exclusive; name and output have no set and may accompany any of them.
+        /// </summary>
+        public class Options
+        {
+            [Option('r', "driver", SetName = "Driver", HelpText = "Install Secure IPP driver")]
+            public string InstallDriver { get; set; }
+
+            [Option('a', "add", SetName = "Add", HelpText = "Create a Secure IPP printer")]
+            public bool CreatePrinter { get; set; }
+
+            [Option('n', "name", HelpText = "Secure IPP printer name")]
+            public string Name { get; set; }
+
+            [Option('o', "output", SetName = "Add", HelpText = "IPP Printer destination")]
+            public string OutputDevice { get; set; }
+
+            [Option('d', "delete", SetName = "Delete", HelpText = "Removes all Secure IPP printers")]
+            public bool DeletePrinters { get; set; }
+        }
+
+        /// <summary>
+        /// Output and input encodings are set before parsing so that names and paths outside the
+        /// default code page print correctly.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            Console.OutputEncoding = System.Text.Encoding.UTF8;
+            Console.InputEncoding = System.Text.Encoding.UTF8;
+
+            var result = CommandLine.Parser.Default.ParseArguments<Options>(args);
+
+            bool parseSuccess = true;
+            Options result2 = null;
+            // WithParsed runs only on a successful parse, so result2 stays null for help, version
+            // or invalid arguments.
+            result.WithParsed(o => result2 = o);
+
+            // A failed parse or a help request still exits with 0, which callers cannot tell apart
+            // from success.
+            if (result2 == null)
+            {
+                Environment.ExitCode = 0;
+                return;
+            }
+
+            if (!string.IsNullOrEmpty(result2.InstallDriver))
+            {
+                parseSuccess = RunInstallDriver(result2.InstallDriver);
+            }
+            // Each action overwrites parseSuccess, so the exit code reflects the last action that
+            // ran.
+            if (result2.DeletePrinters)
+            {
+                parseSuccess = RunDeletePrinters();
+            }
+            if (result2.CreatePrinter)
+            {
+                // Adding a printer needs a destination, which is checked here rather than by the
+                // parser, so it exits with 1 before any installer call.
+                if (string.IsNullOrEmpty(result2.OutputDevice))
+                {
+                    Console.WriteLine("OutputDevice argument not supplied");
+                    Environment.ExitCode = 1;
+                    return;
+                }
+                parseSuccess = RunCreatePrinter(result2.Name, result2.OutputDevice);
+            }
+
+            Environment.ExitCode = parseSuccess ? 0 : 1;
+        }
+
+        private static bool RunDeletePrinters()
+        {
+            var installer = new FendeNorInstaller(Log);
+            return installer.DeleteFendeNorPrinters();
+        }
+
+        private static bool RunInstallDriver(string driverSourceDirectory)
+        {
+            var installer = new FendeNorInstaller(Log);
+            if (!installer.InstallFendeNorDriver(driverSourceDirectory))
+            {
+                Console.WriteLine("Could not add driver.");
+                return false;
+            }
+            Console.WriteLine("Driver installed.");
+            return true;
+        }
+
+        /// <summary>
+        /// Only the name reaches AddFendeNorPrinter; outputDevice is accepted but not passed on.
+        /// </summary>
+        private static bool RunCreatePrinter(string name, string outputDevice)
+        {
+            var installer = new FendeNorInstaller(Log);
+            if (!installer.AddFendeNorPrinter(name))
+            {
+                Console.WriteLine("Could not add printer.");
+                return false;
+            }
+            Console.WriteLine("Virtual printer installed.");
+            return true;
+        }
+
+        /// <summary>
+        /// Installer messages go to the console through this callback.
+        /// </summary>
+        private static void Log(string message)
+        {
+            Console.WriteLine(message);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace ElteLix.PrintAgent.Contracts.AgentSettings
+{
+	[DataContract(Namespace = "http://www.vendor.example/Beacon")]
+	public class SecurePullPrint
+	{
+		/// <summary>
+		/// Required, so a payload without Enabled fails deserialization.
+		/// </summary>
+		[DataMember(IsRequired = true)]
+		public bool Enabled { get; set; }
+
+		public override string ToString() => $"{nameof(SecurePullPrint)}({nameof(Enabled)}: {Enabled})";
+	}
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Win32.TaskScheduler;
+using ElteLix.Library;
+using ElteLix.PrintAgent.Contracts;
+using ElteLix.PrintAgent.Logging;
+using System.Reflection;
+
+namespace ElteLix.PrintAgent.TaskScheduler
+{
+    public abstract class ScheduledTaskHelper
+    {
+        public abstract string TaskName { get; }
+        public abstract string Description { get; }
+        public abstract string ExeArgs { get; }
+        public abstract string ExeFile { get; }
+
+        internal ScheduledTaskHelper()
+        {
+        }
+
+        public void Schedule(AgentSettings.ScheduleFrequency runFrequency, int runDay, TimeSpan startTime, TimeSpan endTime)
+        {
+            // The tool exe must sit in the same directory as this assembly.
+            string exePath = $"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\{this.ExeFile}";
+
+            Microsoft.Win32.TaskScheduler.TaskScheduler ts = new Microsoft.Win32.TaskScheduler.TaskScheduler();
+            TaskDefinition td = ts.NewTask();
+            td.RegistrationInfo.Author = CultureInformation.BrandName;
+            td.RegistrationInfo.Description = this.Description;
+            td.Principal.LogonType = TaskLogonType.ServiceAccount;
+            td.Principal.UserId = @"NT AUTHORITY\SYSTEM"; // NT AUTHORITY\SYSTEM = TaskLogonType.ServiceAccount
+            td.Principal.RunLevel = TaskRunLevel.Highest;
+            // A run that starts while another is still active is skipped.
+            td.Settings.MultipleInstances = TaskInstancesPolicy.IgnoreNew;
+            BootTrigger boot = new BootTrigger();
+            Trigger common = boot;
+
+            if (runFrequency == AgentSettings.ScheduleFrequency.EveryDay)
+            {
+                DailyTrigger dt = new DailyTrigger();
+                dt.DaysInterval = 1;
+                common = dt;
+            }
+            else if (runFrequency == AgentSettings.ScheduleFrequency.OnceWeekly)
+            {
+                WeeklyTrigger wt = new WeeklyTrigger();
+                // This expression is shift-order sensitive: 2 << 1 is 4, then >> runDay. runDay 0
+                // gives 4, 1 gives 2, 2 gives 1, and anything above 2 gives 0.
+                wt.DaysOfWeek = (DaysOfTheWeek)(2 << 1 >> runDay);
+                wt.WeeksInterval = 1;
+                common = wt;
+            }
+            else if (runFrequency == AgentSettings.ScheduleFrequency.OnceMonthly)
+            {
+                MonthlyTrigger mt = new MonthlyTrigger();
+                // Three consecutive days starting at runDay; runDay must be at most 29, or the day
+                // numbers leave the 1 to 31 range.
+                mt.DaysOfMonth = new int[] { runDay , runDay+1, runDay+2 };
+                common = mt;
+            }
+            // only add boot trigger if the task should run daily weekly or monthly
+            if (runFrequency != AgentSettings.ScheduleFrequency.OnBoot)
+            {
+                // run a couple of times after boot even if the daily run has already passed
+                boot.Delay = TimeSpan.FromMinutes(5);
+
+                td.Triggers.Add(boot);
+
+                common.StartBoundary = DateTime.Now;
+                common.EndBoundary = DateTime.Now + TimeSpan.FromMinutes(2);
+            }
+            // These overwrite the boundaries set just above, so the start time always decides the
+            // window.
+            common.StartBoundary = (DateTime.Today + startTime);
+            common.EndBoundary = DateTime.Today + startTime + TimeSpan.FromMinutes(2);
+            common.Repetition.Interval = TimeSpan.FromHours(24);
+            td.Triggers.Add(common);
+
+            td.Actions.Add(new ExecAction(exePath, this.ExeArgs, null));
+            // Registering under an existing name updates that task.
+            ts.RootFolder.RegisterTaskDefinition(this.TaskName, td);
+            Logger.Log("Task created [{0}] and ready to run [{1}].", this.TaskName, td.Triggers[0].ToString());
+        }
+
+        public void UnSchedule()
+        {
+            Microsoft.Win32.TaskScheduler.TaskScheduler ts = new Microsoft.Win32.TaskScheduler.TaskScheduler();
+            var task = ts.RootFolder.Tasks;
+            // false means a missing task does not throw; the log message is printed either way.
+            task.Remove(this.TaskName, false);
+            Logger.Log("Port Correction Tool Task has been successfully removed.");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evritro.Mps.PdfAnalyser
+{
+    public interface IPdfAddressable : IPdfElement
+    {
+        long Offset { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Evritro.Mps.JsonRpc
+{
+    public enum LogLevel
+    {
+        Trace,
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+}

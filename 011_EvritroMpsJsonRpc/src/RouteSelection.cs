@@ -1,0 +1,13 @@
+namespace Evritro.Mps.JsonRpc
+{
+    public enum RouteSelection
+    {
+        Exact,
+
+        FirstMatched,
+
+        AnyMatched,
+
+        Broadcast
+    }
+}

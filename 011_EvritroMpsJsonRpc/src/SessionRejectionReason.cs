@@ -1,0 +1,9 @@
+namespace Evritro.Mps.JsonRpc
+{
+    public enum SessionRejectionReason
+    {
+        AtConnectionLimit,
+
+        AtWorkerThreadLimit
+    }
+}

@@ -1,0 +1,17 @@
+namespace Evritro.Mps.JsonRpc.WebSockets
+{
+    public enum WebSocketBaseState
+    {
+        Created,
+
+        Connecting,
+
+        Connected,
+
+        Disconnecting,
+
+        Disconnected,
+
+        Disposed
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyProductFolderAttribute : AssemblyAttribute
+{
+    public AssemblyProductFolderAttribute(string productFolder) : base(productFolder) { }
+}
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyCompanyFolderAttribute : AssemblyAttribute
+{
+    public AssemblyCompanyFolderAttribute(string companyFolder) : base(companyFolder) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyCompanyShortcutFolderAttribute : AssemblyAttribute
+{
+    public AssemblyCompanyShortcutFolderAttribute(string companyShortcutFolder) : base(companyShortcutFolder) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyUniprintProductFolderAttribute : AssemblyAttribute
+{
+    public AssemblyUniprintProductFolderAttribute(string uniprintProductFolder) : base(uniprintProductFolder) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyUniprintProductAttribute : AssemblyAttribute
+{
+    public AssemblyUniprintProductAttribute(string uniprintProduct) : base(uniprintProduct) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyUniprintProductShortAttribute : AssemblyAttribute
+{
+    public AssemblyUniprintProductShortAttribute(string uniprintProductShort) : base(uniprintProductShort) { }
+}
+[AttributeUsage(AttributeTargets.Assembly)]
+internal abstract class AssemblyAttribute : Attribute
+{
+    protected AssemblyAttribute() : this(string.Empty) { }
+    protected AssemblyAttribute(string value) { Value = value; }
+
+    public string Value { get; private set; }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyProductBrandAttribute : AssemblyAttribute
+{
+    public AssemblyProductBrandAttribute(string productBrand) : base(productBrand) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyPoweredByLabelAttribute : AssemblyAttribute
+{
+    public AssemblyPoweredByLabelAttribute(string poweredByLabel) : base(poweredByLabel) { }
+}
+
+[AttributeUsage(AttributeTargets.Assembly)]
+internal sealed class AssemblyProductShortAttribute : AssemblyAttribute
+{
+    public AssemblyProductShortAttribute(string productShort) : base(productShort) { }
+}
