@@ -98,8 +98,25 @@ namespace ScoutPrintSupportApp
             ShowWindow(mainWindow);
         }
 
-        private void RegisterPackage()
+        /// <summary>
+        /// Registers the package manifest that ships beside the exe, so that Windows can start this app with package
+        /// identity for print-support activations; this unpackaged run shows the sample data.
+        /// </summary>
+        private async void RegisterPackage()
         {
+            var manifestPath = System.IO.Path.Combine(AppContext.BaseDirectory, "AppxManifest.xml");
+            Logger.Log($"[App.RegisterPackage] Registering '{manifestPath}' ...");
+
+            try
+            {
+                var result = await new global::Windows.Management.Deployment.PackageManager()
+                    .RegisterPackageAsync(new Uri(manifestPath), null, global::Windows.Management.Deployment.DeploymentOptions.DevelopmentMode);
+                Logger.Log($"[App.RegisterPackage] Registered: {result.IsRegistered} {result.ErrorText}");
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError($"[App.RegisterPackage] Failed: {ex.Message}");
+            }
         }
 
         /// <summary>

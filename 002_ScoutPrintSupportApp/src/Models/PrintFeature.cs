@@ -38,7 +38,7 @@ namespace ScoutPrintSupportApp.Models
         {
             _optionPredicate = optionPredicate ?? throw new ArgumentNullException(nameof(optionPredicate));
 
-            var featureAsOptions = printTicketHolder.GetFeatureAsOptions(name, defaultOptions: null);
+            var featureAsOptions = printTicketHolder.GetFeatureAsOptions(name, displayNameProvider: null);
 
             var options = new List<IPrintOption>(featureAsOptions?.AvailableOptions ?? Enumerable.Empty<IPrintOption>());
 
@@ -136,7 +136,7 @@ namespace ScoutPrintSupportApp.Models
         public PrintFeatureOptions(string name, string displayName, IPrintTicketHolder ticketHolder)
             : base(name, displayName, ticketHolder)
         {
-            var asOptions = ticketHolder.GetFeatureAsOptions(name, defaultOptions: null);
+            var asOptions = ticketHolder.GetFeatureAsOptions(name, displayNameProvider: null);
 
             IEnumerable<IPrintOption> defaultOptions = asOptions?.AvailableOptions;
 
