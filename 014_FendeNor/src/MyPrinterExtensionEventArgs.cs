@@ -1,5 +1,5 @@
 using PrinterExtensionLib;
-using FendeNor.PrinterExtension;
+using PrinterExtensionReason = FendeNorDriverUI.PrinterExtensionLibrary.PrinterExtensionReason;
 using System;
 using System.Collections.Generic;
 using System.Linq;
