@@ -56,7 +56,7 @@ namespace PrnInstallLibrary
     public class Driver : Packable
     {
         [JsonProperty]
-        internal Version ManifestVersion { get; } = new Version(1, 0, 0);
+        internal Version ManifestVersion { get; private set; } = new Version(1, 0, 0);
 
         [JsonProperty]
         internal string MonitorDriverPath { get; set; }

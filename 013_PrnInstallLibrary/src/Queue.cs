@@ -19,7 +19,8 @@ namespace PrnInstallLibrary
     /// </summary>
     public class Queue : Packable
     {
-        internal Version ManifestVersion { get; } = new(1, 0, 0);
+        [JsonProperty]
+        internal Version ManifestVersion { get; private set; } = new(1, 0, 0);
         private const int MAX_QUEUENAME_LEN = 32;
         private const int PROTOCOL_LPR_TYPE = 2;
         private const int MAX_PORTNAME_LEN = 64;

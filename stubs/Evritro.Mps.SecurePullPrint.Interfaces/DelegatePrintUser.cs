@@ -1,0 +1,16 @@
+// Stand-in for Evritro.Mps.SecurePullPrint.Interfaces.DelegatePrintUser (maker's library, not in the repository).
+using System.Runtime.Serialization;
+
+namespace Evritro.Mps.SecurePullPrint.Interfaces
+{
+    /// <summary>A user a job may be delegated to.</summary>
+    [DataContract]
+    public class DelegatePrintUser
+    {
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public string Email { get; set; }
+    }
+}
