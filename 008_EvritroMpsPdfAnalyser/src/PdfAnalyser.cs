@@ -297,7 +297,7 @@ namespace Evritro.Mps.PdfAnalyser
 
                         try
                         {
-                            var dict = PdfDictionaryObject.ReadDictionaryObject(_stream);
+                            var dict = PdfDictionaryObject.ReadDictionaryObject(_stream, null);
                             // "/Pages" also matches keys such as the catalog's /Pages entry, so
                             // the type check filters those out. The first /Pages dictionary with a
                             // /Count in file order wins.

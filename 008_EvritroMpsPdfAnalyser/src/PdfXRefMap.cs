@@ -464,7 +464,7 @@ namespace Evritro.Mps.PdfAnalyser
                                 ? "All"
                                 : !standard.IsValid
                                 ? "Cannot Open"
-                                : standard.PdfPermissions == MSPdfPermissions.None
+                                : standard.PdfPermissions == (PdfPermission)0
                                     ? "View"
                                     : standard.PdfPermissions.ToString();
 

@@ -323,7 +323,7 @@ namespace Evritro.Mps.JsonRpc.WebSockets
 
             string IConnectionSession.SessionId => this.RoutingKey;
             string IConnectionSession.Tag => this.ID;
-            DateTime IConnectionSession.StartTimeUtc { get; }
+            DateTime IConnectionSession.StartTimeUtc { get; } = DateTime.UtcNow;
             IDictionary<string, string> IConnectionSession.Properties => this._properties;
 
             public string RoutingKey { get; private set; }
@@ -417,9 +417,8 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                             var additionalInfo = string.Join("\n", incoming.Skip(2));
                             this.SetAdditionalInfo(additionalInfo);
 
+                            // HandOverAsync adds the session once this task completes.
                             this._authenticateClientTask.TrySetResult(this._authorized);
-                            
-                            this._server.AddWebSocketSession(this);
                             Logger.Info($"[WebSocketSession.OnMessage] Session added. RoutingKey:{this.RoutingKey}, AdditionalInfo:{additionalInfo}");
                         }
                         else

@@ -1,0 +1,12 @@
+namespace Evritro.Mps.JsonRpc
+{
+    /// <summary>
+    /// One log entry handed to an <see cref="IJsonRpcLogger"/>.
+    /// </summary>
+    public class LogData
+    {
+        public LogLevel Level { get; set; }
+
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,54 @@
+namespace Evritro.Mps.JsonRpc.WebSockets
+{
+    using System;
+    using System.Text;
+
+    public class OpenEventArgs : EventArgs
+    {
+    }
+
+    public class CloseEventArgs : EventArgs
+    {
+        public CloseEventArgs(int code, string reason)
+        {
+            this.Code = code;
+            this.Reason = reason;
+        }
+
+        public int Code { get; }
+
+        public string Reason { get; }
+    }
+
+    public class ErrorEventArgs : EventArgs
+    {
+        public ErrorEventArgs(Exception exception)
+        {
+            this.Exception = exception;
+        }
+
+        public Exception Exception { get; }
+
+        public string Message => this.Exception?.Message;
+    }
+
+    public class MessageEventArgs : EventArgs
+    {
+        public MessageEventArgs(bool isText, byte[] rawData)
+        {
+            this.IsText = isText;
+            this.RawData = rawData;
+        }
+
+        public bool IsText { get; }
+
+        public bool IsBinary => !this.IsText;
+
+        public byte[] RawData { get; }
+
+        public string ReadAsString()
+        {
+            return Encoding.UTF8.GetString(this.RawData);
+        }
+    }
+}
