@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Threading.Tasks;
-using Evritro.Localization;
-using ElteLix.AssetManagement;
 using ElteLix.SecurePullPrint.Core;
 using ElteLix.SecurePullPrint.Core.Common;
 using ElteLix.SecurePullPrint.Interfaces;

@@ -17,7 +17,7 @@ namespace SecurePullPrint.Service.Windows
     /// and remembers the installed package's identity for later association and per-user
     /// registration.
     /// </summary>
-    internal class PrintSupportAppManager
+    internal class PrintSupportAppManager : IPrintSupportAppManager
     {
         #region Privates readonly 
         // Pattern: {PackageName}_{Version}_{Architecture}__{PublisherId}
@@ -215,7 +215,7 @@ namespace SecurePullPrint.Service.Windows
             // wait is about 4 seconds.
             while (retry >= 0)
             {
-                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(key, false))
+                using (RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, false))
                 {
                     string value = registryKey?.GetValue("HardwareID", null) as string;
                     if (value != null)
@@ -248,7 +248,7 @@ namespace SecurePullPrint.Service.Windows
             string key = @"SYSTEM\CurrentControlSet\Control\Print\PSA\Association";
             // The association value is named by the hardware id, so a second call for the same
             // printer overwrites the previous app.
-            using (RegistryKey registryKey = Registry.LocalMachine.CreateSubKey(key, true))
+            using (RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key, true))
             {
                 registryKey.SetValue(printerHardwareId, psaApp);
             }

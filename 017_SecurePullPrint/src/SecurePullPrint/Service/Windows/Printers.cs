@@ -12,7 +12,6 @@ using System.Threading;
 using Ionic.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Evritro.Mps.Interfaces;
 using Evritro.Mps.PpdParser;
 using Evritro.Mps.SecurePullPrint.Interfaces;
 using ElteLix.SecurePullPrint.Core;
@@ -21,7 +20,6 @@ using ElteLix.SecurePullPrint.Service;
 using ElteLix.SecurePullPrint.Service.Extensions;
 using ElteLix.SecurePullPrint.Service.OsSpecific;
 using ElteLix.SecurePullPrint.Service.Utils;
-using ElteLix.SmartScout.Core.Utils;
 using PrnInstallLibrary;
 
 namespace SecurePullPrint.Service.Windows
@@ -666,7 +664,7 @@ namespace SecurePullPrint.Service.Windows
             {
                 var deviceKey = $@"SYSTEM\CurrentControlSet\Control\Print\Printers\{printerName}";
 
-                var defaultDevMode = ReadRegistryBinary(Registry.LocalMachine, deviceKey, "Default DevMode");
+                var defaultDevMode = ReadRegistryBinary(Microsoft.Win32.Registry.LocalMachine, deviceKey, "Default DevMode");
                 if (defaultDevMode == null)
                 {
                     Logger.Log($"[Printer.QueueDevModeTakeSnapshot] No 'Default DevMode' key found for '{printerName}'");
@@ -674,7 +672,7 @@ namespace SecurePullPrint.Service.Windows
                 }
 
                 var managedKey = $@"{deviceKey}\{RegMpsManagedQueue}";
-                using (var key = Registry.LocalMachine.CreateSubKey(managedKey, true))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(managedKey, true))
                 {
                     // The snapshot is written under the queue's managed subkey, so it is removed
                     // together with the printer key.
@@ -695,7 +693,7 @@ namespace SecurePullPrint.Service.Windows
             {
                 var managedKey = $@"SYSTEM\CurrentControlSet\Control\Print\Printers\{printerName}\{RegMpsManagedQueue}";
 
-                var devModeSnapshot = ReadRegistryBinary(Registry.LocalMachine, managedKey, Printers.DevModeSnapshot);
+                var devModeSnapshot = ReadRegistryBinary(Microsoft.Win32.Registry.LocalMachine, managedKey, Printers.DevModeSnapshot);
                 if (devModeSnapshot == null)
                 {
                     Logger.Log($"[Printer.QueueDevModeRevertSnapshot] No {nameof(Printers.DevModeSnapshot)} value found for '{printerName}'");
@@ -1248,7 +1246,7 @@ namespace SecurePullPrint.Service.Windows
         private static string GetOutputDevice(string osQueueName)
         {
             var keyPath = $@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Print\Printers\{osQueueName}";
-            using (var regKey = Registry.LocalMachine.OpenSubKey(keyPath, writable: false))
+            using (var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath, writable: false))
             {
                 var outputDevice = regKey?.GetValue("OutputDevice")?.ToString();
                 return outputDevice;

@@ -11,7 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Text;
-using static ActiveDirectorySearcher;
+using static ElteLix.SecurePullPrint.Service.ActiveDirectorySearcher;
 
 namespace SecurePullPrint.Service.Windows
 {
@@ -105,7 +105,7 @@ namespace SecurePullPrint.Service.Windows
 
             // Writes under HKEY_CLASSES_ROOT, which needs administrative rights, and overwrites
             // any existing "fendenor" registration.
-            using (var classesRoot = Registry.ClassesRoot.CreateSubKey("fendenor", true))
+            using (var classesRoot = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("fendenor", true))
             {
                 classesRoot.SetValue("", "URL:Setup Guide");
                 // An empty "URL Protocol" value is what marks the key as a URL scheme rather than
