@@ -79,6 +79,51 @@ namespace FendeNor.Modules.Print
             _cancellationTokenSource?.Cancel();
         }
 
+        /// <summary>
+        /// Exit code 0 when the job is done (Ok), 1 when it is cancelled, -1 when the options do
+        /// not parse or the job fails.
+        /// </summary>
+        static int Main(string[] args)
+        {
+            return Parser.Default.ParseArguments<Options>(args).MapResult(Run, _ => -1);
+        }
+
+        private static int Run(Options options)
+        {
+            _options = options;
+            var services = new ServiceCollection();
+            ConfigureServices(services);
+            _serviceProvider = services.BuildServiceProvider();
+            _logger = _serviceProvider.GetRequiredService<ILogger<Program>>();
+            _cancellationTokenSource = new CancellationTokenSource();
+            _cancellationToken = _cancellationTokenSource.Token;
+            Console.CancelKeyPress += (_, e) =>
+            {
+                e.Cancel = true;
+                Cancel();
+            };
+
+            try
+            {
+                // The user this process runs as, in the DOMAIN\user form PolicyIntegration splits.
+                var desktopUser = $"{Environment.UserDomainName}\\{Environment.UserName}";
+                var status = RunJobAsync(desktopUser, _options.User, _options.DocumentName, _options.JobFile,
+                    _options.JobTicket, _options.JobId, _options.PrinterName).GetAwaiter().GetResult();
+                _logger.LogInformation($"Job {_options.JobId} finished with {status}");
+                return (int)status;
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, $"Job {_options.JobId} failed");
+                return -1;
+            }
+            finally
+            {
+                _serviceProvider.Dispose();
+                Log.CloseAndFlush();
+            }
+        }
+
         static async Task<JobStatus> RunJobAsync(string desktopUser, string user, string documentName,
             string jobFile, string jobTicket, string jobId, string printerName)
         {
@@ -167,8 +212,8 @@ namespace FendeNor.Modules.Print
             // A scheme starting with "ipp" also matches "ipps". Any other scheme goes through
             // ChangeScheme.
             var printerUri = uri.Scheme.StartsWith("ipp")
-                ? outputDevice
-                : outputDevice.ChangeScheme();
+                ? uri.OriginalString
+                : uri.OriginalString.ChangeScheme();
 
             printerQueue.Configure(localPrinter =>
             {

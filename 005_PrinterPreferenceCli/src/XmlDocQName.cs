@@ -27,9 +27,9 @@ namespace PrinterPreferenceCli
         {
             var prefix = xmlDoc.DocumentElement.GetPrefixOfNamespace(URI);
 
-            // If the namespace is not declared on the root element, the bare local name is
-            // returned.
-            if (prefix == null)
+            // If the namespace is not declared on the root element (GetPrefixOfNamespace then gives
+            // ""), or is its default namespace, the bare local name is returned.
+            if (string.IsNullOrEmpty(prefix))
                 return localName;
 
             return prefix + ":" + localName;

@@ -199,7 +199,7 @@ namespace FendeNor.Modules.Print.Beacon
             // A missing attribute or value list leaves this null.
             var ippValues =
                 ippFinishings?.Values?.OfType<Enum>()
-                    .Where(x => System.Enum.IsDefined(typeof(Evritro.Printing.Ipp.IppFinishings), x.Value) && x.Value != (int)Evritro.Printing.Ipp.IppFinishings.none)
+                    .Where(x => System.Enum.IsDefined(typeof(Evritro.Printing.Ipp.IppFinishings), x.Value) && x.Value != (int)Evritro.Printing.Ipp.IppFinishings.None)
                     .Select(x=> ((Evritro.Printing.Ipp.IppFinishings) x.Value).ToString()); ;
             //HashSet contains single instance of given key
             var result = new HashSet<string>(ippValues ?? new string[] { });

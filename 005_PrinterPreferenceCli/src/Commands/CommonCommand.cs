@@ -9,6 +9,7 @@ using Serilog.Core;
 using Serilog.Events;
 using Spectre.Console;
 using Spectre.Console.Cli;
+using ValidationResult = Spectre.Console.ValidationResult;
 
 namespace PrinterPreferenceCli.Commands
 {

@@ -45,7 +45,7 @@ namespace FendeNor.Library.Ipp.Models
             // A job-error-action keyword is read only from the operation group. Any missing link
             // in the chain gives null.
             var jobAttributesErrorActionKeyword = localPrintJob.JobAttributes?
-                .FindAttribute("job-error-action", IppAttributeTag.OperationAttributes, IppAttributeTag.Keyword)?
+                .FindAttribute("job-error-action", IppAttributeTag.Operation, IppAttributeTag.Keyword)?
                 .GetValueAt<Keyword>(0).Value;
             // With no keyword set, the job defaults to abort-job.
             string errorJobState = string.IsNullOrWhiteSpace(jobAttributesErrorActionKeyword) ? "abort-job" : jobAttributesErrorActionKeyword;

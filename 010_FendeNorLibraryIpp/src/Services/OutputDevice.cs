@@ -418,7 +418,7 @@ namespace FendeNor.Library.Ipp.Services
                 };
 
                 await _ippClient.CancelJobAsync(SetOperationRetry(request), cancellationToken).ConfigureAwait(false);
-                localPrintJob.OutputDeviceJobState = IppJobState.Canceled;
+                localPrintJob.OutputDeviceJobState = IppJobState.Cancelled;
                 // Keeps any reason already recorded and supplies a generic one only when none
                 // exists.
                 localPrintJob.OutputDeviceJobStateMessage ??= "Cancel by system, reason not specified.";
@@ -450,8 +450,8 @@ namespace FendeNor.Library.Ipp.Services
 
             try
             {
-                // Polling stops early once the local job reaches Canceled or a later state.
-                var response = await _ippClient.MonitorJobAsync(request, () => localPrintJob.JobState >= IppJobState.Canceled, cancellationToken).ConfigureAwait(false);
+                // Polling stops early once the local job reaches Cancelled or a later state.
+                var response = await _ippClient.MonitorJobAsync(request, () => localPrintJob.JobState >= IppJobState.Cancelled, cancellationToken).ConfigureAwait(false);
                 localPrintJob.OutputDeviceJobState = (IppJobState)response.JobState;
                 localPrintJob.OutputDeviceJobStateMessage = response.Message;
                 return localPrintJob.OutputDeviceJobState;
@@ -462,7 +462,7 @@ namespace FendeNor.Library.Ipp.Services
             }
 
             // Reached only after an exception; the remote job is then treated as canceled.
-            localPrintJob.OutputDeviceJobState = IppJobState.Canceled;
+            localPrintJob.OutputDeviceJobState = IppJobState.Cancelled;
             return localPrintJob.OutputDeviceJobState;
         }
     }

@@ -139,7 +139,7 @@ namespace FendeNor.Library.Ipp.Services
         {
             // Matching attributes are regrouped as operation attributes, whatever group they had
             // in the local job.
-            return new IppAttributeCollection().CopyAttributesFrom(ippAttributes, JobOperationAttributes).Select(a => { a.SetGroupTag(IppAttributeTag.OperationAttributes); return a; }).ToArray();
+            return new IppAttributeCollection().CopyAttributesFrom(ippAttributes, JobOperationAttributes).Select(a => { a.SetGroupTag(IppAttributeTag.Operation); return a; }).ToArray();
         }
 
         private static readonly string[] JobTemplateAttributes = { "copies","finishings", "finishings-col", "job-account-id", "job-accounting-user-id", "media", "media-col", "multiple-document-handling", "orientation-requested", "page-ranges", "print-color-mode", "print-quality", "sides", "smi14524-toner-saving", "smi14524-toner-coverage" };
@@ -147,7 +147,7 @@ namespace FendeNor.Library.Ipp.Services
         {
             // Matching attributes are regrouped as job-template attributes. The list includes two
             // vendor-prefixed toner keys.
-            return new IppAttributeCollection().CopyAttributesFrom(ippAttributes, JobTemplateAttributes).Select(a => { a.SetGroupTag(IppAttributeTag.JobAttributes); return a; }).ToArray();
+            return new IppAttributeCollection().CopyAttributesFrom(ippAttributes, JobTemplateAttributes).Select(a => { a.SetGroupTag(IppAttributeTag.Job); return a; }).ToArray();
         }
     }
 }

@@ -6,12 +6,14 @@ using System.Linq;
 using System.Printing;
 using System.Xml;
 using System.Xml.XPath;
+using CaseExtensions;
 using JetBrains.Annotations;
 using Evritro.Printing.Ipp;
 using Serilog;
 using Spectre.Console;
 using Spectre.Console.Cli;
 using static Evritro.Printing.Ipp.IppFinishingsExtensions;
+using ValidationResult = Spectre.Console.ValidationResult;
 
 namespace PrinterPreferenceCli.Commands.PrintTicket
 {
@@ -203,7 +205,7 @@ namespace PrinterPreferenceCli.Commands.PrintTicket
         /// candidates: input, enum name, PPD keyword. Anything else gives just the input. Only the
         /// PPD-keyword lookup uses T and the predicate.
         /// </summary>
-        object[] IppFinishingOptions<T>(string featureName, string featureOption, Func<T, bool> predicate)
+        object[] IppFinishingOptions<T>(string featureName, string featureOption, Func<T, bool> predicate) where T : struct, Enum
         {
             if (EnumExtensions.TryGetEnumFromName(featureOption, out IppFinishings value))
             {

@@ -568,7 +568,7 @@ public abstract class PreferencesCommand<TSettings> : QueueCommand<TSettings>
     /// keywords namespace, built by XmlDocQName.
     /// </summary>
     protected XmlElement AddSchemaElementWithNameAttr(
-        XmlDocument xmlDocument, XmlElement parent, string schemaTag, string? nameAttr)
+        XmlDocument xmlDocument, XmlElement parent, string schemaTag, string? nameAttr = null)
     {
         string psfNsPrefix = xmlDocument.DocumentElement!.GetPrefixOfNamespace("http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework")!;
         var xml = xmlDocument.CreateElement(

@@ -7,6 +7,7 @@ using JetBrains.Annotations;
 using Serilog;
 using Spectre.Console;
 using Spectre.Console.Cli;
+using ValidationResult = Spectre.Console.ValidationResult;
 
 namespace PrinterPreferenceCli.Commands.PrintTicketXml
 {

@@ -323,7 +323,7 @@ namespace FendeNor.Library.Helpers.PrintTicket
                 return IppFinishings.None;
             }
 
-            if (Enum.TryParse(keyword, true, out IppFinishings f))
+            if (System.Enum.TryParse(keyword, true, out IppFinishings f))
             {
                 return f;
             }

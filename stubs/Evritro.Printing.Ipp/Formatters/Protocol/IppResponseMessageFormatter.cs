@@ -1,0 +1,25 @@
+// Stand-in for the maker's IPP library: writes and reads IPP responses (RFC 8010).
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Evritro.Printing.Ipp.Message;
+
+namespace Evritro.Printing.Ipp.Formatters.Protocol
+{
+    public class IppResponseMessageFormatter
+    {
+        public async Task WriteAsync(Stream stream, IppResponseMessage message, CancellationToken cancellationToken = default)
+        {
+            var data = IppEncoding.Encode(message.Version, (short)message.StatusCode, message.RequestId, message.Attributes);
+            await stream.WriteAsync(data, cancellationToken).ConfigureAwait(false);
+        }
+
+        public async Task<IppResponseMessage> ReadAsync(Stream stream, CancellationToken cancellationToken = default)
+        {
+            var buffer = new MemoryStream();
+            await stream.CopyToAsync(buffer, cancellationToken).ConfigureAwait(false);
+            IppEncoding.Decode(buffer.ToArray(), out var version, out var code, out var requestId, out var attributes);
+            return new IppResponseMessage { Version = version, StatusCode = (IppStatusCode)code, RequestId = requestId, Attributes = attributes };
+        }
+    }
+}
