@@ -13,5 +13,9 @@ namespace ElteLix.PrintAgent
         /// When mayTriggerUserLogin is false, resolution must not start an interactive login.
         /// </summary>
         InformationProtection ResolveInformationProtection(User user, bool mayTriggerUserLogin);
+        /// <summary>
+        /// Fetches the user's policy for the device again (policy aging).
+        /// </summary>
+        void RefreshPolicy(string userName, string deviceName);
     }
 }

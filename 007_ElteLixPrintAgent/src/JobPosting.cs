@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Security.Cryptography;
 
 using ElteLix.PrintAgent.Communication;
@@ -67,7 +68,7 @@ namespace ElteLix.PrintAgent
                     return status;
                 }
 
-                if (job.TransactionType == TransactionType.Acquire)
+                if (job.TransactionType == TransactionType.SecureReleased)
                 {
                     PostUserAssociationToFendeNorService(job);
                 }

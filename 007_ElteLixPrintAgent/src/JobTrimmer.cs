@@ -36,6 +36,7 @@ namespace ElteLix.PrintAgent
 
         public void Trim(Job job)
         {
+            root = job;
             Trim(job, string.Empty);
         }
 

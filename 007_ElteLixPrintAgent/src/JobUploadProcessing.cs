@@ -13,7 +13,10 @@ using System.Timers;
 using Ionic.Zip;
 
 using ElteLix.PrintAgent.Channel.Events;
+using ElteLix.Library;
+using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts;
+using ElteLix.PrintAgent.Contracts.AgentSettings;
 
 using File = System.IO.File;
 using Timer = System.Timers.Timer;
@@ -150,7 +153,7 @@ namespace ElteLix.PrintAgent
                     return;
                 }
 
-                if (_settingsManager.Settings.PolicyChange.PolicyAging && entry.TransactionType == TransactionType.Print)
+                if (_settingsManager.Settings.PolicyChange.PolicyAging && entry.TransactionType == TransactionType.Direct)
                 {
                     _informationProtectionManager.RefreshPolicy(entry.Job.User.UserName, entry.Job.Destination.DeviceName);
                 }
@@ -428,10 +431,7 @@ namespace ElteLix.PrintAgent
             [DataMember]
             public string JobMetaData { get; set; }
 
-            /// <summary>
-            /// Job carries no DataMember attribute, so DataContractSerializer neither writes nor
-            /// reads it.
-            /// </summary>
+            [DataMember]
             public Job Job { get; set; }
 
 

@@ -7,7 +7,6 @@ namespace ElteLix.PrintAgent
     using System.Security.Cryptography;
     using System.Security.Permissions;
     using ElteLix.PrintAgent.Contracts;
-    using ElteLix.Electron.Library.Windows;
     using ElteLix.Library;
     using ElteLix.Library.CipherOps;
     using ElteLix.PrintAgent.Logging;
@@ -111,8 +110,9 @@ namespace ElteLix.PrintAgent
             RegistryOperations.WriteDWordRegistryKey(AgentRegistry.PrintAgentRegistryKey, RegValue.ProxyPort, this.ProxyPort);
             RegistryOperations.WriteRegistryKey(AgentRegistry.PrintAgentRegistryKey, RegValue.ProxyUsername, this.ProxyUsername);
             // With the OS proxy option the stored password is replaced by the automatic
-            // placeholder, so the write below always happens in that mode.
-            if (ProxyOption == ProxyOptionEnum.UseProxyOsSetting)
+            // placeholder, so the write below always happens in that mode. Setting it saves again,
+            // which then finds the placeholder in place.
+            if (ProxyOption == ProxyOptionEnum.UseProxyOsSetting && this.ProxyPassword != ProxyOsSettingOption.AutomaticPassword)
             {
                 this.ProxyPassword = ProxyOsSettingOption.AutomaticPassword;
             }
@@ -236,9 +236,9 @@ namespace ElteLix.PrintAgent
             // registry defaults and is relabelled as NotificationStart.
             switch (category.ToLower())
             {
-                case PolicyCategory.IdleStart:
+                case Contracts.PolicyCategory.IdleStart:
                     break;
-                case PolicyCategory.LoginStart:
+                case Contracts.PolicyCategory.LoginStart:
                     break;
                 default:
                     // Get default policy values from Registry
@@ -251,7 +251,7 @@ namespace ElteLix.PrintAgent
                     userInfo3 = RegistryOperations.ReadRegistryValue(AgentRegistry.PrintAgentRegistryKey, RegValue.DefaultPolicyUserInfo3).ToString();
                     userInfo4 = RegistryOperations.ReadRegistryValue(AgentRegistry.PrintAgentRegistryKey, RegValue.DefaultPolicyUserInfo4).ToString();
                     userInfo5 = RegistryOperations.ReadRegistryValue(AgentRegistry.PrintAgentRegistryKey, RegValue.DefaultPolicyUserInfo5).ToString();
-                    policy.Category = PolicyCategory.NotificationStart;
+                    policy.Category = Contracts.PolicyCategory.NotificationStart;
                     break;
             }
 

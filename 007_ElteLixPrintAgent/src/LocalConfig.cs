@@ -88,7 +88,7 @@ namespace ElteLix.PrintAgent
             InitialLocationName = String.Empty;
             FendeNorerName = string.Empty;
             RefreshAgedPolicyOnPrint = false;
-            PrintAgentType = PrintAgentType.Desktop;
+            PrintAgentType = PrintAgentType.Windows;
             // DefaultDataPrivacyRegion is set twice in this method, so the last value saved is the
             // empty string.
             DefaultDataPrivacyRegion = string.Empty;

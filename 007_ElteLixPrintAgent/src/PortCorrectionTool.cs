@@ -5,7 +5,6 @@ namespace ElteLix.PrintAgent
     using Contracts;
     using Logging;
     using Library;
-    using ElteLix.Library.WindowsPrinting;
     using Microsoft.Win32;
     using ElteLix.PrintAgent;
 
@@ -55,9 +54,21 @@ namespace ElteLix.PrintAgent
             this.ReadSettings();
         }
 
+        /// <summary>
+        /// With AutoSchedule on, the port correction tool runs as a daily Windows scheduled task (and after boot);
+        /// with it off, the task is removed.
+        /// </summary>
         private void ReadSettings()
         {
-
+            var task = new TaskScheduler.PortCorrectionToolScheduledTask();
+            if (SettingsManager.Settings.PortCorrectionTool?.AutoSchedule == true)
+            {
+                task.Schedule(Contracts.AgentSettings.ScheduleFrequency.Daily, 0, TimeSpan.Zero, TimeSpan.Zero);
+            }
+            else
+            {
+                task.UnSchedule();
+            }
         }
     }
 }

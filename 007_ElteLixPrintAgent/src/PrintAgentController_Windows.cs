@@ -6,7 +6,7 @@ namespace ElteLix.PrintAgent
     using ElteLix.PrintAgent.Contracts;
     using ElteLix.PrintAgent.Interop;
     using ElteLix.PrintAgent.Logging;
-    using Contracts.ApiClients;
+    using ElteLix.Library;
     using PrintAgent;
     using PrintAgent.PolicyService;
     using KeyValueBag = System.Collections.Generic.IDictionary<string, string>;
@@ -75,7 +75,7 @@ namespace ElteLix.PrintAgent
         /// one caller only.<br />
         /// Increases the initialization counter for PrintAgentController; this counter is useful when developers
         /// need to tell how many users of PA are initializing this controller.</remarks>
-        public static bool Initialize(IKeyValueBag settings)
+        public static bool Initialize(KeyValueBag settings)
         {
             // static FeatureFlags that use default needs to be reloaded at this point.
             FeatureFlags.ReloadFeatureFlags();
@@ -277,7 +277,7 @@ namespace ElteLix.PrintAgent
             }
         }
 
-        private static void InitializeSettings(IKeyValueBag settings)
+        private static void InitializeSettings(KeyValueBag settings)
         {
             // load stored settings based on chosen port
             if (settings != null)
@@ -424,7 +424,7 @@ namespace ElteLix.PrintAgent
                 // Note: this IniParamater is initialized when printer installing.
                 if (settings.ContainsKey(IniParameters.ServerProtocolVersion))
                 {
-                    LocalConfig.Instance.ServerProtocolVersion = settings[IniParameters.ServerProtocolVersion];
+                    LocalConfig.Instance.ServerProtocolVersion = (Communication.CommunicationProtocolVersion)Enum.Parse(typeof(Communication.CommunicationProtocolVersion), settings[IniParameters.ServerProtocolVersion]);
                 }
                 if (settings.ContainsKey(IniParameters.EnableDateFormatSupport))
                 {

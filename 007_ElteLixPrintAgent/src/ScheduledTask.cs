@@ -7,14 +7,9 @@ namespace ElteLix.PrintAgent
     using System.Threading;
     using ElteLix.Electron.Transfer;
     using ElteLix.PrintAgent.Contracts;
-    using ElteLix.PrintAgent.Contracts.ApiClients;
     using ElteLix.PrintAgent.Interop;
     using ElteLix.PrintAgent.Logging;
     using ElteLix.Library;
-    using Contracts.AgentUpdates.ApiClient;
-    using Contracts.ManagedDevice.Hbi.ApiClients;
-    using HeartBeatV1 = Contracts.ManagedDevice.Hbi.ApiClients.V1.HeartBeat;
-    using ManagedDeviceContracts = Contracts.ManagedDevice.Hbi.Contracts;
     using IParam = System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>>;
     using DateTimeOffset = System.DateTimeOffset;
 

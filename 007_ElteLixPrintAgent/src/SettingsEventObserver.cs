@@ -15,12 +15,13 @@ namespace ElteLix.PrintAgent
             // name.
             waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "SettingsChanged");
 
-            // The callback also runs every 30 minutes on timeout. The event is manual-reset and
-            // never reset here, so once signalled it keeps firing the refresh repeatedly.
+            // The callback also runs every 30 minutes on timeout. The event is manual-reset, so a
+            // signal is taken back here before the refresh; otherwise it would fire again at once.
             registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(
                 waitHandle, 
-                (a, b) =>
+                (a, timedOut) =>
                     {
+                        if (!timedOut) waitHandle.Reset();
                         Logger.Log("Refreshing settings because of {0}.", waitHandle.SafeWaitHandle.DangerousGetHandle());
 
                         SettingsManager.Instance.RefreshSettingsNow();

@@ -1,7 +1,7 @@
 using System;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Contracts.AgentSettings;
-using ElteLix.PrintAgent.Contracts.Ipp;
+using ElteLix.SecurePullPrint.Service;
 
 using ElteLix.PrintAgent;
 

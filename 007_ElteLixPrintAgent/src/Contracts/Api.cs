@@ -6,7 +6,7 @@ namespace ElteLix.PrintAgent.Contracts
     /// Simple interface for reporting API endpoints that the Clientless Print Agent implements.
     /// </summary>
     [DataContract(Namespace = "http://schemas.beacon.example/Beacon")]
-    public class Api
+    public partial class Api
     {
         #region Public properties
 

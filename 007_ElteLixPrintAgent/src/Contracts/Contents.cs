@@ -1,8 +1,6 @@
-using ElteLix.PrintAgent.Util;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using ElteLix.PrintAgent.WebApiServices;
 
 
 #pragma warning disable 1591 // Ignore XML comment warnings

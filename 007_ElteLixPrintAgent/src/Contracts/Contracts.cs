@@ -18,7 +18,7 @@ namespace ElteLix.PrintAgent.Contracts
 	}
 
 	[DataContract(Namespace = "http://www.evritro.com/Beacon")]
-	public class Job
+	public partial class Job
 	{
 		/// <summary>
 		/// Serialized through the private string field so the wire value is fixed text; the public

@@ -1,5 +1,4 @@
 using System.IO;
-using ElteLix.IPP;
 using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts.AgentSettings;
 

@@ -23,7 +23,8 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
         IsMonitoring,
         UnableToMonitor,
         CountsAgree,
-        ReplaceCount
+        ReplaceCount,
+        NoConclusion
     }
 }
 

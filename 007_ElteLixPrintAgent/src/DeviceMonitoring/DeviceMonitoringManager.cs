@@ -98,7 +98,7 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                                 Action worker = () => workItem(tempdevice);
                                 // Fire-and-forget delegate invocation; exceptions and completion
                                 // are never observed here.
-                                worker.BeginInvoke(null, null);
+                                Threading.Tasks.Task.Run(worker);
                             }
                         }
 

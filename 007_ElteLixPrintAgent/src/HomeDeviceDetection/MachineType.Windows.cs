@@ -1,12 +1,11 @@
 namespace ElteLix.PrintAgent.HomeDeviceDetection
 {
-    using Electron.Library.Windows;
     using System;
     using System.Management;
     using System.DirectoryServices.ActiveDirectory;
     using Microsoft.Win32;
     using ElteLix.PrintAgent.Logging;
-    using Library.Utilities;
+    using Library;
 
     internal static class MachineType
     {

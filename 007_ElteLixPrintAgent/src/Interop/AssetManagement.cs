@@ -15,6 +15,13 @@ namespace ElteLix.PrintAgent.Interop {
 
 		static int Initialized;
 
+		static AssetManagement instance;
+
+		/// <summary>
+		/// The asset management shared by the interop clients.
+		/// </summary>
+		public static AssetManagement Instance => instance ?? (instance = new AssetManagement());
+
 		/// <summary>
 		/// DataCollectorProfile for devices. 
 		/// </summary>
@@ -43,7 +50,7 @@ namespace ElteLix.PrintAgent.Interop {
             const string snmpBagKey = "snmpresult";
             var bag = new KeyValueBag();
 
-            Func<IKeyValueBag> snmpFunc;
+            Func<PsLib.IKeyValueBag> snmpFunc;
             // IPv4 addresses are looked up by IP; anything else is treated as a host name.
             if (networkAddress.IsValidIpV4())
             {
@@ -61,18 +68,19 @@ namespace ElteLix.PrintAgent.Interop {
 
             try
             {
-                Threading.WaitForResponse(snmpFunc, retryLimit, timeout, out IKeyValueBag temporaryBag);
+                Threading.WaitForResponse(snmpFunc, retryLimit, timeout, out PsLib.IKeyValueBag temporaryBag);
                 // A null result or "snmpresult" of False means no device and returns null.
                 if (temporaryBag == null || temporaryBag[snmpBagKey].ToStringInvariant() == "False")
                 {
                     return null;
                 }
 
-                return temporaryBag;
+                foreach (var key in temporaryBag.Keys) bag.SetStringValue(key, temporaryBag[key].ToStringInvariant());
+                return bag;
             }
             catch (Exception ex) when (!(ex is SystemException))
             {
-                bag.Set(snmpBagKey, (retries + 1) + " " + retryLimit);
+                bag.SetStringValue(snmpBagKey, (retries + 1) + " " + retryLimit);
             }
 
             return bag;
@@ -80,11 +88,11 @@ namespace ElteLix.PrintAgent.Interop {
 
         public static Snmp TransformToSnmp(IKeyValueBag bag) {
 			return new Snmp {
-				PrinterType = bag[PsLibNames.kPrinterManufacturerKey],
-				PrinterModel = bag[PsLibNames.kPrinterModelKey],
-				PrinterSerial = bag[PsLibNames.kPrinterSerialNoKey],
-				AssetTag = bag["assettag"],
-				SubnetCIDR = bag["subnetcidr"]
+				PrinterType = bag.GetValueAsString(PsLibNames.kPrinterManufacturerKey),
+				PrinterModel = bag.GetValueAsString(PsLibNames.kPrinterModelKey),
+				PrinterSerial = bag.GetValueAsString(PsLibNames.kPrinterSerialNoKey),
+				AssetTag = bag.GetValueAsString("assettag"),
+				SubnetCIDR = bag.GetValueAsString("subnetcidr")
 			};
 		}
     }

@@ -4,9 +4,10 @@ namespace ElteLix.PrintAgent.Interop
     using ElteLix.PrintAgent.Communication;
     using ElteLix.PrintAgent.Contracts;
     using ElteLix.PrintAgent.HomeDeviceDetection;
-    using ElteLix.PrintAgent.Interop.HomeDeviceDetectionClientless;
+    using ElteLix.PrintAgent.WebApiServices;
     using ElteLix.PrintAgent.Interop.Telemetry;
     using ElteLix.PrintAgent.Util;
+    using Job = ElteLix.PrintAgent.Util.Job;
 
     /// <summary>
     ///     This class implements the clientless version of the beacon service contract. When the WCF service
@@ -99,7 +100,7 @@ namespace ElteLix.PrintAgent.Interop
             AgentLog.Global.Info($"GetSettings from Interop begin");
 
             // settingsId is not used; the current settings are always returned.
-            var settings = SettingsManager.Instance.Settings;
+            var settings = SettingsManager.Settings;
 
             AgentLog.Global.Info("GetSettings from Interop end");
 
@@ -110,7 +111,7 @@ namespace ElteLix.PrintAgent.Interop
         {
             // Write it out to LocalSettings.json even though we lose formatting and comments.
             // LocalSettings.json is now used for the purpose of publishing participating AgentSettings back to the cloud
-            SettingsManager.Instance.PutSettingsFromWebApp(putSettingsRequest);
+            SettingsManager.Instance.PutSettingsFromWebApp(putSettingsRequest.Settings);
         }
 
         // Reads the policies from policies.json and sends it to Windows printers page
@@ -141,7 +142,7 @@ namespace ElteLix.PrintAgent.Interop
         /// <returns>True if SecureDirect procedure was conducted, False otherwise</returns>
         private static bool DetectAndApplySecureDirectTransaction(Job job)
         {
-            if (SettingsManager.Instance.Settings.Components.SecurePullPrint)
+            if (SettingsManager.Settings.Components.SecurePullPrint)
             {
                 JobProcessorContext jobContext = JobProcessorContext.Instance;
 

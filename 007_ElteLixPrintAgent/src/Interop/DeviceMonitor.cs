@@ -109,7 +109,7 @@ namespace ElteLix.PrintAgent.Interop
         /// </summary>
         public void IsMonitoringEnabled(out bool isMonitoring)
         {
-            ISettings settings = SettingsManager.Instance.Settings;
+            var settings = SettingsManager.Settings;
 
             isMonitoring = settings.Components.PrintMonitor;
         }

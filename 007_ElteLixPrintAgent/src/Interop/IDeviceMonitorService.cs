@@ -17,6 +17,6 @@ namespace ElteLix.PrintAgent.Interop
         /// <param name="printerName">Name of the printer.</param>
         /// <param name="jobGuid">The job unique identifier.</param>
         [DispId(1)]
-        void StartMonitoringJob(string printerName, string jobGuid);
+        void StartMonitoringJob([MarshalAs(UnmanagedType.BStr)] string printerName, [MarshalAs(UnmanagedType.BStr)] string jobGuid);
     }
 }

@@ -39,6 +39,6 @@ namespace ElteLix.PrintAgent.Interop
         /// The notify ids.
         /// </value>
         [DispId(4)]
-        int[] NotifyIds { get; }
+        int[] NotifyIds { [return: MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_I4)] get; }
     }
 }

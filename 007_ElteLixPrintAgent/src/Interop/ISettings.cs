@@ -12,9 +12,10 @@ namespace ElteLix.PrintAgent.Interop
   public interface ISettings
   {
     [DispId(1)]
-    string CacheLocation { get; set; }
+    string CacheLocation { [return: MarshalAs(UnmanagedType.BStr)] get; set; }
 
     [DispId(2)]
+    [return: MarshalAs(UnmanagedType.BStr)]
     string ReadSettings(uint SettingId);
   }
 }

@@ -14,7 +14,7 @@ namespace ElteLix.PrintAgent.Interop
     public interface ITaskMasterTask
     {
         [DispId(2)]
-        string ProgID { get; }
+        string ProgID { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
         [DispId(3)]
         bool IsRunning { get; }

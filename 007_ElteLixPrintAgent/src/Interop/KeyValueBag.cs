@@ -1,4 +1,3 @@
-using ElteLix.PrintAgent.Util;
 using System.Collections.Generic;
 
 namespace ElteLix.PrintAgent.Interop

@@ -112,7 +112,7 @@ namespace ElteLix.PrintAgent.Interop
         /// </summary>
         public IPolicyNotificationService NotificationService
         {
-            get { return PolicyNotificationService.Instance; }
+            get { return PolicyNotificationService.PolicyNotificationService.Instance; }
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace ElteLix.PrintAgent.Interop
         
         public PrintAgentSnmpConfiguration()
         {
-            var snmpConfiguration = SettingsManager.Instance.Settings.SNMP;
+            var snmpConfiguration = SettingsManager.Settings.SNMP;
 
             // A null Communities array yields no community-based entries rather than throwing.
             var snmpGetConfigurations = (snmpConfiguration.Communities ?? new string[] { }).Select(x => (ISnmpProtocolConfiguration)new SnmpGetProtocolConfiguration

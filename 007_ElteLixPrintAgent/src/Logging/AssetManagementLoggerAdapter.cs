@@ -4,7 +4,7 @@ namespace ElteLix.PrintAgent.Logging {
 	/// <summary>
 	/// Adapter for AssetManagement ILogger
 	/// </summary>
-	sealed class AssetManagementLoggerAdapter : ILogger {
+	sealed class AssetManagementLoggerAdapter : ElteLix.AssetManagement.Library.Logging.ILogger {
 		public void LogVerbose(string messageFormat, params object[] args) {
 			Logger.LogVerbose(messageFormat, args);
 		}

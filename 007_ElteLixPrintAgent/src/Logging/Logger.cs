@@ -9,7 +9,7 @@ namespace ElteLix.PrintAgent.Logging {
 	/// <summary>
 	/// Central message logging.
 	/// </summary>
-	public static class Logger {
+	public static partial class Logger {
 		static bool includeVerbose;
 		static string sourceName;
 		static List<ILogger> loggers = new List<ILogger> { 

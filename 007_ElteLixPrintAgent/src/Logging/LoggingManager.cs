@@ -1,10 +1,11 @@
 using System;
 using System.Linq;
 using Microsoft.Win32;
-using ElteLix.AssetManagement.Util;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Support;
 using ElteLix.PsLib;
+using Registry = ElteLix.PsLib.Registry;
+using AgentSettings = ElteLix.PrintAgent.Contracts.AgentSettings;
 
 namespace ElteLix.PrintAgent.Logging
 {
@@ -58,7 +59,7 @@ namespace ElteLix.PrintAgent.Logging
             var serviceLoggingLevel = (AgentSettings.LoggingLevel?)Registry.LocalMachine.GetIntValue(Registry.KeyPrintAgentLogging, Registry.ValueServiceVerbose, null);
             var injectedLoggingLevel = (AgentSettings.LoggingLevel?)Registry.LocalMachine.GetIntValue(Registry.KeyPrintAgentLogging, Registry.ValueInjectedVerbose, null);
             //Runtime changes to datalog and logging
-            ChangeLogging(serviceLoggingLevel ?? AgentSettings.LoggingLevel.Normal, injectedLoggingLevel ?? AgentSettings.LoggingLevel.Normal);
+            ChangeLogging(serviceLoggingLevel ?? AgentSettings.LoggingLevel.Default, injectedLoggingLevel ?? AgentSettings.LoggingLevel.Default);
         }
        
         //Helper to change logging level across datalog c++ file logging and C# file logging

@@ -5,7 +5,7 @@ namespace ElteLix.PrintAgent.PolicyNotificationService
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
-    using Electron.Library.Windows;
+    using ElteLix.SecurePullPrint.Core;
     using Interop;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -7,7 +7,6 @@ namespace ElteLix.PrintAgent.PolicyService
     using Logging;
     using Newtonsoft.Json.Linq;
     using Interop;
-    using Win32;
     using System.Collections.Specialized;
     using WebHostSlim;
 

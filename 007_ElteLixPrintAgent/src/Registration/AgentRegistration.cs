@@ -4,12 +4,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.ServiceModel;
 using ElteLix.PrintAgent;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Logging;
 using ElteLix.PsLib;
 
 namespace ElteLix.PrintAgent.Registration {
+	using Utilities = ElteLix.PsLib.Utilities;
+
 	/// <summary>
 	/// Maintains the registration object for the Printer Agent
 	/// - on first registration, CustomerKey and CustomerSecret must be set (see SetCustomerKey)

@@ -9,6 +9,8 @@ using ElteLix.PsLib;
 using ElteLix.PsLibNetStd;
 
 namespace ElteLix.PrintAgent.Registration {
+	using Utilities = ElteLix.PsLib.Utilities;
+
 	/// <summary>
 	/// Reads the site installation password, cached in a static after the first successful read for
 	/// the life of the process.

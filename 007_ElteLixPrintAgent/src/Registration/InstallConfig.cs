@@ -9,6 +9,8 @@ using ElteLix.PsLib;
 using ElteLix.PsLibNetStd;
 
 namespace ElteLix.PrintAgent.Registration {
+	using Utilities = ElteLix.PsLib.Utilities;
+
 	/// <summary>
 	/// Exports and imports installation settings as an ini file; the key names written by
 	/// WriteInstallConfigFile must match those ReadInstallConfigFile reads.
@@ -54,7 +56,7 @@ namespace ElteLix.PrintAgent.Registration {
 					{
 						// The production base URL and suffix are derived from the versioning
 						// prefix and exported alongside it.
-						var productionVersion = new Version(new Uri(versioningPrefix), "Production");
+						var productionVersion = new PsLib.Version(new Uri(versioningPrefix), "Production");
 						WriteIniEntry(writer, $"{PrintAgentNames.kSpSetupIniSectionMain}.{PrintAgentNames.kSpSetupIniEntryMpsApiVersioningUrlPrefix}", versioningPrefix);
 						WriteIniEntry(writer, $"{PrintAgentNames.kSpSetupIniSectionMain}.{PrintAgentNames.kSpSetupIniEntryMpsApiVersioningUrlSuffix}.prod", productionVersion.ApiUrlSuffix);
 						WriteIniEntry(writer, $"{PrintAgentNames.kSpSetupIniSectionMain}.{PrintAgentNames.kSpSetupIniEntryMpsApiVersioningBaseUrl}.prod", productionVersion.BaseUrl);

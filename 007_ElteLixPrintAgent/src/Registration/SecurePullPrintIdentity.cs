@@ -6,6 +6,8 @@ using ElteLix.PsLib;
 using ElteLix.PsLibNetStd;
 
 namespace ElteLix.PrintAgent.Registration {
+	using Utilities = ElteLix.PsLib.Utilities;
+
 	/// <summary>
 	/// Contains secure pull print identity used in PJL loads
 	/// </summary>

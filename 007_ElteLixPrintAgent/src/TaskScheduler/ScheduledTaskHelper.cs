@@ -6,6 +6,7 @@ using ElteLix.Library;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Logging;
 using System.Reflection;
+using AgentSettings = ElteLix.PrintAgent.Contracts.AgentSettings;
 
 namespace ElteLix.PrintAgent.TaskScheduler
 {
@@ -25,7 +26,7 @@ namespace ElteLix.PrintAgent.TaskScheduler
             // The tool exe must sit in the same directory as this assembly.
             string exePath = $"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\{this.ExeFile}";
 
-            Microsoft.Win32.TaskScheduler.TaskScheduler ts = new Microsoft.Win32.TaskScheduler.TaskScheduler();
+            Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService();
             TaskDefinition td = ts.NewTask();
             td.RegistrationInfo.Author = CultureInformation.BrandName;
             td.RegistrationInfo.Description = this.Description;
@@ -37,13 +38,13 @@ namespace ElteLix.PrintAgent.TaskScheduler
             BootTrigger boot = new BootTrigger();
             Trigger common = boot;
 
-            if (runFrequency == AgentSettings.ScheduleFrequency.EveryDay)
+            if (runFrequency == AgentSettings.ScheduleFrequency.Daily)
             {
                 DailyTrigger dt = new DailyTrigger();
                 dt.DaysInterval = 1;
                 common = dt;
             }
-            else if (runFrequency == AgentSettings.ScheduleFrequency.OnceWeekly)
+            else if (runFrequency == AgentSettings.ScheduleFrequency.Weekly)
             {
                 WeeklyTrigger wt = new WeeklyTrigger();
                 // This expression is shift-order sensitive: 2 << 1 is 4, then >> runDay. runDay 0
@@ -52,7 +53,7 @@ namespace ElteLix.PrintAgent.TaskScheduler
                 wt.WeeksInterval = 1;
                 common = wt;
             }
-            else if (runFrequency == AgentSettings.ScheduleFrequency.OnceMonthly)
+            else if (runFrequency == AgentSettings.ScheduleFrequency.Monthly)
             {
                 MonthlyTrigger mt = new MonthlyTrigger();
                 // Three consecutive days starting at runDay; runDay must be at most 29, or the day
@@ -60,8 +61,8 @@ namespace ElteLix.PrintAgent.TaskScheduler
                 mt.DaysOfMonth = new int[] { runDay , runDay+1, runDay+2 };
                 common = mt;
             }
-            // only add boot trigger if the task should run daily weekly or monthly
-            if (runFrequency != AgentSettings.ScheduleFrequency.OnBoot)
+            // only add boot trigger if the task should run daily weekly or monthly (no frequency: on boot only)
+            if (runFrequency != default(AgentSettings.ScheduleFrequency))
             {
                 // run a couple of times after boot even if the daily run has already passed
                 boot.Delay = TimeSpan.FromMinutes(5);
@@ -86,10 +87,10 @@ namespace ElteLix.PrintAgent.TaskScheduler
 
         public void UnSchedule()
         {
-            Microsoft.Win32.TaskScheduler.TaskScheduler ts = new Microsoft.Win32.TaskScheduler.TaskScheduler();
+            Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService();
             var task = ts.RootFolder.Tasks;
             // false means a missing task does not throw; the log message is printed either way.
-            task.Remove(this.TaskName, false);
+            ts.RootFolder.DeleteTask(this.TaskName, false);
             Logger.Log("Port Correction Tool Task has been successfully removed.");
         }
     }

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace ElteLix.PrintAgent.Contracts.AgentSettings
 {
 	[DataContract(Namespace = "http://www.vendor.example/Beacon")]
-	public class ProtectionField
+	public partial class ProtectionField
 	{
 		[Required]
 		[DataMember]

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace ElteLix.PrintAgent.Contracts.AgentSettings
 {
 	[DataContract(Namespace = "http://www.vendor.example/Beacon")]
-	public class Settings
+	public partial class Settings
 	{
 		public Settings()
 		{

@@ -1,5 +1,6 @@
+extern alias Agent;
 using ElteLix.Library;
-using ElteLix.PrintAgent.Interop;
+using Agent::ElteLix.PrintAgent.Interop;
 using ElteLix.PrintAgent.PrintTracker.Resources;
 using ElteLix.PrintScout.Common;
 using ElteLix.Shared.PrintTracker.Library;
@@ -88,7 +89,7 @@ namespace ElteLix.PrintAgent.PrintTracker
                 File.Copy(spoolFileName, text2, true);
                 // The extractor reads the copied spool file, not the live Windows one, with a
                 // limit of 1048576 bytes (1 MiB).
-                var pjlContentExtractor = new PjlContentExtractor(text2, Log.ReportDebug, null, 1048576);
+                var pjlContentExtractor = new PjlContentExtractor(text2, message => Log.ReportDebug(10, message), null, 1048576);
 
                 pjlContentExtractor.ExtractIfEnabled(printJobInfo.DocumentName, out var pjlUser, out var pjlDomain, out var pjlDocumentName);
 
@@ -149,7 +150,7 @@ namespace ElteLix.PrintAgent.PrintTracker
         {
             if (!File.Exists(spoolFileName))
             {
-                throw new FileNotFoundException(string.Format(CultureInfo.CurrentCulture, SR.ErrorSpoolFileNotFound, spoolFileName), spoolFileName);
+                throw new FileNotFoundException(string.Format(CultureInfo.CurrentCulture, SR.ErrorSpoolFileNotFound, Path.GetFileName(spoolFileName), Path.GetDirectoryName(spoolFileName)), spoolFileName);
             }
         }
 
@@ -232,7 +233,7 @@ namespace ElteLix.PrintAgent.PrintTracker
         {
             try
             {
-                if (!System.Threading.EventWaitHandle.TryOpenExisting("Global\\ElteLix-NewPrintJob",
+                if (!System.Threading.EventWaitHandleAcl.TryOpenExisting("Global\\ElteLix-NewPrintJob",
                     System.Security.AccessControl.EventWaitHandleRights.Modify, out var eventWaitHandle))
                 {
                     return;

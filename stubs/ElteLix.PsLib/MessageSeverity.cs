@@ -1,0 +1,11 @@
+// Stand-in for PsLib's MessageSeverity.
+namespace ElteLix.PsLib
+{
+    public enum MessageSeverity
+    {
+        None,
+        Information,
+        Warning,
+        Failure,
+    }
+}

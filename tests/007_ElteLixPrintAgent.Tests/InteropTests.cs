@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ElteLix.AssetManagement.Library.Snmp;
+using ElteLix.AssetManagement.Snmp;
+using ElteLix.PrintAgent.Communication;
+using ElteLix.PrintAgent.Contracts;
+using ElteLix.PrintAgent.Contracts.AgentSettings;
+using ElteLix.PrintAgent.Interop;
+using ElteLix.PrintAgent.Util;
+using ElteLix.PrintAgent.WebApiServices;
+using Xunit;
+using NotificationService = ElteLix.PrintAgent.PolicyNotificationService.PolicyNotificationService;
+
+namespace ElteLix.PrintAgent.Tests
+{
+    /// <summary>
+    /// The COM surface of the clientless agent, as its client page drives it.
+    /// </summary>
+    public class InteropTests : IDisposable
+    {
+        const string NotificationXml = "<Notification xmlns=\"https://eltelix.com/print/notification/1.0\"><Policy>No colour</Policy><PurgeTimeoutMilliseconds>60000</PurgeTimeoutMilliseconds></Notification>";
+
+        readonly PrintAgentInterop interop = new PrintAgentInterop();
+
+        public InteropTests()
+        {
+            CoreSettings.DataFolder = Path.Combine(Path.GetTempPath(), "ElteLixAgentTests-" + Guid.NewGuid().ToString("N"));
+            PutSettings(securePullPrint: false);
+            var bag = interop.CreateKeyValueBag();
+            bag.SetStringValue("ClientVersion", "2.1");
+            Assert.True(interop.Initialize(bag));
+        }
+
+        public void Dispose()
+        {
+            interop.Stop();
+            if (Directory.Exists(CoreSettings.DataFolder))
+                Directory.Delete(CoreSettings.DataFolder, true);
+        }
+
+        /// <summary>Settings as the web app puts them through the beacon server.</summary>
+        void PutSettings(bool securePullPrint)
+        {
+            _ = LocalConfig.Instance;
+            var settings = Settings.Default();
+            settings.Components.SecurePullPrint = securePullPrint;
+            settings.SNMP = new Contracts.AgentSettings.Snmp { Enabled = true, Port = 161, Communities = new[] { "public", "corp" }, Retries = 0, TimeoutInMilliseconds = 2000 };
+            interop.BeaconServer.PutSettings(new PutSettingsRequest { Settings = BeaconService.Serialize(settings) });
+        }
+
+        static string JobXml(string id, string dataUrl = null) =>
+            $"<RxJob><PrintJob><Id>{id}</Id><TargetDevice>Lobby</TargetDevice><DataUrl>{dataUrl}</DataUrl></PrintJob><RequiresCgwrap>true</RequiresCgwrap></RxJob>";
+
+        [Fact]
+        public void InitializeStartAndStopDriveTheAgentAndTheGettersHandOutItsServices()
+        {
+            Assert.Equal("2.1", HttpWebRequestUtil.TelemetryInteropSettings["ClientVersion"]);
+            Assert.Equal((25, false), (CoreSettings.Instance.AccountingSMTP.Port, CoreSettings.Instance.AccountingSMTP.UseSSL));
+            Assert.Equal(161, CoreSettings.Instance.deviceMonitor.Port);
+            Assert.Equal(new[] { "public", "corp" }, CoreSettings.Instance.deviceMonitor.ProtocolConfigurations.OfType<SnmpGetProtocolConfiguration>().Select(c => c.Community));
+            Assert.Equal(MonitorConfigurationsManager.DefaultInterceptMonitorType, MonitorConfigurationsManager.DirectPrintMonitorType);
+
+            interop.DeviceMonitor.IsActiveMode(out var active);
+            Assert.False(active);
+            interop.Start();
+            interop.DeviceMonitor.IsActiveMode(out active);
+            Assert.True(active);
+
+            Assert.Same(interop.AssetManagement, interop.AssetManagement);
+            interop.BeaconServer.Ping();
+            interop.NotificationService.SendPolicyNotification("Carol", "CORP", "com-job", NotificationXml, out _);
+            Assert.Contains("com-job", NotificationService.Instance.GetPendingJobs("carol", "corp"));
+
+            interop.Stop();
+            interop.DeviceMonitor.IsActiveMode(out active);
+            Assert.False(active);
+        }
+
+        [Fact]
+        public void PostJobHandsTheJobToTheProcessorsOrTracksItForSecureRelease()
+        {
+            var beacon = interop.BeaconServer;
+            beacon.PostJob(JobXml("plain-1"), null);
+            Assert.Equal("plain-1", JobProcessorContext.Instance.Jobs.Single().PrintJob.Id);
+
+            PutSettings(securePullPrint: true);
+            beacon.PostJob(JobXml("secure-1"), null);
+            Assert.True(File.Exists(Path.Combine(WebApiSecureDirectUtil.Folder, "secure-1.sdj")));
+            Assert.True(File.Exists(Path.Combine(JobProcessorContext.Instance.FileQueue.Folder, "secure-1.xml")));
+            Assert.Single(JobProcessorContext.Instance.Jobs);
+
+            // A job the secure release cannot subscribe goes to the processors; its queued file is dropped.
+            beacon.PostJob(JobXml(""), null);
+            Assert.Equal(2, JobProcessorContext.Instance.Jobs.Count);
+            Assert.Equal(new[] { "secure-1.xml" }, Directory.GetFiles(JobProcessorContext.Instance.FileQueue.Folder).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void PostRawJobFetchesTheJobDataAndFailsForAJobWithoutData()
+        {
+            var data = Path.Combine(CoreSettings.DataFolder, "job.prn");
+            Directory.CreateDirectory(CoreSettings.DataFolder);
+            File.WriteAllText(data, "%!PS");
+
+            interop.BeaconServer.PostRawJob(JobXml("raw-1", data), "<LogicalPrinter><Name>Lobby</Name></LogicalPrinter>");
+
+            Assert.Throws<InvalidOperationException>(() => interop.BeaconServer.PostRawJob(JobXml("raw-2"), "<LogicalPrinter />"));
+            Assert.Throws<FileNotFoundException>(() => interop.BeaconServer.PostRawJob(JobXml("raw-3", data + ".missing"), "<LogicalPrinter />"));
+        }
+
+        [Fact]
+        public void BeaconServerAnswersSettingsUserPolicyAndTelemetry()
+        {
+            var beacon = interop.BeaconServer;
+            Assert.Contains("<Communities", beacon.GetSettings(1));
+
+            File.WriteAllText(UserPolicyService.PoliciesPath, "[{\"UserName\":\"alice\",\"Domain\":\"CORP\",\"Policies\":[\"MonoOnly\"]}]");
+            var answer = beacon.GetUserPolicyInformation("<GetUserPolicyInformationRequest><UserName>Alice</UserName><Domain>corp</Domain></GetUserPolicyInformationRequest>");
+            Assert.Contains("<string>MonoOnly</string>", answer);
+            Assert.Contains("<string>SecureDirect</string>", answer);
+            Assert.Null(beacon.GetUserPolicyInformation("<Request><UserName>bob</UserName></Request>"));
+
+            var before = WebApiService.ReportedTelemetryEvents.Count;
+            beacon.ReportTelemetryEvent("{}");
+            SpinWait.SpinUntil(() => WebApiService.ReportedTelemetryEvents.Count > before, TimeSpan.FromSeconds(10));
+            Assert.IsType<TelemetryEvent>(WebApiService.ReportedTelemetryEvents.Last());
+        }
+
+        [Fact]
+        public void SnmpLookupAnswersForAKnownDeviceByAddressOrNameOnly()
+        {
+            var printer = new SnmpDevice { IpAddress = "127.0.0.3", HostName = "lobby.example" };
+            printer.Values["manufacturer"] = "Acme";
+            printer.Values["model"] = "Laser 9";
+            SnmpDevice.Add(printer);
+            try
+            {
+                var byAddress = interop.AssetManagement.GetInformationSnmp("127.0.0.3");
+                Assert.Equal("Laser 9", Interop.AssetManagement.TransformToSnmp(byAddress).PrinterModel);
+                Assert.Equal("Acme", interop.AssetManagement.GetInformationSnmp("lobby.example").GetValueAsString("manufacturer"));
+                Assert.Null(interop.AssetManagement.GetInformationSnmp("127.0.0.4"));
+
+                // A device with another community than the default one does not answer.
+                printer.Community = "private";
+                Assert.Null(interop.AssetManagement.GetInformationSnmp("127.0.0.3"));
+            }
+            finally
+            {
+                SnmpDevice.Remove("127.0.0.3");
+            }
+        }
+    }
+}
