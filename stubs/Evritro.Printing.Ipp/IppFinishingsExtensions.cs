@@ -19,13 +19,13 @@ namespace Evritro.Printing.Ipp
         /// Finds the member, among those the predicate accepts, whose print schema keyword matches
         /// ignoring case.
         /// </summary>
-        public static bool TryGetEnumFromPddKeyword<T>(string keyword, Func<T, bool> predicate, out T value) where T : struct, Enum
+        public static bool TryGetEnumFromPddKeyword<T>(string keyword, Func<T, bool> predicate, out T value)
         {
             value = default;
             if (string.IsNullOrWhiteSpace(keyword))
                 return false;
 
-            foreach (var candidate in Enum.GetValues<T>())
+            foreach (T candidate in Enum.GetValues(typeof(T)))
             {
                 if (predicate != null && !predicate(candidate))
                     continue;

@@ -205,7 +205,7 @@ namespace PrinterPreferenceCli.Commands.PrintTicket
         /// candidates: input, enum name, PPD keyword. Anything else gives just the input. Only the
         /// PPD-keyword lookup uses T and the predicate.
         /// </summary>
-        object[] IppFinishingOptions<T>(string featureName, string featureOption, Func<T, bool> predicate) where T : struct, Enum
+        object[] IppFinishingOptions<T>(string featureName, string featureOption, Func<T, bool> predicate)
         {
             if (EnumExtensions.TryGetEnumFromName(featureOption, out IppFinishings value))
             {
