@@ -86,8 +86,6 @@ namespace ElteLix.PrintAgent
 
         static int current;
 
-        public static Reasons Current => (Reasons)current;
-
         public static void Set(Reasons reason)
         {
             int seen, wanted;

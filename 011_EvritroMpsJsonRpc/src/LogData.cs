@@ -5,8 +5,5 @@ namespace Evritro.Mps.JsonRpc
     /// </summary>
     public class LogData
     {
-        public LogLevel Level { get; set; }
-
-        public string Message { get; set; }
     }
 }

@@ -8,8 +8,6 @@ namespace ElteLix.PrintAgent.Util
     {
         static readonly Dictionary<string, string> telemetrySettings = new Dictionary<string, string>();
 
-        public static IReadOnlyDictionary<string, string> TelemetryInteropSettings => telemetrySettings;
-
         /// <summary>Takes every value of the client's key-value bag (an object with GetKeys and GetValueAsString).</summary>
         public static void InitializeTelemetryInteropRequest(object settings)
         {

@@ -8,8 +8,6 @@ namespace ElteLix.PsLib
     {
         static readonly AsyncLocal<int> suppressed = new AsyncLocal<int>();
 
-        public static bool WarningsSuppressed => suppressed.Value > 0;
-
         public static IDisposable SuppressWarnings()
         {
             suppressed.Value++;

@@ -7,6 +7,5 @@ namespace ElteLix.SecurePullPrint.Core
     public interface ISecurePullPrintIdentity
     {
         Guid CustomerId { get; }
-        Guid MachineId { get; }
     }
 }

@@ -19,8 +19,6 @@ namespace ElteLix.SecurePullPrint.Core
 
         public Guid CustomerId { get; set; }
 
-        public Guid MachineId { get; set; }
-
         private static SecurePullPrintIdentity Load()
         {
             try

@@ -1,7 +1,5 @@
 // Stand-in for ElteLix.SecurePullPrint.Core.SettingsManager (maker's library, not in the repository): keeps the
 // settings the cloud connector hands over in memory.
-using System;
-
 namespace ElteLix.SecurePullPrint.Core
 {
     public class SettingsManager : ISettingsManager
@@ -20,10 +18,7 @@ namespace ElteLix.SecurePullPrint.Core
             }
             Settings = settings;
             LastKnownGood = settings;
-            SettingsChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
-
-        public event EventHandler SettingsChanged;
     }
 }

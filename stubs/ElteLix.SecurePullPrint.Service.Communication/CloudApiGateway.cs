@@ -1,9 +1,11 @@
 // Stand-in for the cloud REST gateway of ElteLix.SecurePullPrint.Service.Communication (maker's library, not in the
-// repository): the cloud's sign-in and token service is not rebuilt. The stand-in keeps its accounts and tokens in
-// memory: it signs in the e-mail/PIN accounts registered with it, hands out refresh and access tokens, and renews
-// only the refresh tokens it issued.
+// repository): the cloud's sign-in and token service is not rebuilt. The stand-in signs in the e-mail/PIN accounts
+// listed in one file under the temp folder (JSON, e-mail to PIN hash), hands out refresh and access tokens, and
+// renews only the refresh tokens it issued (kept in memory).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Text;
 using ElteLix.SecurePullPrint.Interfaces;
@@ -14,7 +16,7 @@ namespace ElteLix.SecurePullPrint.Service.Communication
 {
     public class CloudApiGateway : ICloudApiGateway
     {
-        private readonly ConcurrentDictionary<string, (string UserId, string Hash)> _accounts = new ConcurrentDictionary<string, (string, string)>(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<string, string> _userIds = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly ConcurrentDictionary<string, string> _refreshTokens = new ConcurrentDictionary<string, string>();
 
         public CloudApiGateway(long accessTokenLifetimeSeconds = 3600)
@@ -24,28 +26,20 @@ namespace ElteLix.SecurePullPrint.Service.Communication
 
         public long AccessTokenLifetimeSeconds { get; }
 
-        /// <summary>The last reporting user per access token (local part, domain part).</summary>
-        public ConcurrentDictionary<string, (string Local, string Domain)> ReportingUsers { get; } = new ConcurrentDictionary<string, (string, string)>();
-
-        /// <summary>Registers an e-mail account with the hash of its PIN; returns the account's user id.</summary>
-        public string RegisterAccount(string email, string emailPinHash)
-        {
-            return _accounts.AddOrUpdate(email, _ => (Guid.NewGuid().ToString(), emailPinHash), (_, a) => (a.UserId, emailPinHash)).UserId;
-        }
-
-        /// <summary>Ends a session: the refresh token can no longer be renewed.</summary>
-        public bool Revoke(string refreshToken) => _refreshTokens.TryRemove(refreshToken ?? string.Empty, out _);
+        /// <summary>The accounts the cloud knows: a JSON object of e-mail address to PIN hash.</summary>
+        public static string AccountsFile { get; set; } = Path.Combine(Path.GetTempPath(), "SecurePullPrint.CloudAccounts.json");
 
         public EmailLoginResponse EmailLogin(IUser user, string email, string emailPinHash)
         {
-            if (!_accounts.TryGetValue(email ?? string.Empty, out var account) || account.Hash != emailPinHash)
+            if (email == null || !Accounts().TryGetValue(email, out var hash) || hash != emailPinHash)
             {
                 throw new WebException("The remote server returned an error: (401) Unauthorized.", WebExceptionStatus.ProtocolError);
             }
 
+            var userId = _userIds.GetOrAdd(email, _ => Guid.NewGuid().ToString());
             var refreshToken = NewToken();
-            _refreshTokens[refreshToken] = account.UserId;
-            return new EmailLoginResponse { IdentityToken = IdentityToken(account.UserId, email), RefreshToken = refreshToken };
+            _refreshTokens[refreshToken] = userId;
+            return new EmailLoginResponse { IdentityToken = IdentityToken(userId, email), RefreshToken = refreshToken };
         }
 
         /// <summary>Renews a refresh token it issued (rotating it); null when the token is unknown or revoked.</summary>
@@ -68,7 +62,12 @@ namespace ElteLix.SecurePullPrint.Service.Communication
             {
                 throw new WebException("The remote server returned an error: (401) Unauthorized.", WebExceptionStatus.ProtocolError);
             }
-            ReportingUsers[accessToken] = (localPart, domainPart);
+        }
+
+        private static Dictionary<string, string> Accounts()
+        {
+            var accounts = File.Exists(AccountsFile) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(AccountsFile)) : null;
+            return new Dictionary<string, string>(accounts ?? new Dictionary<string, string>(), StringComparer.OrdinalIgnoreCase);
         }
 
         private static string NewToken() => Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('=');

@@ -27,8 +27,6 @@ namespace Evritro.Mps.PpdParser
 
         public IReadOnlyList<(string Key, string Option, string Value)> Entries { get; }
 
-        public static PpdFile Load(string path) => new PpdFile(File.ReadAllText(path));
-
         /// <summary>Writes the PPD (Latin-1 unless another encoding is given).</summary>
         public void Save(string path, Encoding encoding)
         {

@@ -1,5 +1,4 @@
 // Stand-in for Evritro.Mps.SecurePullPrint.Interfaces.Account (maker's library, not in the repository).
-using System;
 using System.Runtime.Serialization;
 
 namespace Evritro.Mps.SecurePullPrint.Interfaces
@@ -8,13 +7,5 @@ namespace Evritro.Mps.SecurePullPrint.Interfaces
     [DataContract]
     public class Account
     {
-        [DataMember]
-        public Guid Id { get; set; }
-
-        [DataMember]
-        public string Name { get; set; }
-
-        [DataMember]
-        public decimal? Balance { get; set; }
     }
 }

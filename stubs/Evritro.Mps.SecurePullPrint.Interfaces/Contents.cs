@@ -7,16 +7,5 @@ namespace Evritro.Mps.SecurePullPrint.Interfaces
     [DataContract]
     public class Contents
     {
-        [DataMember]
-        public int Pages { get; set; }
-
-        [DataMember]
-        public int Copies { get; set; }
-
-        [DataMember]
-        public bool Color { get; set; }
-
-        [DataMember]
-        public bool Duplex { get; set; }
     }
 }

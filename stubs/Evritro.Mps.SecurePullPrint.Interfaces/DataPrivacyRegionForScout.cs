@@ -3,14 +3,9 @@ using System.Runtime.Serialization;
 
 namespace Evritro.Mps.SecurePullPrint.Interfaces
 {
-    /// <summary>A data privacy region the user may pick, by id and display name.</summary>
+    /// <summary>A data privacy region the user may pick.</summary>
     [DataContract]
     public class DataPrivacyRegionForScout
     {
-        [DataMember]
-        public string Id { get; set; }
-
-        [DataMember]
-        public string Name { get; set; }
     }
 }

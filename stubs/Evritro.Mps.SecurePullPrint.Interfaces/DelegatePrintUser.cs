@@ -7,10 +7,5 @@ namespace Evritro.Mps.SecurePullPrint.Interfaces
     [DataContract]
     public class DelegatePrintUser
     {
-        [DataMember]
-        public string DisplayName { get; set; }
-
-        [DataMember]
-        public string Email { get; set; }
     }
 }

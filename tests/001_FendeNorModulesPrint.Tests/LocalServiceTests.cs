@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
@@ -6,11 +7,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Beacon.Contracts;
 using Evritro.Printing.Ipp;
 using Evritro.Printing.Ipp.Attribute;
-using Evritro.Printing.Ipp.Formatters.Protocol;
 using FendeNor.Modules.Print.Beacon;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
@@ -62,9 +63,10 @@ namespace FendeNor.Modules.Print.Tests
             var rawData = JObject.Parse(received[1].Body);
             Assert.Equal("anna@example.org", (string)rawData["Owner"]);
             Assert.Equal("/spool/7.pdf", (string)rawData["RawDataFilename"]);
-            var packed = await new IppRequestMessageFormatter().ReadAsync(new MemoryStream(Convert.FromBase64String((string)rawData["IppAttributes"])));
-            Assert.Equal(IppOperation.ValidateJob, packed.OperationId);
-            Assert.Equal("report", packed.Attributes.Single(a => a.Name == "job-name").Values[0].ToString());
+            // A Validate-Job request (operation 4) holding job-name = "report" (name and value are length-prefixed).
+            var packed = Convert.FromBase64String((string)rawData["IppAttributes"]);
+            Assert.Equal((short)IppOperation.ValidateJob, BinaryPrimitives.ReadInt16BigEndian(packed.AsSpan(2)));
+            Assert.Contains("job-name\0\u0006report", Encoding.UTF8.GetString(packed));
         }
 
         [Fact]

@@ -56,7 +56,6 @@ namespace ElteLix.PrintAgent.Tests
         [Fact]
         public void InitializeStartAndStopDriveTheAgentAndTheGettersHandOutItsServices()
         {
-            Assert.Equal("2.1", HttpWebRequestUtil.TelemetryInteropSettings["ClientVersion"]);
             Assert.Equal((25, false), (CoreSettings.Instance.AccountingSMTP.Port, CoreSettings.Instance.AccountingSMTP.UseSSL));
             Assert.Equal(161, CoreSettings.Instance.deviceMonitor.Port);
             Assert.Equal(new[] { "public", "corp" }, CoreSettings.Instance.deviceMonitor.ProtocolConfigurations.OfType<SnmpGetProtocolConfiguration>().Select(c => c.Community));

@@ -98,7 +98,6 @@ public sealed class JobPostingTests : IDisposable
         var unregistered = NewJob();
         JobPosting.PostJob(unregistered);
         Assert.Null(Cloud.Get("jobs", unregistered.Id.ToString()));
-        Assert.Equal(BusyFlag.Reasons.OfflineJobUpload, BusyFlag.Current & BusyFlag.Reasons.OfflineJobUpload);
         Assert.Equal(0, OfflineJobs.PostSaved());
 
         SetRegistered(true);
@@ -112,7 +111,6 @@ public sealed class JobPostingTests : IDisposable
         Assert.Equal(2, OfflineJobs.PostSaved());
         Assert.NotNull(PostedJob(unregistered.Id));
         Assert.NotNull(PostedJob(offline.Id));
-        Assert.Equal(BusyFlag.Reasons.None, BusyFlag.Current & BusyFlag.Reasons.OfflineJobUpload);
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace PrintTracker.Tests
         [Fact]
         public void Printer_record_holds_the_queue_share_ports_and_driver_files()
         {
-            InMemorySpooler.AddDriver(new DriverInformation { Name = "Record Driver", DriverPath = @"C:\drv\unidrv.dll", DataFile = "/drivers/data/hpcu.gpd" });
+            InMemorySpooler.AddDriver(new DriverInformation { Name = "Record Driver", DriverPath = @"C:\drv\unidrv.dll", DataFile = "/drivers/data/generic.gpd" });
             var printer = new PrinterInformation
             {
                 UnqualifiedPrinterName = "Front Desk", Attributes = (PrinterAttributes)8, ShareName = "frontdesk",
@@ -38,7 +38,7 @@ namespace PrintTracker.Tests
             Assert.Equal("FRONTDESK", xml.SelectSingleNode("//lp:ShareName", ns).InnerText);
             Assert.Equal("LPT1:,FILE:", xml.SelectSingleNode("//lp:PortName", ns).InnerText);
             Assert.Equal("first  second", xml.SelectSingleNode("//lp:Comments", ns).InnerText);
-            Assert.Equal("hpcu.gpd", xml.SelectSingleNode("//lp:DriverDataFileName", ns).InnerText);
+            Assert.Equal("generic.gpd", xml.SelectSingleNode("//lp:DriverDataFileName", ns).InnerText);
             Assert.Null(xml.SelectSingleNode("//lp:IsFendeNor", ns));
         }
 

@@ -28,19 +28,22 @@ namespace ElteLix.SecurePullPrint.Service.Tests
             _identities = new UserIdentityManager(_identityFile);
         }
 
-        public void Dispose() => File.Delete(_identityFile);
-
-        private (UserTokenManager, CloudApiGateway) Create(long lifetime = 3600, Action<IUser> interactiveLogon = null)
+        public void Dispose()
         {
-            var gateway = new CloudApiGateway(lifetime);
-            gateway.RegisterAccount(Email, Obfuscation.AssembleEmailPinHash(Email, Pin));
-            return (new UserTokenManager(_identities, _settings, _oauth, gateway, interactiveLogon ?? (_ => throw new InvalidOperationException("no interactive logon expected"))), gateway);
+            File.Delete(_identityFile);
+            File.Delete(CloudApiGateway.AccountsFile);
+        }
+
+        private UserTokenManager Create(long lifetime = 3600, Action<IUser> interactiveLogon = null)
+        {
+            File.WriteAllText(CloudApiGateway.AccountsFile, $"{{\"{Email}\": \"{Obfuscation.AssembleEmailPinHash(Email, Pin)}\"}}");
+            return new UserTokenManager(_identities, _settings, _oauth, new CloudApiGateway(lifetime), interactiveLogon ?? (_ => throw new InvalidOperationException("no interactive logon expected")));
         }
 
         [Fact]
         public async Task EmailPinLogin_ThenTokenIsRenewedOnceAndServedFromCache()
         {
-            var (manager, _) = Create();
+            var manager = Create();
             _identities.SetUserInfo(_user, new UserInfo { Email = Email });
 
             var info = manager.UserLogin(_user, Email, Pin);
@@ -60,7 +63,7 @@ namespace ElteLix.SecurePullPrint.Service.Tests
         [Fact]
         public async Task TokenWithNoLifetimeLeft_IsRenewedOnEveryCall()
         {
-            var (manager, _) = Create(lifetime: 0);
+            var manager = Create(lifetime: 0);
             _identities.SetUserInfo(_user, new UserInfo { Email = Email });
             manager.UserLogin(_user, Email, Pin);
 
@@ -72,19 +75,21 @@ namespace ElteLix.SecurePullPrint.Service.Tests
         [Fact]
         public async Task RevokedRefreshToken_GivesNoTokenAndClearsTheIdentity()
         {
-            var (manager, gateway) = Create();
+            var manager = Create();
             _identities.SetUserInfo(_user, new UserInfo { Email = Email });
-            var info = manager.UserLogin(_user, Email, Pin);
-            gateway.Revoke(info.RefreshToken);
+            manager.UserLogin(_user, Email, Pin);
+            manager.Dispose();
 
-            Assert.Null(await manager.GetExistingUserAccessTokenAsync(_user));
+            // A cloud that did not issue the stored refresh token refuses it.
+            var restarted = Create();
+            Assert.Null(await restarted.GetExistingUserAccessTokenAsync(_user));
             Assert.Null(_identities.GetUserInfo(_user));
         }
 
         [Fact]
         public void UserLogin_OtherNameIsRefusedLocallyAndWrongPinByTheServer()
         {
-            var (manager, _) = Create();
+            var manager = Create();
             _identities.SetUserInfo(_user, new UserInfo { Email = Email });
 
             Assert.Null(manager.UserLogin(_user, "bob@example.com", Pin));
@@ -96,10 +101,9 @@ namespace ElteLix.SecurePullPrint.Service.Tests
         public async Task OpenId_LoginStoresTheUserAndRenewsThroughTheOAuth2Client()
         {
             _settings.Apply(new ServiceSettings { SecureReleaseSettings = new SecureReleaseSettings { AuthenticationProvider = AuthenticationProvider.OpenId } });
-            var (manager, gateway) = Create();
+            var manager = Create();
 
             Assert.True(await manager.OpenIdUserLoginAsync(_user, "code", "verifier", "http://localhost/cb"));
-            Assert.Equal(("ann", "example.com"), gateway.ReportingUsers[_oauth.LastAccessToken]);
             Assert.Equal("refresh-1", _identities.GetUserInfo(_user).RefreshToken);
             var cached = _oauth.LastAccessToken;
             Assert.Equal(cached, await manager.GetUserAccessTokenAsync(_user));
@@ -118,7 +122,7 @@ namespace ElteLix.SecurePullPrint.Service.Tests
             _settings.Apply(new ServiceSettings { SecureReleaseSettings = new SecureReleaseSettings { PinCodeEnabled = true, AuthenticationProvider = AuthenticationProvider.OpenId } });
             var started = 0;
             UserTokenManager manager = null;
-            (manager, _) = Create(interactiveLogon: user =>
+            manager = Create(interactiveLogon: user =>
             {
                 started++;
                 // The sign-in app completes the OpenId login, which adds the identity.

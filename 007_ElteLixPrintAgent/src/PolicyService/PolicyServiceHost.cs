@@ -20,6 +20,7 @@ namespace ElteLix.PrintAgent.PolicyService
             PolicyService = policyService;
             BaseUrI = baseUri;
             NamedPipeChannel.PipeName = PolicySppSessionTicketGrantingPipePipeName;
+            NamedPipeChannel.LocalServiceUri = baseUri;
             namedPipeChannel = new NamedPipeChannel();
 
         }

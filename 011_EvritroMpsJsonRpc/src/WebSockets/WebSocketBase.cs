@@ -51,9 +51,9 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                 // The receive loop sees the peer's close reply and raises OnClose.
                 await this._innerWebSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, reason, CancellationToken.None).ConfigureAwait(false);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                this.RaiseError(ex);
+                this.RaiseError();
             }
             finally
             {
@@ -104,7 +104,7 @@ namespace Evritro.Mps.JsonRpc.WebSockets
 
                         if (result.MessageType == WebSocketMessageType.Close)
                         {
-                            await this.CompleteCloseAsync(result).ConfigureAwait(false);
+                            await this.CompleteCloseAsync().ConfigureAwait(false);
                             return;
                         }
 
@@ -112,14 +112,14 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Interlocked.Exchange(ref this._state, (int)WebSocketBaseState.Disconnected);
-                this.RaiseError(ex);
+                this.RaiseError();
             }
         }
 
-        async Task CompleteCloseAsync(WebSocketReceiveResult result)
+        async Task CompleteCloseAsync()
         {
             // Closed by the peer: answer its close frame before reporting.
             if (Interlocked.CompareExchange(ref this._state, (int)WebSocketBaseState.Disconnecting, (int)WebSocketBaseState.Connected) == (int)WebSocketBaseState.Connected)
@@ -140,12 +140,12 @@ namespace Evritro.Mps.JsonRpc.WebSockets
             }
 
             Interlocked.Exchange(ref this._state, (int)WebSocketBaseState.Disconnected);
-            this.OnClose?.Invoke(this, new CloseEventArgs((int)(result.CloseStatus ?? WebSocketCloseStatus.Empty), result.CloseStatusDescription));
+            this.OnClose?.Invoke(this, new CloseEventArgs());
         }
 
-        void RaiseError(Exception ex)
+        void RaiseError()
         {
-            this.OnError?.Invoke(this, new ErrorEventArgs(ex));
+            this.OnError?.Invoke(this, new ErrorEventArgs());
         }
     }
 }

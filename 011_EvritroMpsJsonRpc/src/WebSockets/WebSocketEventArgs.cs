@@ -9,27 +9,10 @@ namespace Evritro.Mps.JsonRpc.WebSockets
 
     public class CloseEventArgs : EventArgs
     {
-        public CloseEventArgs(int code, string reason)
-        {
-            this.Code = code;
-            this.Reason = reason;
-        }
-
-        public int Code { get; }
-
-        public string Reason { get; }
     }
 
     public class ErrorEventArgs : EventArgs
     {
-        public ErrorEventArgs(Exception exception)
-        {
-            this.Exception = exception;
-        }
-
-        public Exception Exception { get; }
-
-        public string Message => this.Exception?.Message;
     }
 
     public class MessageEventArgs : EventArgs

@@ -5,7 +5,5 @@ namespace FendeNor.Library.Authentication.Interfaces
     {
         /// <summary>The value stored under the key, or null.</summary>
         string GetKey(string key);
-
-        void SetKey(string key, string value);
     }
 }

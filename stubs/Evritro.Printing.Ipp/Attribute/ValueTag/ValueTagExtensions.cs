@@ -5,8 +5,5 @@ namespace Evritro.Printing.Ipp.Attribute.ValueTag
     {
         /// <summary>Delimiter tags 0x00-0x0F start a group or end the attributes.</summary>
         public static bool IsDelimiter(this IppAttributeTag tag) => (byte)tag < 0x10;
-
-        /// <summary>Out-of-band tags 0x10-0x1F carry no value.</summary>
-        public static bool IsOutOfBand(this IppAttributeTag tag) => (byte)tag >= 0x10 && (byte)tag < 0x20;
     }
 }

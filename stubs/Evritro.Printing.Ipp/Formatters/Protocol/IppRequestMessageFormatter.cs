@@ -1,4 +1,4 @@
-// Stand-in for the maker's IPP library: writes and reads IPP requests (RFC 8010).
+// Stand-in for the maker's IPP library: writes IPP requests (RFC 8010).
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,25 +18,6 @@ namespace Evritro.Printing.Ipp.Formatters.Protocol
             await stream.WriteAsync(header, cancellationToken).ConfigureAwait(false);
             if (message.Document != null)
                 await message.Document.CopyToAsync(stream, cancellationToken).ConfigureAwait(false);
-        }
-
-        /// <summary>
-        /// Reads a whole request; the data after the attributes becomes the Document.
-        /// </summary>
-        public async Task<IppRequestMessage> ReadAsync(Stream stream, CancellationToken cancellationToken = default)
-        {
-            var buffer = new MemoryStream();
-            await stream.CopyToAsync(buffer, cancellationToken).ConfigureAwait(false);
-            var data = buffer.ToArray();
-            var offset = IppEncoding.Decode(data, out var version, out var code, out var requestId, out var attributes);
-            return new IppRequestMessage
-            {
-                Version = version,
-                OperationId = (IppOperation)code,
-                RequestId = requestId,
-                Attributes = attributes,
-                Document = new MemoryStream(data, offset, data.Length - offset, false)
-            };
         }
     }
 }

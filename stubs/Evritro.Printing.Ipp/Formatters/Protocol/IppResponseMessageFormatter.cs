@@ -1,4 +1,4 @@
-// Stand-in for the maker's IPP library: writes and reads IPP responses (RFC 8010).
+// Stand-in for the maker's IPP library: reads IPP responses (RFC 8010).
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,12 +8,6 @@ namespace Evritro.Printing.Ipp.Formatters.Protocol
 {
     public class IppResponseMessageFormatter
     {
-        public async Task WriteAsync(Stream stream, IppResponseMessage message, CancellationToken cancellationToken = default)
-        {
-            var data = IppEncoding.Encode(message.Version, (short)message.StatusCode, message.RequestId, message.Attributes);
-            await stream.WriteAsync(data, cancellationToken).ConfigureAwait(false);
-        }
-
         public async Task<IppResponseMessage> ReadAsync(Stream stream, CancellationToken cancellationToken = default)
         {
             var buffer = new MemoryStream();
