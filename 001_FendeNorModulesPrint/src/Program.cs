@@ -105,8 +105,8 @@ namespace FendeNor.Modules.Print
 
             try
             {
-                // The user this process runs as, in the DOMAIN\user form PolicyIntegration splits.
-                var desktopUser = $"{Environment.UserDomainName}\\{Environment.UserName}";
+                // The user this process runs as, in the user\DOMAIN form PolicyIntegration splits (user first).
+                var desktopUser = $"{Environment.UserName}\\{Environment.UserDomainName}";
                 var status = RunJobAsync(desktopUser, _options.User, _options.DocumentName, _options.JobFile,
                     _options.JobTicket, _options.JobId, _options.PrinterName).GetAwaiter().GetResult();
                 _logger.LogInformation($"Job {_options.JobId} finished with {status}");

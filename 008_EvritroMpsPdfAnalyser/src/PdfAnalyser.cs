@@ -226,7 +226,7 @@ namespace Evritro.Mps.PdfAnalyser
             var kids = root["/Kids"] as PdfArrayObject;
             var resources = root["/Resources"];
             var paperSize = GetPaperSizeFromDictionary(root);
-            var rotate = root.GetItemAsInteger("/_rotate");
+            var rotate = root.GetItemAsInteger("/Rotate");
 
             var env = new PageTreeWalkEnv(_xrefMap, paperSize, rotate, resources);
 
@@ -383,7 +383,7 @@ namespace Evritro.Mps.PdfAnalyser
                 var resources = kidDict?["/Resources"];
 
                 var paperSize = GetPaperSizeFromDictionary(kidDict);
-                var rotate = kidDict?.GetItemAsInteger("/_rotate");
+                var rotate = kidDict?.GetItemAsInteger("/Rotate");
 
                 // chain environment for next walk
                 var nextEnv = new PageTreeWalkEnv(env, paperSize, rotate, resources);

@@ -19,7 +19,7 @@ namespace FendeNor.Modules.Print.Tests
             var attributes = new IppAttributeCollection();
             var job = new Job { Identifier = Guid.NewGuid(), User = new User { Name = "anna" }, Contents = new Contents() };
 
-            var results = policy.ApplyPolicyToJob("DOMAIN\\anna", job, "report", "/spool/7.pdf", "7", "Office", attributes);
+            var results = policy.ApplyPolicyToJob("anna\\DOMAIN", job, "report", "/spool/7.pdf", "7", "Office", attributes);
 
             Assert.False(results.Cancelled);
             Assert.Null(results.PolicyName);

@@ -50,6 +50,15 @@ namespace Evritro.Mps.PdfAnalyser.Tests
             Assert.Equal("Letter Portrait", result.PaperSize.ToString());
         }
 
+        [Fact]
+        public void RotatedPageTurnsItsPaperSize()
+        {
+            var result = Analyse(new PdfMaker { PageEntries = "/Rotate 90 " }.Build(Grey));
+
+            Assert.Equal(90, result.PageResults.Single().Rotate);
+            Assert.Equal("A4 Landscape", result.PageResults.Single().ApplyRotate().ToString());
+        }
+
         [Theory]
         [InlineData("RC4")]
         [InlineData("AESV2")]

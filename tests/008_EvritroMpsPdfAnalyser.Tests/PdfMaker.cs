@@ -30,6 +30,7 @@ namespace Evritro.Mps.PdfAnalyser.Tests
         public string UserPassword = "";
         public int Permissions = -4;
         public string ExtraObject; // object 4, the pages' XObject /X1; the pages follow it
+        public string PageEntries = ""; // more entries of each page dictionary
 
         private byte[] _key;
 
@@ -50,7 +51,7 @@ namespace Evritro.Mps.PdfAnalyser.Tests
             {
                 var number = firstPage + 2 * i;
                 var resources = ExtraObject == null ? "" : "/Resources << /XObject << /X1 4 0 R >> >> ";
-                objects.Add(Latin1($"<< /Type /Page /Parent 2 0 R /Contents {number + 1} 0 R {resources}>>"));
+                objects.Add(Latin1($"<< /Type /Page /Parent 2 0 R /Contents {number + 1} 0 R {PageEntries}{resources}>>"));
                 objects.Add(StreamObject(number + 1, Latin1(pageContents[i])));
             }
 

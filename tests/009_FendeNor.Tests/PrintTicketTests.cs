@@ -1,8 +1,12 @@
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Evritro.CoreLibrary.Extensions;
 using Evritro.Printing.Ipp;
 using Evritro.Printing.Ipp.Attribute.Value;
+using Evritro.Printing.Ipp.Formatters.Protocol;
+using Evritro.Printing.Ipp.Message;
 using FendeNor.Library.Helpers.PrintTicket;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -50,6 +54,19 @@ namespace FendeNor.Library.Helpers.Tests
         }
 
         [Fact]
+        public async Task EnumGivenByName_IsEncodedAsTheFourByteRfc8011Value()
+        {
+            var request = new IppRequestMessage { OperationId = IppOperation.PrintJob };
+            request.Attributes.Add(Ticket("<ipp:Feature group='job' name='orientation-requested' type='enum' value='reverse-landscape'/>").CustomAttributes);
+            var stream = new MemoryStream();
+
+            await new IppRequestMessageFormatter().WriteAsync(stream, request);
+
+            var expected = new byte[] { 0x23, 0, 21 }.Concat(Encoding.ASCII.GetBytes("orientation-requested")).Concat(new byte[] { 0, 4, 0, 0, 0, 5 });
+            Assert.Contains(System.Convert.ToHexString(expected.ToArray()), System.Convert.ToHexString(stream.ToArray()));
+        }
+
+        [Fact]
         public void Finishing_DropsUnknownAndNoneOptions()
         {
             Assert.Null(Ticket(Option("JobStapleAllDocuments", "psk:None") + Option("DocumentFold", "ns0000:Origami")).Finishing);
@@ -58,7 +75,7 @@ namespace FendeNor.Library.Helpers.Tests
         [Fact]
         public void CustomAttributes_ReadTheVendorFeatures_WithGroupAndType()
         {
-            var ticket = Ticket("<ipp:Feature group='ipp:job' name='smi14524-printer-url' type='uri' value='ipps://printer.example.org/ipp/print'/>" +
+            var ticket = Ticket("<ipp:Feature group='ipp:job' name='smi14524-printer-url' type='uri' value='ipp://printer.example.org/ipp/print'/>" +
                                 "<ipp:Feature group='operation' name='smi14524-direct-print' type='boolean' value='true'/>" +
                                 "<ipp:Feature name='no-group' type='keyword' value='skipped'/>");
 
@@ -66,7 +83,7 @@ namespace FendeNor.Library.Helpers.Tests
 
             Assert.Equal(new[] { "smi14524-printer-url", "smi14524-direct-print" }, attributes.Select(a => a.Name));
             Assert.Equal((IppAttributeTag.Job, IppAttributeTag.Uri), (attributes[0].GroupTag, attributes[0].ValueTag));
-            Assert.Equal("ipps://printer.example.org/ipp/print", attributes[0].Values[0].ToString());
+            Assert.Equal("ipp://printer.example.org/ipp/print", attributes[0].Values[0].ToString());
             Assert.Equal((IppAttributeTag.Operation, IppAttributeTag.Boolean), (attributes[1].GroupTag, attributes[1].ValueTag));
         }
     }

@@ -21,9 +21,12 @@ namespace Evritro.Printing.Ipp.Attribute
         {
         }
 
-        /// <summary>Text is converted to the value type of the tag where it parses, else kept as text.</summary>
+        /// <summary>
+        /// Text is converted to the value type of the tag where it parses (an enum also from its RFC 8011 name), else
+        /// kept as text; text that is no integer or enum under those tags leaves the attribute without a value.
+        /// </summary>
         public IppAttribute(IppAttributeTag groupTag, IppAttributeTag valueTag, string name, string value)
-            : this(groupTag, valueTag, name, FromString(valueTag, value))
+            : this(groupTag, valueTag, name, FromString(valueTag, value, name))
         {
         }
 
@@ -48,7 +51,13 @@ namespace Evritro.Printing.Ipp.Attribute
 
         public override string ToString() => ToString("");
 
-        internal static IppAttributeValue FromString(IppAttributeTag valueTag, string value)
+        /// <summary>RFC 8011 values of the enum names that callers give, hyphens left out.</summary>
+        private static readonly Dictionary<string, Dictionary<string, int>> EnumValues = new(StringComparer.OrdinalIgnoreCase)
+        {
+            ["orientation-requested"] = new() { ["portrait"] = 3, ["landscape"] = 4, ["reverselandscape"] = 5, ["reverseportrait"] = 6 },
+        };
+
+        internal static IppAttributeValue FromString(IppAttributeTag valueTag, string value, string name)
         {
             switch (valueTag)
             {
@@ -58,6 +67,11 @@ namespace Evritro.Printing.Ipp.Attribute
                     return new Integer(i);
                 case IppAttributeTag.Enum when int.TryParse(value, out var e):
                     return new Value.Enum(e);
+                case IppAttributeTag.Enum when EnumValues.TryGetValue(name ?? "", out var names) &&
+                                               names.TryGetValue((value ?? "").Replace("-", "").ToLowerInvariant(), out var named):
+                    return new Value.Enum(named);
+                case IppAttributeTag.Integer or IppAttributeTag.Enum:
+                    return null;
                 case IppAttributeTag.Boolean when bool.TryParse(value, out var b):
                     return new Value.Boolean(b);
                 default:

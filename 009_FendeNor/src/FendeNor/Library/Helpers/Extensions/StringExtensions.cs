@@ -20,12 +20,13 @@ namespace FendeNor.Library.Helpers.Extensions
         }
 
         /// <summary>
-        /// Drops a leading "prefix:" when the prefix is declared in the namespace manager.
+        /// Drops a leading "prefix:" when the prefix is declared in the namespace manager; a URL
+        /// (text after the colon starting with "//") keeps its scheme.
         /// </summary>
         public static string RemoveNamespacePrefix(this string value, XmlNamespaceManager namespaceManager)
         {
             var colon = value?.IndexOf(':') ?? -1;
-            if (colon <= 0 || namespaceManager.LookupNamespace(value.Substring(0, colon)) == null)
+            if (colon <= 0 || value.Substring(colon + 1).StartsWith("//") || namespaceManager.LookupNamespace(value.Substring(0, colon)) == null)
                 return value;
             return value.Substring(colon + 1);
         }
