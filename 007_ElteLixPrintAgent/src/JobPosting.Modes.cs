@@ -60,7 +60,7 @@ namespace ElteLix.PrintAgent
 
         static void PublishJobUpload(object details)
         {
-            JobUploadEvents.Publish(Instance, details);
+            JobUploadEvents.Publish(details);
         }
 
         /// <summary>The protocol version the server takes for the API route, given the version the agent asks for.</summary>

@@ -1,10 +1,11 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 
+using ElteLix.AssetManagement.DataCollection.Windows.Query;
 using ElteLix.PrintAgent.Channel.Events;
 using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts;
@@ -48,7 +49,7 @@ namespace ElteLix.PrintAgent
 
         static void PublishJobUpload(object details, Exception error)
         {
-            JobUploadEvents.Publish(Instance, details, error);
+            JobUploadEvents.Publish(details, error);
         }
 
         /// <summary>The same data contract members as another type (a job as its subclass).</summary>
@@ -68,17 +69,25 @@ namespace ElteLix.PrintAgent
     }
 
     /// <summary>
-    /// Collects SNMP data of the devices jobs go to: the destinations wait here for the device monitor.
+    /// Collects SNMP data of the devices jobs go to: each is queued for collection, as the COM device monitor's
+    /// MonitorPrinter does. The device is reached by its name (an IP address or host name); one whose name does not
+    /// resolve is not queued.
     /// </summary>
     public static class JobParser
     {
-        public static readonly ConcurrentQueue<ElteLix.Destination> DevicesToCollect = new ConcurrentQueue<ElteLix.Destination>();
-
         public static void CollectSnmpInfo(ElteLix.Destination destination)
         {
             if (destination?.DeviceName == null) return;
-            DevicesToCollect.Enqueue(destination);
-            Log.Verbose("SNMP collection queued for {0}", destination.DeviceName);
+            try
+            {
+                var address = Dns.GetHostAddresses(destination.DeviceName).First();
+                DeviceCollectionService.QueueDevice(new DeviceMonitorEntry(address, destination.DeviceName, null, true, true));
+                Log.Verbose("SNMP collection queued for {0}", destination.DeviceName);
+            }
+            catch (SocketException)
+            {
+                Log.Verbose("SNMP collection skipped for {0}: no address", destination.DeviceName);
+            }
         }
     }
 

@@ -245,11 +245,9 @@ namespace ElteLix.PrintAgent.Interop
 {
     using System;
 
-    /// <summary>Notifications to the interop (COM) clients of the agent.</summary>
+    /// <summary>Notifications to the interop (COM) clients of the agent; no client in this version listens, so they are logged.</summary>
     public static class Notifications
     {
-        public static event Action<DateTime> DeviceStatusChangedEvent;
-
-        public static void DeviceStatusChanged(DateTime time) => DeviceStatusChangedEvent?.Invoke(time);
+        public static void DeviceStatusChanged(DateTime time) => Log.Verbose("device status changed at {0:o}", time);
     }
 }

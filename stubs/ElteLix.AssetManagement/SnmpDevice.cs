@@ -1,7 +1,7 @@
-// Stand-in for the network printers that AssetManagement queries over SNMP: devices kept in memory, each with its
-// address, community, life page counter, status and the values a lookup returns.
+// Stand-in for the network printers that AssetManagement queries over SNMP: the devices listed in the stand-in's file
+// (AssetManagementStandIn.StateFile), each with its address, community, life page counter, status and the values a
+// lookup returns.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ElteLix.AssetManagement.Collectors;
@@ -10,8 +10,6 @@ namespace ElteLix.AssetManagement.Snmp
 {
     public class SnmpDevice
     {
-        static readonly ConcurrentDictionary<string, SnmpDevice> devices = new ConcurrentDictionary<string, SnmpDevice>(StringComparer.OrdinalIgnoreCase);
-
         public string IpAddress { get; set; }
         public string HostName { get; set; }
         public string Community { get; set; } = "public";
@@ -19,17 +17,12 @@ namespace ElteLix.AssetManagement.Snmp
         public AssetDataEnums.PrinterStatus Status { get; set; } = AssetDataEnums.PrinterStatus.Idle;
 
         /// <summary>Collected values (manufacturer, model, serial number, ...) by name.</summary>
-        public IDictionary<string, string> Values { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>Puts the device on the network (replacing one at the same IP address).</summary>
-        public static void Add(SnmpDevice device) => devices[device.IpAddress] = device;
-
-        public static void Remove(string ipAddress) => devices.TryRemove(ipAddress, out _);
+        public IDictionary<string, string> Values { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>The device at the IP address or host name, or null.</summary>
         public static SnmpDevice Find(string address) =>
-            address == null ? null : devices.TryGetValue(address, out var device) ? device
-                : devices.Values.FirstOrDefault(d => string.Equals(d.HostName, address, StringComparison.OrdinalIgnoreCase));
+            address == null ? null : AssetManagementStandIn.Read().Devices.FirstOrDefault(d =>
+                string.Equals(d.IpAddress, address, StringComparison.OrdinalIgnoreCase) || string.Equals(d.HostName, address, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>The device when it answers the community; an SNMP agent ignores requests with another community.</summary>
         public static SnmpDevice Query(string address, string community)

@@ -1,14 +1,11 @@
-// Stand-in for ElteLix.Electron.Transfer's ElectronTransfer: the transfer's summary popup in the user's session, kept as a flag in memory.
+// Stand-in for ElteLix.Electron.Transfer's ElectronTransfer: the transfer's summary popup belongs to the user's session
+// (the Electron app), which is not stood in, so switching it off changes nothing here.
 namespace ElteLix.Electron.Transfer
 {
     public static class ElectronTransfer
     {
-        /// <summary>Whether the popup that sums up a transfer is switched off.</summary>
-        public static bool SummaryPopupDisabled { get; private set; }
-
         public static void DisableSummaryPopup()
         {
-            SummaryPopupDisabled = true;
         }
     }
 }

@@ -63,9 +63,10 @@ namespace ElteLix.PrintAgent.WebHostSlim
             basePath = new Uri(prefix).AbsolutePath;
             listener = new HttpListener();
             listener.Prefixes.Add(prefix);
-            // Windows authentication is left to the listener (HTTP.sys) when the default provider is in use.
+            // Windows authentication is left to the listener (HTTP.sys) when the Windows provider decides: as the default
+            // provider, asked directly or through a service that authenticates by handing on to it (as the policy service does).
             listener.AuthenticationSchemeSelectorDelegate = request =>
-                Provider is WindowsAuthenticationProvider ? AuthenticationSchemes.IntegratedWindowsAuthentication : AuthenticationSchemes.Anonymous;
+                IAuthenticationProvider.Default is WindowsAuthenticationProvider ? AuthenticationSchemes.IntegratedWindowsAuthentication : AuthenticationSchemes.Anonymous;
             listener.Start();
             Task.Run(() => AcceptLoop(listener));
         }

@@ -1,13 +1,16 @@
 // Stand-in for the cloud REST gateway of ElteLix.SecurePullPrint.Service.Communication (maker's library, not in the
 // repository): the cloud's sign-in and token service is not rebuilt. The stand-in signs in the e-mail/PIN accounts
 // listed in one file under the temp folder (JSON, e-mail to PIN hash), hands out refresh and access tokens, and
-// renews only the refresh tokens it issued (kept in memory).
+// renews only the refresh tokens it issued (kept in memory). The sign-in is asked over HTTP of an HttpListener it hosts
+// on a free loopback port, so a refused sign-in is a WebException carrying the 401 response, as from the cloud.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using ElteLix.SecurePullPrint.Interfaces;
 using Evritro.Mps.SecurePullPrint.Interfaces;
 using Newtonsoft.Json;
@@ -18,6 +21,7 @@ namespace ElteLix.SecurePullPrint.Service.Communication
     {
         private readonly ConcurrentDictionary<string, string> _userIds = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly ConcurrentDictionary<string, string> _refreshTokens = new ConcurrentDictionary<string, string>();
+        private static readonly Lazy<Uri> SignInUri = new Lazy<Uri>(StartSignIn);
 
         public CloudApiGateway(long accessTokenLifetimeSeconds = 3600)
         {
@@ -31,10 +35,7 @@ namespace ElteLix.SecurePullPrint.Service.Communication
 
         public EmailLoginResponse EmailLogin(IUser user, string email, string emailPinHash)
         {
-            if (email == null || !Accounts().TryGetValue(email, out var hash) || hash != emailPinHash)
-            {
-                throw new WebException("The remote server returned an error: (401) Unauthorized.", WebExceptionStatus.ProtocolError);
-            }
+            WebRequest.Create(new Uri(SignInUri.Value, $"EmailLogin?email={Uri.EscapeDataString(email ?? "")}&hash={Uri.EscapeDataString(emailPinHash ?? "")}")).GetResponse().Dispose();
 
             var userId = _userIds.GetOrAdd(email, _ => Guid.NewGuid().ToString());
             var refreshToken = NewToken();
@@ -62,6 +63,28 @@ namespace ElteLix.SecurePullPrint.Service.Communication
             {
                 throw new WebException("The remote server returned an error: (401) Unauthorized.", WebExceptionStatus.ProtocolError);
             }
+        }
+
+        /// <summary>The cloud's sign-in check: 200 for a listed e-mail with its PIN hash, else 401.</summary>
+        private static Uri StartSignIn()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+            probe.Stop();
+            var listener = new HttpListener { Prefixes = { uri.AbsoluteUri } };
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    var email = context.Request.QueryString["email"];
+                    context.Response.StatusCode = Accounts().TryGetValue(email ?? "", out var hash) && hash == context.Request.QueryString["hash"] ? 200 : 401;
+                    context.Response.Close();
+                }
+            });
+            return uri;
         }
 
         private static Dictionary<string, string> Accounts()

@@ -1,11 +1,8 @@
 // Stand-in for ElteLix.SecurePullPrint.Service.Communication.IWebProxyProvider (maker's library, not in the repository).
-using System.Net;
-
 namespace ElteLix.SecurePullPrint.Service.Communication
 {
+    /// <summary>The proxy the cloud link goes through; the link is not stood in, so nothing asks for it.</summary>
     public interface IWebProxyProvider
     {
-        /// <summary>The proxy to use, or null for a direct connection.</summary>
-        IWebProxy GetProxy();
     }
 }

@@ -1,14 +1,9 @@
 // Stand-in for ElteLix.SecurePullPrint.Service.Communication.SeverNotifyBackoffEvent (maker's library, not in the repository).
-using System;
-
 namespace ElteLix.SecurePullPrint.Service.Communication
 {
+    /// <summary>The server's back-off notice would come over the cloud link, which is not stood in: no notice, no back-off.</summary>
     public class SeverNotifyBackoffEvent : ISeverNotifyBackoffEvent
     {
-        private DateTime _backoffUntil = DateTime.MinValue;
-
-        public void Signal(int backoffSeconds) => _backoffUntil = DateTime.UtcNow.AddSeconds(backoffSeconds);
-
-        public bool IsBackingOff => DateTime.UtcNow < _backoffUntil;
+        public bool IsBackingOff => false;
     }
 }

@@ -1,15 +1,14 @@
 using System;
 using System.Buffers.Binary;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
-using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Beacon.Contracts;
+using ElteLix.SecurePullPrint.Core;
+using ElteLix.SecurePullPrint.JobManager;
+using ElteLix.SecurePullPrint.Service.Host;
 using Evritro.Printing.Ipp;
 using Evritro.Printing.Ipp.Attribute;
 using FendeNor.Modules.Print.Beacon;
@@ -21,52 +20,46 @@ namespace FendeNor.Modules.Print.Tests
 {
     /// <summary>
     /// Sends a job to the local service: the pipe names the service and customer, then the job is
-    /// posted over HTTP. Both ends are opened here on this machine.
+    /// posted over HTTP. The secure-pull-print service's start opens both ends (its named pipe and
+    /// the job manager's job receiver).
     /// </summary>
     public class LocalServiceTests
     {
-        private static readonly Guid CustomerId = Guid.NewGuid();
-
         [Fact]
-        public async Task SendJob_PostsMetaDataThenRawData_ToTheServiceThePipeNames()
+        public async Task SendJob_PutsMetaDataRawDataAndJobFile_InTheJobManagersFolder()
         {
-            var port = FreePort();
-            using var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/fendenor/");
-            listener.Start();
-            var received = new List<(string Path, string Body)>();
-            var server = Task.Run(async () =>
-            {
-                for (var i = 0; i < 2; i++)
-                {
-                    var context = await listener.GetContextAsync();
-                    received.Add((context.Request.Url.AbsolutePath, await new StreamReader(context.Request.InputStream).ReadToEndAsync()));
-                    context.Response.StatusCode = 200;
-                    context.Response.Close();
-                }
-            });
-            var pipe = ServePipe(2, method => method == "GetLocalServiceUri" ? $"base_uri http://127.0.0.1:{port}/fendenor/" : $"customer_id {CustomerId}");
-
-            var integration = new PrintScoutIntegration(new FendeNorServiceClient(new HttpClient(), NullLogger<FendeNorServiceClient>.Instance),
-                NullLogger<PrintScoutIntegration>.Instance);
+            var jobFile = Path.GetTempFileName();
+            File.WriteAllText(jobFile, "%PDF-1.7");
             var job = new Job { SchemaVersion = new Version("2.0"), Identifier = Guid.NewGuid(), Source = JobSource.Windows, DocumentName = "report" };
-            var attributes = new IppAttributeCollection { new IppAttribute(IppAttributeTag.Operation, IppAttributeTag.NameWithoutLanguage, "job-name", "report") };
+            var folder = Path.Combine(JobManager.JobsFolder, job.Identifier.ToString());
+            using var jobManager = new JobManager();
+            using var channel = SecurePullPrintService.OpenLocalService(jobManager);
+            try
+            {
+                var integration = new PrintScoutIntegration(new FendeNorServiceClient(new HttpClient(), NullLogger<FendeNorServiceClient>.Instance),
+                    NullLogger<PrintScoutIntegration>.Instance);
+                var attributes = new IppAttributeCollection { new IppAttribute(IppAttributeTag.Operation, IppAttributeTag.NameWithoutLanguage, "job-name", "report") };
 
-            await integration.SendJobAsync(job, "anna@example.org", "report", "/spool/7.pdf", attributes, "7");
-            await Task.WhenAll(server, pipe).WaitAsync(TimeSpan.FromSeconds(10));
+                await integration.SendJobAsync(job, "anna@example.org", "report", jobFile, attributes, "7");
 
-            Assert.Equal(new[] { $"/fendenor/JobMetaData/{job.Identifier}", $"/fendenor/JobRawData/{job.Identifier}" }, received.Select(r => r.Path));
-            var metaData = JObject.Parse(received[0].Body);
-            Assert.Equal(CustomerId, (Guid)metaData["Customer"]);
-            Assert.Equal("2.0", (string)metaData["SchemaVersion"]);
-            Assert.Equal("Windows", (string)metaData["Source"]);
-            var rawData = JObject.Parse(received[1].Body);
-            Assert.Equal("anna@example.org", (string)rawData["Owner"]);
-            Assert.Equal("/spool/7.pdf", (string)rawData["RawDataFilename"]);
-            // A Validate-Job request (operation 4) holding job-name = "report" (name and value are length-prefixed).
-            var packed = Convert.FromBase64String((string)rawData["IppAttributes"]);
-            Assert.Equal((short)IppOperation.ValidateJob, BinaryPrimitives.ReadInt16BigEndian(packed.AsSpan(2)));
-            Assert.Contains("job-name\0\u0006report", Encoding.UTF8.GetString(packed));
+                var metaData = JObject.Parse(File.ReadAllText(Path.Combine(folder, "JobMetaData.json")));
+                Assert.Equal(SecurePullPrintIdentity.Current.CustomerId, (Guid)metaData["Customer"]);
+                Assert.Equal("2.0", (string)metaData["SchemaVersion"]);
+                Assert.Equal("Windows", (string)metaData["Source"]);
+                var rawData = JObject.Parse(File.ReadAllText(Path.Combine(folder, "JobRawData.json")));
+                Assert.Equal("anna@example.org", (string)rawData["Owner"]);
+                Assert.Equal(jobFile, (string)rawData["RawDataFilename"]);
+                Assert.Equal("%PDF-1.7", File.ReadAllText(Path.Combine(folder, Path.GetFileName(jobFile))));
+                // A Validate-Job request (operation 4) holding job-name = "report" (name and value are length-prefixed).
+                var packed = Convert.FromBase64String((string)rawData["IppAttributes"]);
+                Assert.Equal((short)IppOperation.ValidateJob, BinaryPrimitives.ReadInt16BigEndian(packed.AsSpan(2)));
+                Assert.Contains("job-name\0\u0006report", Encoding.UTF8.GetString(packed));
+            }
+            finally
+            {
+                File.Delete(jobFile);
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
@@ -113,14 +106,5 @@ namespace FendeNor.Modules.Print.Tests
 
         private static NamedPipeServerStream NewPipeServer() =>
             new NamedPipeServerStream("SppSessionTicketGrantingPipe", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
     }
 }

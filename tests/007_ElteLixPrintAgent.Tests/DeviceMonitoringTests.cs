@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ElteLix.AssetManagement;
 using ElteLix.AssetManagement.Collectors;
-using ElteLix.AssetManagement.Snmp;
 using ElteLix.PrintAgent.DeviceMonitoring;
 using ElteLix.PrintAgent.Interop;
 using Xunit;
@@ -73,9 +73,10 @@ namespace ElteLix.PrintAgent.Tests
         [Fact]
         public void ComDeviceMonitorCountsTheJobsPagesAtTheQueuedDevice()
         {
-            var printer = new SnmpDevice { IpAddress = "127.0.0.2", LifeCount = 2000 };
-            SnmpDevice.Add(printer);
-            RegistryUtil.DeviceCollectionSettings = "{\"printCounterParts\":[{\"Name\":\"Queue2\",\"Command\":\"pjl\",\"Type\":\"pcl\",\"Driver\":\"d\",\"PresetId\":4}]}";
+            void WriteState(int lifeCount) => File.WriteAllText(AssetManagementStandIn.StateFile,
+                "{\"DeviceCollectionSettings\":{\"printCounterParts\":[{\"Name\":\"Queue2\",\"Command\":\"pjl\",\"Type\":\"pcl\",\"Driver\":\"d\",\"PresetId\":4}]}," +
+                "\"Devices\":[{\"IpAddress\":\"127.0.0.2\",\"LifeCount\":" + lifeCount + "}]}");
+            WriteState(2000);
             try
             {
                 var monitor = new PrintAgentInterop().DeviceMonitor;
@@ -89,7 +90,7 @@ namespace ElteLix.PrintAgent.Tests
                 monitor.GetMonitoredCount("job-c", out var found, out var count);
                 Assert.Equal((0, 0), (found, count));
 
-                printer.LifeCount += 4;
+                WriteState(2004);
                 monitor.GetMonitoredCount("job-c", out found, out count);
                 Assert.Equal((1, 4), (found, count));
 
@@ -101,8 +102,7 @@ namespace ElteLix.PrintAgent.Tests
             }
             finally
             {
-                SnmpDevice.Remove("127.0.0.2");
-                RegistryUtil.DeviceCollectionSettings = null;
+                File.Delete(AssetManagementStandIn.StateFile);
             }
         }
     }

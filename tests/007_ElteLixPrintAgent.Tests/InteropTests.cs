@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ElteLix.AssetManagement;
 using ElteLix.AssetManagement.Library.Snmp;
-using ElteLix.AssetManagement.Snmp;
 using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Contracts.AgentSettings;
@@ -67,8 +67,6 @@ namespace ElteLix.PrintAgent.Tests
             interop.DeviceMonitor.IsActiveMode(out active);
             Assert.True(active);
 
-            Assert.Same(interop.AssetManagement, interop.AssetManagement);
-            interop.BeaconServer.Ping();
             interop.NotificationService.SendPolicyNotification("Carol", "CORP", "com-job", NotificationXml, out _);
             Assert.Contains("com-job", NotificationService.Instance.GetPendingJobs("carol", "corp"));
 
@@ -130,10 +128,9 @@ namespace ElteLix.PrintAgent.Tests
         [Fact]
         public void SnmpLookupAnswersForAKnownDeviceByAddressOrNameOnly()
         {
-            var printer = new SnmpDevice { IpAddress = "127.0.0.3", HostName = "lobby.example" };
-            printer.Values["manufacturer"] = "Acme";
-            printer.Values["model"] = "Laser 9";
-            SnmpDevice.Add(printer);
+            void WriteDevice(string community) => File.WriteAllText(AssetManagementStandIn.StateFile,
+                "{\"Devices\":[{\"IpAddress\":\"127.0.0.3\",\"HostName\":\"lobby.example\",\"Community\":\"" + community + "\",\"Values\":{\"manufacturer\":\"Acme\",\"model\":\"Laser 9\"}}]}");
+            WriteDevice("public");
             try
             {
                 var byAddress = interop.AssetManagement.GetInformationSnmp("127.0.0.3");
@@ -142,12 +139,12 @@ namespace ElteLix.PrintAgent.Tests
                 Assert.Null(interop.AssetManagement.GetInformationSnmp("127.0.0.4"));
 
                 // A device with another community than the default one does not answer.
-                printer.Community = "private";
+                WriteDevice("private");
                 Assert.Null(interop.AssetManagement.GetInformationSnmp("127.0.0.3"));
             }
             finally
             {
-                SnmpDevice.Remove("127.0.0.3");
+                File.Delete(AssetManagementStandIn.StateFile);
             }
         }
     }

@@ -4,10 +4,12 @@ using System.IO.Compression;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
+using ElteLix.AssetManagement;
 using ElteLix.PrintAgent;
 using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Contracts.AgentSettings;
+using ElteLix.PrintAgent.Logging;
 using ElteLix.PrintAgent.Registration;
 using ElteLix.PrintAgent.ServerStandIns;
 using ElteLix.PsLib;
@@ -130,7 +132,18 @@ public sealed class JobPostingTests : IDisposable
         SettingsManager.Instance.PutSettingsFromWebApp(BeaconService.Serialize(settings));
 
         var job = NewJob();
-        JobPosting.PostJob(job);
+        using var log = new FileLogger("trim", ServerStandIn.StateFolder, false, true, 1 << 20);
+        Logger.InitializeDefaultLogging(log);
+        try
+        {
+            JobPosting.PostJob(job);
+        }
+        finally
+        {
+            Logger.RemoveLogger(log);
+        }
+        // The trimmer walks the job's fields only; it meets no structure it cannot end.
+        Assert.DoesNotContain("MaxStructureDepthLimit", File.ReadAllText(log.LogFilename));
 
         var posted = PostedJob(job.Id);
         Assert.Null(posted.Name);
@@ -150,6 +163,8 @@ public sealed class JobPostingTests : IDisposable
         File.WriteAllText(spoolFile, "spool data");
         var gzipped = NewJob();
         gzipped.JobPath = spoolFile;
+        gzipped.Destination = new ElteLix.Destination { DeviceName = "127.0.0.5" };
+        File.WriteAllText(AssetManagementStandIn.StateFile, "{\"DeviceCollectionSettings\":{\"printCounterParts\":[{\"Name\":\"127.0.0.5\"}]},\"Devices\":[{\"IpAddress\":\"127.0.0.5\"}]}");
         var plain = NewJob();
         var expired = NewJob();
         var held = NewJob();
@@ -160,6 +175,13 @@ public sealed class JobPostingTests : IDisposable
         var heldRecord = WriteRecord(config.SpoolQueueTrackerUploadPath, held, DateTime.UtcNow.AddHours(-1), compress: true);
 
         JobUploadProcessing.Instance.Pump();
+
+        // The pump queued the job's device for collection, so the device monitor reads its counter for the next job.
+        var monitor = new ElteLix.PrintAgent.Interop.PrintAgentInterop().DeviceMonitor;
+        monitor.StartMonitoringJob("127.0.0.5", "after-pump");
+        monitor.IsMonitoringJob("after-pump", out var monitoring);
+        File.Delete(AssetManagementStandIn.StateFile);
+        Assert.True(monitoring);
 
         Assert.NotNull(PostedJob(gzipped.Id));
         Assert.NotNull(PostedJob(plain.Id));

@@ -18,7 +18,7 @@ namespace ElteLix.PrintAgent.Tests
             using var fileLogger = new FileLogger("agent", folder, false, true, 400);
             try
             {
-                // The only test that installs the default (file) logger of the process-wide Logger.
+                // Installs the default (file) logger of the process-wide Logger (the trimming test does so too, one at a time).
                 Logger.InitializeDefaultLogging(fileLogger);
                 Log.Info("job {0} posted", 7);
                 Log.Verbose("not written while verbose is off");

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Security.Principal;
 using System.Text;
 using ElteLix.PrintAgent.PolicyService;
@@ -53,6 +54,32 @@ namespace ElteLix.PrintAgent.Tests
             {
                 var value = headers["Authorization"];
                 return value != null && value.StartsWith("Test ") ? new GenericPrincipal(new GenericIdentity(value.Substring(5)), null) : null;
+            }
+        }
+
+        /// <summary>
+        /// With the default provider the policy service hands each caller on to Windows authentication, which the
+        /// listener asks for before the service is reached (the host shows its listener to nobody: read by reflection).
+        /// </summary>
+        [Fact]
+        public void PolicyServiceAsksTheCallerForWindowsAuthentication()
+        {
+            PolicyServiceHostFactory.InitializeInstance(new NotificationService());
+            var host = PolicyServiceHostFactory.Instance;
+            try
+            {
+                host.Start();
+                var slimHost = typeof(PolicyServiceHost).GetField("serviceHost", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host);
+                var listener = (HttpListener)typeof(WebServiceHostSlim).GetField("listener", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(slimHost);
+                Assert.Equal(AuthenticationSchemes.IntegratedWindowsAuthentication, listener.AuthenticationSchemeSelectorDelegate(null));
+
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+                var anonymous = client.GetAsync($"http://127.0.0.1:{host.Port}/PrintAgent/PolicyNotifications/Jobs?userName=alice&domain=CORP").Result;
+                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+            }
+            finally
+            {
+                host.Dispose();
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Threading.Tasks;
 using ElteLix.SecurePullPrint.Core;
 using ElteLix.SecurePullPrint.Core.Common;
@@ -93,7 +92,9 @@ namespace ElteLix.SecurePullPrint.Service.Tests
             _identities.SetUserInfo(_user, new UserInfo { Email = Email });
 
             Assert.Null(manager.UserLogin(_user, "bob@example.com", Pin));
-            Assert.Throws<WebException>(() => manager.UserLogin(_user, Email, "0000"));
+            var refused = manager.UserLogin(_user, Email, "0000"); // the server's 401 answer gives an empty UserInfo
+            Assert.Null(refused.Id);
+            Assert.Null(refused.RefreshToken);
             Assert.Null(_identities.GetUserInfo(_user).RefreshToken);
         }
 

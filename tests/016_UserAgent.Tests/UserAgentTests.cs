@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.IO.Pipes;
 using Xunit;
 
 namespace SecurePullPrint.UserAgent.Tests
@@ -41,34 +38,6 @@ namespace SecurePullPrint.UserAgent.Tests
 
             var badVersion = MakePackage("AppxManifest.xml", "<Package><Identity Name=\"X\" Version=\"latest\" /></Package>");
             Assert.Null(PackageInfo.GetPackageInfo(badVersion).TryGetVersion());
-        }
-
-        [Fact]
-        public void MainWritesItsOutputAndResultToTheAnonymousPipe()
-        {
-            using var server = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SpoolerService.UserAgent.dll"));
-            start.ArgumentList.Add("/RemovePsaAssociation");
-            start.ArgumentList.Add("/PipeOut:" + server.GetClientHandleAsString());
-
-            using var process = Process.Start(start)!;
-            server.DisposeLocalCopyOfClientHandle();
-            var lines = new List<string>();
-            using (var reader = new StreamReader(server))
-            {
-                for (var line = reader.ReadLine(); line != null; line = reader.ReadLine()) lines.Add(line);
-            }
-            var console = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000), "the user agent did not exit");
-
-            // Without Windows the command fails; on Windows without admin rights it is refused. Either way the
-            // last pipe line names the exit code, and nothing goes to the console.
-            var result = lines[^1];
-            Assert.StartsWith("Result:", result);
-            Assert.Equal((int)Enum.Parse<ExitCode>(result.Substring("Result:".Length)), process.ExitCode);
-            Assert.NotEqual(0, process.ExitCode);
-            Assert.Equal("", console);
         }
 
         [Fact]

@@ -18,7 +18,6 @@ namespace FendeNorDriverUI.Models
             IPrintSchemaCapabilities capabilities, IPrintSchemaFeature capabilitiesFeature)
             : base(name)
         {
-            PrintSchemaTicket = printSchemaTicket ?? throw new ArgumentNullException(nameof(printSchemaTicket));
             _ticketFeature = ticketFeature ?? throw new ArgumentNullException(nameof(ticketFeature));
             _capabilitiesFeature = capabilitiesFeature ?? throw new ArgumentNullException(nameof(capabilitiesFeature));
             // Each option carries a key such as "JobInputBin.Tray1" for its caption.
@@ -26,8 +25,6 @@ namespace FendeNorDriverUI.Models
                 .Select(o => (IPrintSchemaOption)new WrappedPrintSchemaOption(o, $"{Name}.{o.Name}"))
                 .ToList();
         }
-
-        public IPrintSchemaTicket PrintSchemaTicket { get; }
 
         public override string DisplayName => _capabilitiesFeature.DisplayName ?? _ticketFeature.DisplayName ?? Name;
 

@@ -3,32 +3,11 @@ namespace ElteLix.PrintAgent.Channel.Events
 	using System;
 
 	/// <summary>
-	/// A job upload attempt that did not end in a post: what was known of the job and why.
-	/// </summary>
-	public sealed class JobUploadEventArgs : EventArgs
-	{
-		public JobUploadEventArgs(object details, Exception error)
-		{
-			Details = details;
-			Error = error;
-			Time = DateTime.UtcNow;
-		}
-
-		public object Details { get; }
-
-		public Exception Error { get; }
-
-		public DateTime Time { get; }
-	}
-
-	/// <summary>
-	/// The channel job upload attempts are published on.
+	/// The channel job upload attempts that did not end in a post are published on: the agent's log.
 	/// </summary>
 	public static class JobUploadEvents
 	{
-		public static event EventHandler<JobUploadEventArgs> Published;
-
-		public static void Publish(object sender, object details, Exception error = null) =>
-			Published?.Invoke(sender, new JobUploadEventArgs(details, error));
+		public static void Publish(object details, Exception error = null) =>
+			Log.Info("job upload not posted: {0} {1}", details, error?.GetType().Name);
 	}
 }

@@ -10,8 +10,9 @@ namespace ElteLix.PrintAgent.Contracts
 	[KnownType(typeof(FendeNorJob))]
 	public partial class Job
 	{
+		/// <summary>A property, so that the trimmer does not walk into the Guid.</summary>
 		[DataMember(EmitDefaultValue = false)]
-		public Guid Id;
+		public Guid Id { get; set; }
 
 		[DataMember(EmitDefaultValue = false)]
 		public string Name;

@@ -11,8 +11,8 @@ namespace ElteLix.SecurePullPrint.Service.Host
 {
     /// <summary>
     /// The secure pull print Windows service: loads the OS providers, connects to the cloud, keeps the users'
-    /// tokens, answers local programs on the named pipe, installs the print support app and the secure queue, and
-    /// registers the print support app for each user who logs on.
+    /// tokens, answers local programs on the named pipe and takes their jobs, installs the print support app and the
+    /// secure queue, and registers the print support app for each user who logs on.
     /// </summary>
     public class SecurePullPrintService : ServiceBase
     {
@@ -20,6 +20,7 @@ namespace ElteLix.SecurePullPrint.Service.Host
 
         private ICloudConnector _cloudConnector;
         private NamedPipeChannel _namedPipeChannel;
+        private JobManager.JobManager _jobManager;
 
         public SecurePullPrintService()
         {
@@ -53,6 +54,8 @@ namespace ElteLix.SecurePullPrint.Service.Host
             }
 
             var settingsManager = new SettingsManager();
+            _jobManager = new JobManager.JobManager();
+            _namedPipeChannel = OpenLocalService(_jobManager);
             var publicApis = registry.PublicApis ?? new Dictionary<string, string>();
             if (publicApis.TryGetValue("CloudConnector", out var cloudConnectorUri) && CloudConnectorFactory.CloudConnectorProvider != null)
             {
@@ -61,7 +64,7 @@ namespace ElteLix.SecurePullPrint.Service.Host
                     registry.IsPrintServer,
                     new WebProxyProvider(registry.ProxyUrl, registry.ProxyUsername, registry.ProxyPassword, registry.ProxyBypassEnabled),
                     settingsManager,
-                    new JobManager.JobManager(),
+                    _jobManager,
                     new ClientSiteService(),
                     new SeverNotifyBackoffEvent(),
                     SecurePullPrintIdentity.Current);
@@ -76,14 +79,19 @@ namespace ElteLix.SecurePullPrint.Service.Host
             UserTokenManager = new UserTokenManager(new UserIdentityManager(), settingsManager,
                 new OAuth2Client(loginApi, SecurePullPrintIdentity.Current.CustomerId.ToString()), new CloudApiGateway());
 
-            _namedPipeChannel = new NamedPipeChannel();
-
             ServiceLocator.PrintSupportApp.TryInstallPsaApp(registry);
             if (!ServiceLocator.Printers.IsPrintQueueInstalled)
             {
                 ServiceLocator.Printers.CreateQueue();
             }
             Logger.Log("[SecurePullPrintService] Started.");
+        }
+
+        /// <summary>Starts the job manager's job receiver and opens the named pipe that hands its address to local programs.</summary>
+        public static NamedPipeChannel OpenLocalService(JobManager.JobManager jobManager)
+        {
+            NamedPipeChannel.LocalServiceUri = jobManager.StartReceiver();
+            return new NamedPipeChannel();
         }
 
         public void StopService()
@@ -94,6 +102,8 @@ namespace ElteLix.SecurePullPrint.Service.Host
             UserTokenManager = null;
             _cloudConnector?.Dispose();
             _cloudConnector = null;
+            _jobManager?.Dispose();
+            _jobManager = null;
             Logger.Log("[SecurePullPrintService] Stopped.");
         }
     }

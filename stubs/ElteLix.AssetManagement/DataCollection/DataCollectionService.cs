@@ -1,15 +1,14 @@
 // Stand-in for AssetManagement's DataCollectionService: records the counters of monitored jobs.
-using System.Collections.Concurrent;
 using ElteLix.AssetManagement.DataCollection.Windows.Query;
 
 namespace ElteLix.AssetManagement.DataCollection
 {
     public static class DataCollectionService
     {
-        /// <summary>Counters recorded without a job.</summary>
-        public static ConcurrentQueue<CounterPartData> UnassignedCounters { get; } = new ConcurrentQueue<CounterPartData>();
-
-        public static void AddMonitorCounter(CounterPartData counterPart) => UnassignedCounters.Enqueue(counterPart);
+        /// <summary>Counters without a job: nothing asks for them, so they are not kept.</summary>
+        public static void AddMonitorCounter(CounterPartData counterPart)
+        {
+        }
 
         /// <summary>Starts monitoring the job: reads the device's life counter as the job's starting point.</summary>
         public static void AddMonitorCounter(string jobGuid, int presetId, CounterPartData counterPart)

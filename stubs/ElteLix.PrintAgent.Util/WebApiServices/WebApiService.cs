@@ -9,11 +9,11 @@ namespace ElteLix.PrintAgent.WebApiServices
         /// <summary>Telemetry events reported, in order.</summary>
         public static ConcurrentQueue<object> ReportedTelemetryEvents { get; } = new ConcurrentQueue<object>();
 
-        /// <summary>Ids of the jobs registered for secure release.</summary>
-        public static ConcurrentQueue<string> RegisteredReleaseIds { get; } = new ConcurrentQueue<string>();
-
         public static void ReportTelemetryEvent(object telemetryEvent) => ReportedTelemetryEvents.Enqueue(telemetryEvent);
 
-        public static void RegisterReleaseId(Job job) => RegisteredReleaseIds.Enqueue(job.PrintJob.Id);
+        /// <summary>Registers the job for secure release with the cloud; nothing here asks the cloud for it, so nothing is kept.</summary>
+        public static void RegisterReleaseId(Job job)
+        {
+        }
     }
 }

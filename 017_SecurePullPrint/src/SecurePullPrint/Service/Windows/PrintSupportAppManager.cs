@@ -263,8 +263,8 @@ namespace SecurePullPrint.Service.Windows
 
         private static string GetPackageMsixFolder()
         {
-            // '<SecurePullPrintDir>\Providers\ScoutServices\..' => '<SecurePullPrintDir>\PrintSupportApp'
-            return Path.GetFullPath(Path.Combine(GetExeFolder(), "..", "PrintSupportApp"));
+            // '<SecurePullPrintDir>\Providers\ScoutServices\..\..' => '<SecurePullPrintDir>\PrintSupportApp'
+            return Path.GetFullPath(Path.Combine(GetExeFolder(), "..", "..", "PrintSupportApp"));
         }
 
         private static string GetExecutionExeFile()
