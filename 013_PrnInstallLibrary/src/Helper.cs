@@ -106,6 +106,35 @@ namespace PrnInstallLibrary
             if (!result) throw new Win32Exception(Marshal.GetLastWin32Error());
         }
 
+        /// <summary>A winspool enumeration asked for its entries into the given buffer.</summary>
+        internal delegate bool SpoolerEnumeration(IntPtr buffer, int bufferSize, out int needed, out int returned);
+
+        /// <summary>
+        /// Asks a winspool enumeration for the buffer size it needs, then for its entries, and maps each entry while the
+        /// buffer, which the entries' pointers refer to, lives.
+        /// </summary>
+        internal static List<TResult> EnumSpooler<TEntry, TResult>(SpoolerEnumeration enumerate, Func<TEntry, TResult> map)
+        {
+            enumerate(IntPtr.Zero, 0, out var needed, out _);
+            var result = new List<TResult>();
+            if (needed == 0) return result;
+            var buffer = Marshal.AllocHGlobal(needed);
+            try
+            {
+                EnsureTrue(enumerate(buffer, needed, out needed, out var returned));
+                var size = Marshal.SizeOf<TEntry>();
+                for (var i = 0; i < returned; i++)
+                {
+                    result.Add(map(Marshal.PtrToStructure<TEntry>(buffer + i * size)));
+                }
+                return result;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+        }
+
         /// <summary>
         /// Saves each existing key (with its subkeys) of the hive; the result maps the key path to the saved key file.
         /// </summary>

@@ -127,26 +127,8 @@ namespace PrnInstallLibrary
         /// <summary>
         /// Maps every installed x64 driver (DRIVER_INFO_8) while the spooler buffer, which its pointers refer to, lives.
         /// </summary>
-        private static List<T> EnumDriverInfo8<T>(Func<DRIVER_INFO_8, T> map)
-        {
-            EnumPrinterDrivers(null, Constants.Windows_x64, 8, IntPtr.Zero, 0, out var needed, out _);
-            var result = new List<T>();
-            if (needed == 0) return result;
-            var buffer = Marshal.AllocHGlobal(needed);
-            try
-            {
-                Helper.EnsureTrue(EnumPrinterDrivers(null, Constants.Windows_x64, 8, buffer, needed, out needed, out var returned));
-                var size = Marshal.SizeOf<DRIVER_INFO_8>();
-                for (var i = 0; i < returned; i++)
-                {
-                    result.Add(map(Marshal.PtrToStructure<DRIVER_INFO_8>(buffer + i * size)));
-                }
-                return result;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
-        }
+        private static List<T> EnumDriverInfo8<T>(Func<DRIVER_INFO_8, T> map) =>
+            Helper.EnumSpooler((IntPtr buffer, int size, out int needed, out int returned) =>
+                EnumPrinterDrivers(null, Constants.Windows_x64, 8, buffer, size, out needed, out returned), map);
     }
 }

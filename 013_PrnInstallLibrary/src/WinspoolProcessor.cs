@@ -35,27 +35,9 @@ namespace PrnInstallLibrary
         private const int MAX_PATH = 260;
         #endregion
 
-        public static IEnumerable<PRINTPROCESSOR_INFO_1> Enum()
-        {
-            EnumPrintProcessors(null, Constants.Windows_x64, 1, IntPtr.Zero, 0, out var needed, out _);
-            var result = new List<PRINTPROCESSOR_INFO_1>();
-            if (needed == 0) return result;
-            var buffer = Marshal.AllocHGlobal(needed);
-            try
-            {
-                Helper.EnsureTrue(EnumPrintProcessors(null, Constants.Windows_x64, 1, buffer, needed, out needed, out var returned));
-                var size = Marshal.SizeOf<PRINTPROCESSOR_INFO_1>();
-                for (var i = 0; i < returned; i++)
-                {
-                    result.Add(Marshal.PtrToStructure<PRINTPROCESSOR_INFO_1>(buffer + i * size));
-                }
-                return result;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
-        }
+        public static IEnumerable<PRINTPROCESSOR_INFO_1> Enum() =>
+            Helper.EnumSpooler((IntPtr buffer, int size, out int needed, out int returned) =>
+                EnumPrintProcessors(null, Constants.Windows_x64, 1, buffer, size, out needed, out returned), (PRINTPROCESSOR_INFO_1 info) => info);
 
         /// <summary>
         /// Adds a print processor whose files have been copied to the print processor directory; the processor is its
