@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading.Tasks;
 
@@ -22,38 +21,16 @@ namespace ElteLix.SecurePullPrint.JobManager
         /// <summary>Starts the job receiver on a free loopback port and returns its base address.</summary>
         public Uri StartReceiver()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-            probe.Stop();
-            _receiver = new HttpListener { Prefixes = { uri.AbsoluteUri } };
-            _receiver.Start();
-            var receiver = _receiver;
-            Task.Run(async () =>
-            {
-                while (receiver.IsListening)
-                {
-                    var context = await receiver.GetContextAsync();
-                    try
-                    {
-                        context.Response.StatusCode = await ReceiveAsync(context.Request) ? 200 : 404;
-                    }
-                    catch (Exception)
-                    {
-                        context.Response.StatusCode = 400;
-                    }
-                    context.Response.Close();
-                }
-            });
+            _receiver = LoopbackListener.Start(ReceiveAsync, out var uri);
             return uri;
         }
 
-        private static async Task<bool> ReceiveAsync(HttpListenerRequest request)
+        private static async Task<int> ReceiveAsync(HttpListenerRequest request)
         {
             var segments = request.Url.AbsolutePath.Trim('/').Split('/');
             if (request.HttpMethod != "POST" || segments.Length != 2 || (segments[0] != "JobMetaData" && segments[0] != "JobRawData") || !Guid.TryParse(segments[1], out var guid))
             {
-                return false;
+                return 404;
             }
 
             var folder = Directory.CreateDirectory(Path.Combine(JobsFolder, guid.ToString())).FullName;
@@ -65,7 +42,7 @@ namespace ElteLix.SecurePullPrint.JobManager
                 var jobFile = json.RootElement.GetProperty("RawDataFilename").GetString();
                 File.Copy(jobFile, Path.Combine(folder, Path.GetFileName(jobFile)), true);
             }
-            return true;
+            return 200;
         }
 
         public void Dispose() => _receiver?.Close();

@@ -8,10 +8,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using ElteLix.SecurePullPrint.Interfaces;
+using ElteLix.SecurePullPrint.JobManager;
 using Evritro.Mps.SecurePullPrint.Interfaces;
 using Newtonsoft.Json;
 
@@ -68,22 +68,8 @@ namespace ElteLix.SecurePullPrint.Service.Communication
         /// <summary>The cloud's sign-in check: 200 for a listed e-mail with its PIN hash, else 401.</summary>
         private static Uri StartSignIn()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-            probe.Stop();
-            var listener = new HttpListener { Prefixes = { uri.AbsoluteUri } };
-            listener.Start();
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var context = await listener.GetContextAsync();
-                    var email = context.Request.QueryString["email"];
-                    context.Response.StatusCode = Accounts().TryGetValue(email ?? "", out var hash) && hash == context.Request.QueryString["hash"] ? 200 : 401;
-                    context.Response.Close();
-                }
-            });
+            LoopbackListener.Start(request => Task.FromResult(
+                Accounts().TryGetValue(request.QueryString["email"] ?? "", out var hash) && hash == request.QueryString["hash"] ? 200 : 401), out var uri);
             return uri;
         }
 
