@@ -412,11 +412,11 @@ namespace Evritro.Mps.PdfAnalyser
                     }
                     catch (Exception ex)
                     {
-                        // A failed page is still recorded with its size, so sizes and page order
-                        // stay available even when the walk continues.
+                        // A failed page is still recorded with its size, inherited as a page that
+                        // succeeds gets it, so sizes and page order stay available even when the walk continues.
                         nextEnv.AddPage(new PageResult
                         {
-                            PaperSize = paperSize,
+                            PaperSize = nextEnv.PaperSize,
                             Remark = ex.Message,
                             Rotate = nextEnv.Rotate ?? 0
                         });

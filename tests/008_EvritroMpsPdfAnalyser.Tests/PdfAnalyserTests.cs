@@ -103,6 +103,13 @@ namespace Evritro.Mps.PdfAnalyser.Tests
             var broken = Analyse(PdfMaker.Latin1(brokenXref));
             Assert.NotNull(broken.Exception);
             Assert.Equal(2, broken.Pages);
+
+            // Page 2's contents point at the info dictionary: the failed page keeps the size it inherits.
+            var legal = System.Text.Encoding.Latin1.GetString(new PdfMaker { MediaBox = "[0 0 612 1008]" }.Build(Grey, Red));
+            var damagedPage = Analyse(PdfMaker.Latin1(legal.Replace("/Contents 7 0 R", "/Contents 3 0 R")));
+            Assert.NotNull(damagedPage.Exception);
+            Assert.Equal(2, damagedPage.PageResults.Count);
+            Assert.Equal("Legal Portrait", damagedPage.PageResults[1].PaperSize.ToString());
         }
 
         [Theory]
