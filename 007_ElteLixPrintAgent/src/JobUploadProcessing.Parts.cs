@@ -77,7 +77,7 @@ namespace ElteLix.PrintAgent
     {
         public static void CollectSnmpInfo(ElteLix.Destination destination)
         {
-            if (destination?.DeviceName == null) return;
+            if (string.IsNullOrEmpty(destination?.DeviceName)) return;
             try
             {
                 var address = Dns.GetHostAddresses(destination.DeviceName).First();

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using ElteLix.AssetManagement;
 using ElteLix.AssetManagement.Library.Snmp;
@@ -8,8 +12,10 @@ using ElteLix.PrintAgent.Communication;
 using ElteLix.PrintAgent.Contracts;
 using ElteLix.PrintAgent.Contracts.AgentSettings;
 using ElteLix.PrintAgent.Interop;
+using ElteLix.PrintAgent.PolicyService;
 using ElteLix.PrintAgent.Util;
 using ElteLix.PrintAgent.WebApiServices;
+using ElteLix.PrintAgent.WebHostSlim;
 using Xunit;
 using NotificationService = ElteLix.PrintAgent.PolicyNotificationService.PolicyNotificationService;
 
@@ -27,10 +33,13 @@ namespace ElteLix.PrintAgent.Tests
         public InteropTests()
         {
             CoreSettings.DataFolder = Path.Combine(Path.GetTempPath(), "ElteLixAgentTests-" + Guid.NewGuid().ToString("N"));
-            PutSettings(securePullPrint: false);
+            // A COM client's process, where nothing else loads the configuration: Initialize does, so the settings
+            // can be put.
+            LocalConfig.Current = null;
             var bag = interop.CreateKeyValueBag();
             bag.SetStringValue("ClientVersion", "2.1");
             Assert.True(interop.Initialize(bag));
+            PutSettings(securePullPrint: false);
         }
 
         public void Dispose()
@@ -43,7 +52,6 @@ namespace ElteLix.PrintAgent.Tests
         /// <summary>Settings as the web app puts them through the beacon server.</summary>
         void PutSettings(bool securePullPrint)
         {
-            _ = LocalConfig.Instance;
             var settings = Settings.Default();
             settings.Components.SecurePullPrint = securePullPrint;
             settings.SNMP = new Contracts.AgentSettings.Snmp { Enabled = true, Port = 161, Communities = new[] { "public", "corp" }, Retries = 0, TimeoutInMilliseconds = 2000 };
@@ -56,6 +64,8 @@ namespace ElteLix.PrintAgent.Tests
         [Fact]
         public void InitializeStartAndStopDriveTheAgentAndTheGettersHandOutItsServices()
         {
+            // A later Initialize (the page loaded again) takes the SNMP communities of the settings put before it.
+            Assert.True(interop.Initialize(interop.CreateKeyValueBag()));
             Assert.Equal((25, false), (CoreSettings.Instance.AccountingSMTP.Port, CoreSettings.Instance.AccountingSMTP.UseSSL));
             Assert.Equal(161, CoreSettings.Instance.deviceMonitor.Port);
             Assert.Equal(new[] { "public", "corp" }, CoreSettings.Instance.deviceMonitor.ProtocolConfigurations.OfType<SnmpGetProtocolConfiguration>().Select(c => c.Community));
@@ -73,6 +83,42 @@ namespace ElteLix.PrintAgent.Tests
             interop.Stop();
             interop.DeviceMonitor.IsActiveMode(out active);
             Assert.False(active);
+        }
+
+        /// <summary>
+        /// The client's start opens the policy service in the client's own process, so the user's app lists and
+        /// answers what the client sends through NotificationService; its stop closes the service.
+        /// </summary>
+        [Fact]
+        public void StartOpensThePolicyServiceThroughWhichTheUserAnswersTheClientsNotifications()
+        {
+            // No policy host was opened in this process before (as in a COM client's process).
+            typeof(PolicyServiceHostFactory).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var previous = WebServiceHostSlim.IAuthenticationProvider.Default;
+            WebServiceHostSlim.IAuthenticationProvider.Default = new PolicyNotificationTests.TestAuthentication();
+            try
+            {
+                interop.Start();
+                interop.NotificationService.SendPolicyNotification("Dave", "CORP", "com-2", NotificationXml, out _);
+
+                using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{PolicyServiceHostFactory.Instance.Port}/PrintAgent/"), Timeout = TimeSpan.FromSeconds(20) };
+                HttpResponseMessage Send(HttpMethod method, string path, string json = null)
+                {
+                    var request = new HttpRequestMessage(method, path) { Content = json == null ? null : new StringContent(json, Encoding.UTF8, "application/json") };
+                    request.Headers.TryAddWithoutValidation("Authorization", "Test CORP\\dave");
+                    return client.Send(request);
+                }
+                var jobs = Send(HttpMethod.Get, "PolicyNotifications/Jobs?userName=dave&domain=CORP");
+                Assert.Equal("[\"com-2\"]", jobs.Content.ReadAsStringAsync().Result);
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "PolicyNotifications?jobId=com-2&userName=dave&domain=CORP", "{\"Cancel\":true}").StatusCode);
+
+                interop.Stop();
+                Assert.Throws<HttpRequestException>(() => Send(HttpMethod.Get, "PolicyNotifications/Jobs?userName=dave&domain=CORP"));
+            }
+            finally
+            {
+                WebServiceHostSlim.IAuthenticationProvider.Default = previous;
+            }
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace ElteLix.PrintAgent.Tests
         }
 
         /// <summary>Authenticates a caller from an "Authorization: Test DOMAIN\user" header (no Windows accounts here).</summary>
-        sealed class TestAuthentication : WebServiceHostSlim.IAuthenticationProvider
+        internal sealed class TestAuthentication : WebServiceHostSlim.IAuthenticationProvider
         {
             public string GetAuthenticateHeaderValue(Uri requestUri) => "Test";
 

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using ElteLix.AssetManagement.Configuration;
 using ElteLix.PrintAgent.Contracts;
+using ElteLix.PrintAgent.PolicyService;
 using ElteLix.PrintAgent.Util;
 
 namespace ElteLix.PrintAgent.Interop
@@ -22,6 +23,9 @@ namespace ElteLix.PrintAgent.Interop
     [ProgId("ElteLix.PrintAgentInterop")]
     public class PrintAgentInterop : IPrintAgentInterop
     {
+        /// <summary>The policy host a client's start opened in this process; a later start opens it again.</summary>
+        private static PolicyServiceHost policyServiceHost;
+
         public PrintAgentInterop()
         {
         }
@@ -45,6 +49,10 @@ namespace ElteLix.PrintAgent.Interop
             // The assembly redirect binding is added before the logger and the other services
             // below are initialised.
             IdentityUtil.AddAssemblyRedirectBinding();
+
+            // As in the service's start, the configuration is loaded first, so LocalConfig.Current is assigned
+            // for the helpers that read it (the settings cache, job posting).
+            LocalConfig.Current = LocalConfig.Instance;
 
             Logger.Initialize();
 
@@ -84,6 +92,15 @@ namespace ElteLix.PrintAgent.Interop
         {
             AgentLog.Global.Info("Starting");
 
+            // The user's app answers the notifications of this process through the local policy service, so the
+            // client opens it here, as the service's start does in its own process, unless one is open already.
+            if (!PolicyServiceHostFactory.IsInitialized)
+            {
+                PolicyServiceHostFactory.InitializeInstance(PolicyNotificationService.PolicyNotificationService.Instance);
+                policyServiceHost = PolicyServiceHostFactory.Instance;
+            }
+            policyServiceHost?.Start();
+
             JobProcessorContext.Instance.Start();
         }
 
@@ -95,6 +112,7 @@ namespace ElteLix.PrintAgent.Interop
             AgentLog.Global.Info("Stopping");
 
             JobProcessorContext.Instance.Stop();
+            policyServiceHost?.Stop();
         }
 
         /// <summary>
