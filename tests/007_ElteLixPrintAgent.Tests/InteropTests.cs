@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using ElteLix.AssetManagement;
 using ElteLix.AssetManagement.Library.Snmp;
@@ -102,12 +101,7 @@ namespace ElteLix.PrintAgent.Tests
                 interop.NotificationService.SendPolicyNotification("Dave", "CORP", "com-2", NotificationXml, out _);
 
                 using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{PolicyServiceHostFactory.Instance.Port}/PrintAgent/"), Timeout = TimeSpan.FromSeconds(20) };
-                HttpResponseMessage Send(HttpMethod method, string path, string json = null)
-                {
-                    var request = new HttpRequestMessage(method, path) { Content = json == null ? null : new StringContent(json, Encoding.UTF8, "application/json") };
-                    request.Headers.TryAddWithoutValidation("Authorization", "Test CORP\\dave");
-                    return client.Send(request);
-                }
+                HttpResponseMessage Send(HttpMethod method, string path, string json = null) => PolicyNotificationTests.SendAs(client, "CORP\\dave", method, path, json);
                 var jobs = Send(HttpMethod.Get, "PolicyNotifications/Jobs?userName=dave&domain=CORP");
                 Assert.Equal("[\"com-2\"]", jobs.Content.ReadAsStringAsync().Result);
                 Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "PolicyNotifications?jobId=com-2&userName=dave&domain=CORP", "{\"Cancel\":true}").StatusCode);

@@ -57,6 +57,15 @@ namespace ElteLix.PrintAgent.Tests
             }
         }
 
+        /// <summary>Calls the policy service as the caller that TestAuthentication reads (null: anonymous).</summary>
+        internal static HttpResponseMessage SendAs(HttpClient client, string caller, HttpMethod method, string path, string json = null)
+        {
+            var request = new HttpRequestMessage(method, path);
+            if (caller != null) request.Headers.TryAddWithoutValidation("Authorization", "Test " + caller);
+            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return client.Send(request);
+        }
+
         /// <summary>
         /// With the default provider the policy service hands each caller on to Windows authentication, which the
         /// listener asks for before the service is reached (the host shows its listener to nobody: read by reflection).
@@ -96,13 +105,7 @@ namespace ElteLix.PrintAgent.Tests
                 host.Start();
                 Assert.True(host.Port >= PolicyServiceHostFactory.DefaultPort);
                 using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}/PrintAgent/"), Timeout = TimeSpan.FromSeconds(20) };
-                HttpResponseMessage Send(HttpMethod method, string path, string caller, string json = null)
-                {
-                    var request = new HttpRequestMessage(method, path);
-                    if (caller != null) request.Headers.TryAddWithoutValidation("Authorization", "Test " + caller);
-                    if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
-                    return client.Send(request);
-                }
+                HttpResponseMessage Send(HttpMethod method, string path, string caller, string json = null) => SendAs(client, caller, method, path, json);
                 const string query = "jobId=job-1&userName=alice&domain=CORP";
 
                 foreach (var caller in new[] { "CORP\\alice", "alice@corp.example.com", "ALICE@CORP", "NT AUTHORITY\\SYSTEM" })
