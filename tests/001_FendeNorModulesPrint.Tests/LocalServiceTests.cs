@@ -75,6 +75,19 @@ namespace FendeNor.Modules.Print.Tests
             await pipe.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
+        [Fact]
+        public async Task CustomerId_IsAskedAgain_AfterAFailedCall()
+        {
+            var customer = Guid.NewGuid();
+            var calls = 0;
+            var pipe = ServePipe(2, _ => calls++ == 0 ? "error not-registered" : $"customer_id {customer}");
+            var client = new FendeNorServiceClient(new HttpClient(), NullLogger<FendeNorServiceClient>.Instance);
+
+            Assert.Throws<ApplicationException>(() => client.FendeNorServiceCustomerId);
+            Assert.Equal(customer, client.FendeNorServiceCustomerId);
+            await pipe.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
         /// <summary>
         /// Answers the given number of pipe calls ("Method:" and a blank line) one after the other.
         /// </summary>

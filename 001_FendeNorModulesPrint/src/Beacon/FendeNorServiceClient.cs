@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Beacon.Contracts;
 using Microsoft.Extensions.Logging;
@@ -40,10 +41,10 @@ internal class FendeNorServiceClient : IFendeNorServiceClient
     {
         _httpClient = httpClient ?? throw new ArgumentNullException(nameof(httpClient));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-        // Lazy defaults to thread-safe mode and caches a factory exception, so one failed pipe
-        // call fails every later access.
-        _customerId = new(GetFendeNorServiceCustomerId);
-        _serviceUri = new(GetFendeNorServiceUri);
+        // PublicationOnly mode does not cache a factory exception, so a failed pipe call is
+        // retried on the next access.
+        _customerId = new(GetFendeNorServiceCustomerId, LazyThreadSafetyMode.PublicationOnly);
+        _serviceUri = new(GetFendeNorServiceUri, LazyThreadSafetyMode.PublicationOnly);
     }
 
     public Guid FendeNorServiceCustomerId => _customerId.Value;
