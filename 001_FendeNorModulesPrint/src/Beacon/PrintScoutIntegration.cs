@@ -89,7 +89,7 @@ namespace FendeNor.Modules.Print.Beacon
             using (var ms = new MemoryStream())
             {
                 var formatter = new IppRequestMessageFormatter();
-                formatter.WriteAsync(ms, request);
+                formatter.WriteAsync(ms, request).GetAwaiter().GetResult();
                 return Convert.ToBase64String(ms.ToArray());
             }
         }
@@ -232,26 +232,33 @@ namespace FendeNor.Modules.Print.Beacon
             // either, the method returns null.
             if (int.TryParse(jobId, out int jobInt) && NativeMethods.OpenPrinter(printerName, ref hPrinter, IntPtr.Zero))
             {
-                // This first call only asks for the required buffer size in needed, so its failure
-                // is expected.
-                NativeMethods.GetJob(hPrinter, jobInt, 1, null, 0, out var needed);
-
-                var data = new byte[needed];
-                if (NativeMethods.GetJob(hPrinter, jobInt, 1, data, needed, out var dummy))
+                try
                 {
-                    // Pins the buffer so JOB_INFO_1 can be read from its address. The handle is
-                    // released right after the struct is copied out.
-                    var hGlobal = GCHandle.Alloc(data, GCHandleType.Pinned);
-                    var jobInfo1 =
-                        (NativeMethods.JobInfo1)
-                            Marshal.PtrToStructure(hGlobal.AddrOfPinnedObject(), typeof(NativeMethods.JobInfo1));
-                    hGlobal.Free();
-                    // TotalPages takes precedence. PagesPrinted is used only when TotalPages is
-                    // not positive, and both at zero give null.
-                    if (jobInfo1.TotalPages > 0)
-                        return jobInfo1.TotalPages;
-                    if (jobInfo1.PagesPrinted > 0)
-                        return jobInfo1.PagesPrinted;
+                    // This first call only asks for the required buffer size in needed, so its failure
+                    // is expected.
+                    NativeMethods.GetJob(hPrinter, jobInt, 1, null, 0, out var needed);
+
+                    var data = new byte[needed];
+                    if (NativeMethods.GetJob(hPrinter, jobInt, 1, data, needed, out var dummy))
+                    {
+                        // Pins the buffer so JOB_INFO_1 can be read from its address. The handle is
+                        // released right after the struct is copied out.
+                        var hGlobal = GCHandle.Alloc(data, GCHandleType.Pinned);
+                        var jobInfo1 =
+                            (NativeMethods.JobInfo1)
+                                Marshal.PtrToStructure(hGlobal.AddrOfPinnedObject(), typeof(NativeMethods.JobInfo1));
+                        hGlobal.Free();
+                        // TotalPages takes precedence. PagesPrinted is used only when TotalPages is
+                        // not positive, and both at zero give null.
+                        if (jobInfo1.TotalPages > 0)
+                            return jobInfo1.TotalPages;
+                        if (jobInfo1.PagesPrinted > 0)
+                            return jobInfo1.PagesPrinted;
+                    }
+                }
+                finally
+                {
+                    NativeMethods.ClosePrinter(hPrinter);
                 }
             }
 
