@@ -58,6 +58,7 @@ namespace FendeNor.ConfigurationTool.Tests
         {
             var result = Run("-a", "-d");
 
+            Assert.Equal(1, result.ExitCode);
             Assert.Contains("not compatible", result.Error);
             Assert.DoesNotContain("Virtual printer", result.Output);
             Assert.Empty(Directory.GetFiles(_temp));

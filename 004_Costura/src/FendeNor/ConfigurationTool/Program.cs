@@ -50,11 +50,11 @@ namespace FendeNor.ConfigurationTool
             // or invalid arguments.
             result.WithParsed(o => result2 = o);
 
-            // A failed parse or a help request still exits with 0, which callers cannot tell apart
-            // from success.
+            // A failed parse exits with 1; a help or version request is no failure and exits with 0.
             if (result2 == null)
             {
-                Environment.ExitCode = 0;
+                var errors = ((NotParsed<Options>)result).Errors;
+                Environment.ExitCode = errors.IsHelp() || errors.IsVersion() ? 0 : 1;
                 return;
             }
 
