@@ -7,7 +7,7 @@ namespace PrinterPreferenceCli.Commands
     public class CommonSettings : CommandSettings
     {
         [CommandOption("--no-banner")]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public bool NoBanner { get; set; }
 
         /// <summary>
