@@ -284,12 +284,12 @@ namespace PrinterPreferenceCli.Commands.PrintTicket
                 else
                 {
                     // An unchanged value returns early and leaves ChangesMade untouched.
-                    if (node.InnerXml == value)
+                    if (node.InnerText == value)
                         return;
                 }
                 ChangesMade = true;
-                // InnerXml parses the value as markup rather than storing it as literal text.
-                node!.InnerXml = value;
+                // InnerText stores the value as literal text rather than parsing it as markup.
+                node!.InnerText = value;
             }
 
             // This must come before the first SetValue call. The local functions above capture the
