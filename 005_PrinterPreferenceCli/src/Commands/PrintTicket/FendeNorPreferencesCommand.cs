@@ -189,11 +189,11 @@ namespace PrinterPreferenceCli.Commands.PrintTicket
 
         protected override object[] StaplingOptions(Settings settings)
         {
-            // A System.Printing Stapling name (case-insensitive) passes through unchanged.
+            // A System.Printing Stapling name (case-insensitive) passes on as the enum name.
             // Anything else is treated as an IPP finishing.
             if (Enum.TryParse(settings.Stapling, true, out Stapling stapling))
             {
-                return new object[] {settings.Stapling, };
+                return new object[] {stapling.ToString(), };
             }
             return IppFinishingOptions<IppFinishings>("JobStapleAllDocuments", settings.Stapling, 
                 f => f is IppFinishings.Staple or IppFinishings.SaddleStitch or >= IppFinishings.StapleTopLeft and <= IppFinishings.StapleBottomRight 

@@ -197,23 +197,23 @@ public abstract class PreferencesCommand<TSettings> : QueueCommand<TSettings>
 
     protected virtual object[] JobInputBinOptions(TSettings settings)
     {
-        // The parse ignores case, but the text passed on is as typed, and the XPath comparison is
-        // case-sensitive.
-        return Enum.TryParse<InputBin>(settings.InputBin, true, out _)
-            ? new object[] { settings.InputBin }
+        // The parse ignores case, and the enum name it yields is passed on, since the XPath
+        // comparison is case-sensitive.
+        return Enum.TryParse<InputBin>(settings.InputBin, true, out var inputBin)
+            ? new object[] { inputBin.ToString() }
             : Array.Empty<object>();
     }
 
     protected virtual object[] PageMediaTypeOptions(TSettings settings)
     {
-        return Enum.TryParse<PageMediaType>(settings.PageMediaType, true, out _)
-            ? new object[] { settings.PageMediaType }
+        return Enum.TryParse<PageMediaType>(settings.PageMediaType, true, out var pageMediaType)
+            ? new object[] { pageMediaType.ToString() }
             : Array.Empty<object>();
     }
 
     protected virtual object[] StaplingOptions(TSettings settings)
     {
-        return Enum.TryParse<Stapling>(settings.Stapling, true, out _) ? new object[] { settings.Stapling } : Array.Empty<object>();
+        return Enum.TryParse<Stapling>(settings.Stapling, true, out var stapling) ? new object[] { stapling.ToString() } : Array.Empty<object>();
     }
 
     public override int Execute(CommandContext context, TSettings settings)
