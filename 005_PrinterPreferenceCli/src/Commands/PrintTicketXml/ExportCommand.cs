@@ -30,7 +30,7 @@ namespace PrinterPreferenceCli.Commands.PrintTicketXml
             
             void WriteXml(Stream stream)
             {
-                using var textWriter = new XmlTextWriter(stream, Encoding.ASCII) {Formatting = Formatting.Indented};
+                using var textWriter = new XmlTextWriter(stream, new UTF8Encoding(false)) {Formatting = Formatting.Indented};
                 printTicketXml.Save(textWriter);
             }
 
