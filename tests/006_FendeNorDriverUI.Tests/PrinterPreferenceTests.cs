@@ -89,6 +89,11 @@ namespace FendeNorDriverUI.Tests
 
             _com.Parameters["PageWatermarkTextColor"].Value = "#102030";
             Assert.Equal(100u, new PrinterPreferencePageWatermarkTextColor(_ticket, _ticket.GetCapabilities()).Value);
+
+            _com.Parameters.Remove("PageWatermarkTextColor");
+            var missing = new PrinterPreferencePageWatermarkTextColor(_ticket, _ticket.GetCapabilities());
+            missing.Value = 20;
+            Assert.Equal(50u, missing.Value);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace FendeNorDriverUI.Models
             
             // Accepts "#RRGGBB", taken as opaque, or "#AARRGGBB". A missing value uses the
             // default, and Trim strips '#' from both ends.
-            var stringInColorFormat = (_printSchemaParameterInitializer.StringValue ?? DefaultValue).Trim(new[] {'#'});
+            var stringInColorFormat = (_printSchemaParameterInitializer?.StringValue ?? DefaultValue).Trim(new[] {'#'});
             if (stringInColorFormat.Length == 6)
             {
                 _color = Color.FromArgb(255, int.Parse(stringInColorFormat.Substring(0, 2), NumberStyles.HexNumber), int.Parse(stringInColorFormat.Substring(2, 2), NumberStyles.HexNumber), int.Parse(stringInColorFormat.Substring(4, 2), NumberStyles.HexNumber));
@@ -52,7 +52,7 @@ namespace FendeNorDriverUI.Models
             get => _alpha;
             set
             {
-                if (_alpha == value)
+                if (_alpha == value || _printSchemaParameterInitializer == null)
                 {
                     return;
                 }
