@@ -25,6 +25,7 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
         private Threading.Thread monitorThread;
         private Threading.AutoResetEvent monitorDevicesEvent = new Threading.AutoResetEvent(false);
         private object devicesLock = new object();
+        private object jobsLock = new object();
         private Dictionary<string, string> queueToDeviceIp = new Dictionary<string, string>();
         private Dictionary<string, Device>  devices = new Dictionary<string, Device>();
         private Dictionary<string, Job> jobs = new Dictionary<string, Job>();
@@ -91,9 +92,9 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
 
                         if (success)
                         {
-                            // One work item is queued per job mapped to this device, so a device
-                            // with two jobs is processed twice concurrently on pool threads.
-                            foreach (var job in jobs.Where(j => { queueToDeviceIp.TryGetValue(j.Value.PrinterForDiagnostics, out ip); return queueToDeviceIp[j.Value.PrinterForDiagnostics] == device.IpAddress; }).ToList())
+                            // One work item is queued per device that has at least one job mapped
+                            // to it.
+                            if (jobs.Any(j => { queueToDeviceIp.TryGetValue(j.Value.PrinterForDiagnostics, out ip); return queueToDeviceIp[j.Value.PrinterForDiagnostics] == device.IpAddress; }))
                             {
                                 Action worker = () => workItem(tempdevice);
                                 // Fire-and-forget delegate invocation; exceptions and completion
@@ -136,18 +137,17 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                 var printerPagesPrinted = lifeCount.LifeCount;
                 Logger.LogInfo($"[{GetType().Name}] {device.IpAddress}:{device.Port}, PrinterStatus: {printerStatus}, PrinterPagesPrinted: {printerPagesPrinted}");
 
-                // A zero counter is treated as an unreliable reading: the baseline is reset to 0
+                // A zero counter is treated as an unreliable reading: the baseline is kept
                 // and the device is marked not printing, but the failure count is still cleared.
                 if (printerPagesPrinted == 0)
                 {
                     Logger.LogWarning($"[{GetType().Name}] SNMP Page Counter seems to be wrong , {printerPagesPrinted} {device.ConsecutiveSnmpFailures}");
-                    device.PrinterPagesPrinted = 0;
                     device.ConsecutiveSnmpFailures = 0;
                     device.Printing = false;
                 }
                 else
                 {
-                    device.PrinterPagesPrinted = printerPagesPrinted;
+                    if (!PrinterStatusCollector.IsPrinterPrinting(printerStatus)) device.PrinterPagesPrinted = printerPagesPrinted;
                     device.ConsecutiveSnmpFailures = 0;
                 }
                 return true;
@@ -211,12 +211,12 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                 }
 
                 // While printing, pages for the job are the counter minus the previous reading,
-                // and the previous reading becomes the base. Example: previous 1200, now 1205
-                // gives 5, and base becomes 1200.
+                // and the reading before the first printing poll of the job becomes the base.
+                // Example: previous 1200, now 1205 gives 5.
                 if (PrinterStatusCollector.IsPrinterPrinting(printerStatus) && activeJobForDevice && printerLifeCount != 0)
                 {
                     devicePagesPrinted = printerLifeCount - device.PrinterPagesPrinted;
-                    device.PrinterBaseCount = device.PrinterPagesPrinted;
+                    if (!device.Printing) device.PrinterBaseCount = device.PrinterPagesPrinted;
                     device.PrinterPagesPrinted = printerLifeCount;
 
                     Logger.LogInfo($"[{GetType().Name}] Printing -  (PrinterPagesPrinted:PrinterBaseCount = {device.PrinterPagesPrinted}:{device.PrinterBaseCount}) (DevicePagesPrinted = {devicePagesPrinted})");
@@ -255,7 +255,7 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                             // reset in this method.
                             if (device.IdleStateCount > configuration.ConsecutiveIdlesBeforeFinishedPrinting && activeJobForDevice)
                             {
-                                // Pages measured against the base set on the last printing poll.
+                                // Pages measured against the base set on the first printing poll.
                                 // Example: base 1200, counter 1207 gives 7.
                                 devicePagesPrinted = printerLifeCount - device.PrinterBaseCount;
                                 bool anyJobsMonitored = jobs.Any(j => { string ip; queueToDeviceIp.TryGetValue(j.Value.PrinterForDiagnostics, out ip); return (queueToDeviceIp[j.Value.PrinterForDiagnostics] == device.IpAddress) && j.Value.MonitorDevice; });
@@ -368,7 +368,7 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                         }
                         else
                         {
-                            devices.Add(ipAddr, updatedDevice);
+                            lock (devicesLock) { devices.Add(ipAddr, updatedDevice); }
                         }
                         // jobs[printerName] throws if the queue has no job yet, which aborts
                         // before the mapping is updated.
@@ -387,7 +387,7 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
                     {
                         // New devices always use SNMP version 1 and the first configured
                         // community, or null if none is configured.
-                        devices.Add(ipAddr, new Device(this, ipAddr, configuration.Port, Config.SnmpVersion.Version1, configuration.Commnities.FirstOrDefault(), TimeSpan.FromMilliseconds(configuration.RequestTimeout), Handle));
+                        lock (devicesLock) { devices.Add(ipAddr, new Device(this, ipAddr, configuration.Port, Config.SnmpVersion.Version1, configuration.Commnities.FirstOrDefault(), TimeSpan.FromMilliseconds(configuration.RequestTimeout), Handle)); }
                     }
                     // Add throws on a duplicate queue name, which reaches here only if the mapped
                     // IP has no device.
@@ -423,9 +423,14 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
             try
             {
                 Logger.LogInfo($"[{GetType().Name}] Start monitoring Printer: {printerName}:{jobGuid}");
-                if (!jobs.ContainsKey(printerName))
+                lock (jobsLock)
                 {
-                    jobs.Add(printerName, new Job(jobGuid, printerName, true, new Dictionary<int, string>(), null, TimeSpan.Zero, configuration));
+                    if (!jobs.ContainsKey(printerName))
+                    {
+                        var updatedJobs = new Dictionary<string, Job>(jobs);
+                        updatedJobs.Add(printerName, new Job(jobGuid, printerName, true, new Dictionary<int, string>(), null, TimeSpan.Zero, configuration));
+                        jobs = updatedJobs;
+                    }
                 }
 
                 foreach (var job in jobs)
@@ -526,18 +531,21 @@ namespace ElteLix.PrintAgent.DeviceMonitoring
         /// </summary>
         private void DeleteOldJobs()
         {
-            var tempClonedJobs = new Dictionary<string, Job>(jobs);
-            tempClonedJobs.ToList().ForEach(job =>
+            lock (jobsLock)
             {
-                Logger.LogInfo($"[{GetType().Name}] Device == (JobFinished, JobTimedOut) - ({job.Value.JobFinished}:{job.Value.JobTimedOut})");
-                if (job.Value.JobFinished && job.Value.JobTimedOut)
+                var tempClonedJobs = new Dictionary<string, Job>(jobs);
+                tempClonedJobs.ToList().ForEach(job =>
                 {
-                    Logger.LogDebug($"[{GetType().Name}] Job Finished & Timed Out, Looking For Job To Remove...");
-                    Logger.LogDebug($"[{GetType().Name}] Job {job.Value.DocumentGuid} ({job.Value.JobFinished:G}) ({job.Value.JobTimedOut},{job.Value.JobTimedOut:G})");
-                    tempClonedJobs.Remove(job.Key);
-                }
-            });
-            jobs = tempClonedJobs;
+                    Logger.LogInfo($"[{GetType().Name}] Device == (JobFinished, JobTimedOut) - ({job.Value.JobFinished}:{job.Value.JobTimedOut})");
+                    if (job.Value.JobFinished && job.Value.JobTimedOut)
+                    {
+                        Logger.LogDebug($"[{GetType().Name}] Job Finished & Timed Out, Looking For Job To Remove...");
+                        Logger.LogDebug($"[{GetType().Name}] Job {job.Value.DocumentGuid} ({job.Value.JobFinished:G}) ({job.Value.JobTimedOut},{job.Value.JobTimedOut:G})");
+                        tempClonedJobs.Remove(job.Key);
+                    }
+                });
+                jobs = tempClonedJobs;
+            }
         }
 
         public void ClearResult(string jobGuid)
