@@ -184,6 +184,7 @@ namespace ElteLix.PrintAgent
                     if (!(ax.InnerException is CommunicationProtocolDowngradeException))
                     {
                         status = Status.RejectedByServer;
+                        Log.Info("error posting job batch for user {0}: {1}", username, ax);
                     }
                     else
                     {
