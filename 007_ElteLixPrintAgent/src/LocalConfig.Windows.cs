@@ -27,7 +27,7 @@ namespace ElteLix.PrintAgent
             var baseImageName = baseImageNameObj?.ToString();
 
             isVdiImage = !string.IsNullOrEmpty(baseImageName);
-            isVdiBaseImage = isVdiImage && System.Environment.MachineName == baseImageName;
+            isVdiBaseImage = isVdiImage && string.Equals(System.Environment.MachineName, baseImageName, StringComparison.OrdinalIgnoreCase);
         }
 
         public LocalConfigImpl()
