@@ -104,7 +104,9 @@ namespace ElteLix.PrintAgent
                 // An invalid or empty value leaves url null, so the stored URL becomes null and
                 // the getter returns "".
                 Uri.TryCreate((value ?? string.Empty).Trim(), UriKind.Absolute, out var url);
-                var base_url = url;
+                var base_url = url?.ToString().TrimEnd('/');
+                if (base_url != null && base_url.EndsWith("/api", StringComparison.OrdinalIgnoreCase))
+                    base_url = base_url.Substring(0, base_url.Length - 4).TrimEnd('/');
                 Uri.TryCreate(base_url + "/api/", UriKind.Absolute, out url);
                 serverUrl = url?.ToString();
                 SaveServerUrl();
@@ -117,7 +119,7 @@ namespace ElteLix.PrintAgent
             set
             {
                 Uri.TryCreate((value ?? String.Empty).Trim(), UriKind.Absolute, out var url);
-                var base_url = url;
+                var base_url = url?.ToString().TrimEnd('/');
                 Uri.TryCreate(base_url + "/api/", UriKind.Absolute, out url);
                 // Unlike ServerUrl, this value is not persisted when it is set.
                 bpServerlessUrl = url?.AbsoluteUri;

@@ -107,7 +107,9 @@ public sealed class JobPostingTests : IDisposable
         config.ServerUrl = string.Empty;
         var offline = NewJob();
         JobPosting.PostJob(offline);
-        config.ServerUrl = "http://cloud.test";
+        // The stored URL, set again, keeps one API path.
+        config.ServerUrl = url;
+        Assert.Equal("http://cloud.test/api/", config.ServerUrl);
         Assert.Null(Cloud.Get("jobs", offline.Id.ToString()));
 
         Assert.Equal(2, OfflineJobs.PostSaved());
