@@ -84,21 +84,24 @@ namespace ElteLix.PrintAgent.Logging {
 			if(IsDisposed || lockObj == null)
 				return;
 
+			bool rotate;
 			lock(lockObj) {
 				if(IsDisposed)
 					return;
 
 				// Reopens the stream when rotation has closed it.
-				PrepareLogStream(false);
+				PrepareLogStream(true);
 				fileStream.WriteToBufferUsingEncoding(message);
 
 				if(AutoFlush) {
 					fileStream.Flush();
 				}
+
+				rotate = MaxLogSizeInBytes > 0 && fileStream.Length >= MaxLogSizeInBytes;
 			}
 
-			// The size check is outside the lock, and RotateLogFile takes the lock itself.
-			if(MaxLogSizeInBytes > 0 && fileStream.Length >= MaxLogSizeInBytes)
+			// The size is read under the lock, and RotateLogFile takes the lock itself.
+			if(rotate)
 			{
 				RotateLogFile();
 			}
@@ -151,6 +154,7 @@ namespace ElteLix.PrintAgent.Logging {
 						fileStream = null;
 					}
 
+					var rotateLock = lockObj;
 					new Thread(() => {
 							try {
 								var desiredArchivePath = Path.Combine(LogArchiveFolder, SourceName + DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss"));
@@ -164,7 +168,13 @@ namespace ElteLix.PrintAgent.Logging {
 									actualArchivePath = desiredArchivePath;
 								}
 								
-								File.Move(LogFilename, Path.Combine(actualArchivePath, SourceName + ".log"));
+								lock(rotateLock) {
+									if(fileStream != null) {
+										fileStream.Dispose();
+										fileStream = null;
+									}
+									File.Move(LogFilename, Path.Combine(actualArchivePath, SourceName + ".log"));
+								}
 								TidyArchiveFolder(archivedEvent);
 							} catch(Exception ex) {
 								LogLogError("Failed to archive log file '{0}' with errors: {1}", LogFilename, ex.ToLoggableString());
@@ -204,7 +214,7 @@ namespace ElteLix.PrintAgent.Logging {
 				// folder, but no zip.
 				long scannedLogsSize = 0;
 				const long KNoLogSizeLimit = -1;
-				foreach (DirectoryInfoWrapper log in archive.GetDirectories())
+				foreach (DirectoryInfoWrapper log in archive.GetDirectories().OrderByDescending(d => d.FullName))
 				{
 					if (MaxLogSizeInBytes != KNoLogSizeLimit)
 					{
