@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using ElteLix.PsLib;
 
 namespace ElteLix.PrintAgent.Logging {
@@ -53,9 +54,9 @@ namespace ElteLix.PrintAgent.Logging {
 			do {
 				msg = msg == null ? ex.Message : String.Concat(msg, Environment.NewLine, ex.Message);
 				try {
-					// The current exception is prepended to args and formatted by the trailing
-					// "{0}" added to the message.
-					Log(MessageType.Error, FormatMessage(MessageType.Error, messageFormat + Environment.NewLine + "{0}", args.Cons(ex).ToArray()));
+					// The current exception is appended to args and formatted by the trailing
+					// placeholder added to the message.
+					Log(MessageType.Error, FormatMessage(MessageType.Error, messageFormat + Environment.NewLine + "{" + args.Length + "}", args.Append(ex).ToArray()));
 				} catch {
 					//FormatMessage can fail if there are format specifiers in the message.
 					//fail silently
