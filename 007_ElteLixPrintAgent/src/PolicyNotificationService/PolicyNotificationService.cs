@@ -64,7 +64,10 @@ namespace ElteLix.PrintAgent.PolicyNotificationService
             var key = new Jobkey(jobId, user, domain);
 
             // Any earlier entry for the same job and user is replaced.
-            notifications.TryRemove(key, out _);
+            if (notifications.TryRemove(key, out var previous))
+            {
+                previous.Cancel();
+            }
             var notification = GetJsonFromXml(notificationXml);
             var completionStatus = new AutoResetEvent(false);
             var purgeTimeoutMilliseconds = GetPurgeTimeoutMillsecs(notificationXml);
@@ -91,8 +94,9 @@ namespace ElteLix.PrintAgent.PolicyNotificationService
                     completionStatus.WaitOne(TimeSpan.FromMilliseconds(purgeTimeoutMilliseconds));
                     notificationResult = null;
                     bool cancelled = false;
-                    if (notifications.TryRemove(key, out notificationResult))
+                    if (notifications.TryRemove(new KeyValuePair<Jobkey, JobNotification>(key, jn)))
                     {
+                        notificationResult = jn;
                         cancelled = notificationResult.Cancelled;
                         Logging.Logger.Debug($"Remove from the pending list [jobid = {jobId}, user = {user}]. Current size = {notifications.Count}");
                     }
