@@ -229,8 +229,16 @@ namespace ElteLix.PrintAgent
             Unschedule();
             var startTime = DateTime.Now;
             var wi = new WorkerSharedData();
-            // Exceptions from the worker are not caught here and would end the schedule.
-            this.threadStart(wi);
+            // Exceptions from the worker are logged and the run counts as failed.
+            try
+            {
+                this.threadStart(wi);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Task {0} threw an exception", taskName);
+                wi.Success = false;
+            }
             
             var endTime = DateTime.Now;
 

@@ -19,8 +19,8 @@ namespace ElteLix.PrintAgent.Tests
             task = new ScheduledTask("test", state =>
             {
                 waits.Add(task.TimeToWait);
-                // Only the ninth run does any work; a run without work counts as failed.
-                ((WorkerSharedData)state).WorkDone = run++ == 8 ? 1 : 0;
+                // Only the ninth run does any work; a run without work counts as failed, and so does the first, which throws.
+                ((WorkerSharedData)state).WorkDone = run++ switch { 0 => throw new InvalidOperationException("worker failed"), 8 => 1, _ => 0 };
             }, TimeSpan.Zero, Hour, Hour) { RetryPeriod = TimeSpan.FromMilliseconds(20) };
             using (task)
             {
