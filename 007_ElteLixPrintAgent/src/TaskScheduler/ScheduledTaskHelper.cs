@@ -47,9 +47,8 @@ namespace ElteLix.PrintAgent.TaskScheduler
             else if (runFrequency == AgentSettings.ScheduleFrequency.Weekly)
             {
                 WeeklyTrigger wt = new WeeklyTrigger();
-                // This expression is shift-order sensitive: 2 << 1 is 4, then >> runDay. runDay 0
-                // gives 4, 1 gives 2, 2 gives 1, and anything above 2 gives 0.
-                wt.DaysOfWeek = (DaysOfTheWeek)(2 << 1 >> runDay);
+                // runDay follows DayOfWeek numbering: 0 is Sunday (bit 1) up to 6 for Saturday (bit 64).
+                wt.DaysOfWeek = (DaysOfTheWeek)(1 << runDay);
                 wt.WeeksInterval = 1;
                 common = wt;
             }
@@ -72,10 +71,10 @@ namespace ElteLix.PrintAgent.TaskScheduler
                 common.StartBoundary = DateTime.Now;
                 common.EndBoundary = DateTime.Now + TimeSpan.FromMinutes(2);
             }
-            // These overwrite the boundaries set just above, so the start time always decides the
-            // window.
+            // These overwrite the boundaries set just above, so the start time always decides when
+            // the trigger begins, and the trigger does not expire.
             common.StartBoundary = (DateTime.Today + startTime);
-            common.EndBoundary = DateTime.Today + startTime + TimeSpan.FromMinutes(2);
+            common.EndBoundary = DateTime.MaxValue;
             common.Repetition.Interval = TimeSpan.FromHours(24);
             td.Triggers.Add(common);
 
