@@ -72,7 +72,7 @@ namespace Evritro.Mps.PdfAnalyser.Tests
             Assert.Equal(2, result.Pages);
             Assert.Equal(1, result.PagesColor);
             Assert.Equal("TestProducer", result.Producer);
-            Assert.Equal("Modify, CopyContent, Annotation, CopyForAccessibility, AssembleDocument, PrintHiQuality", result.Permissions);
+            Assert.Equal("Modify, CopyContent, Annotation, FillForm, CopyForAccessibility, AssembleDocument, PrintHiQuality", result.Permissions);
         }
 
         [Fact]

@@ -44,9 +44,9 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
         public int Revision { get; }
         public int Permission { get; }
         /// <summary>
-        /// Only the bits in mask 3644 survive; all other bits of /P are dropped.
+        /// Only the bits in mask 3900 survive; all other bits of /P are dropped.
         /// </summary>
-        public PdfPermission PdfPermissions => (PdfPermission)(Permission & 3644);
+        public PdfPermission PdfPermissions => (PdfPermission)(Permission & 3900);
         public byte[] DocumentId { get; }
         public bool EncryptMetadata { get; }
         public string V4CryptFilterMethod { get; }
@@ -95,8 +95,9 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
             Revision = R;
             Permission = P;
             DocumentId = ID;
-            // EncryptMetadata and V4CryptFilterMethod are never set here, so RC4 is used and the
-            // key derivation appends the four 0xFF bytes.
+            EncryptMetadata = true;
+            // V4CryptFilterMethod is never set here, so RC4 is used and the key derivation does
+            // not append the four 0xFF bytes.
             IsValid = TryUserPassword("");
         }
 
