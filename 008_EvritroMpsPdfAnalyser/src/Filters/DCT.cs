@@ -33,6 +33,13 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                         Marshal.Copy(bitmapData.Scan0 + bitmapData.Stride * line, bytes, width * line, width);
                     }
 
+                    for (var i = 0; i + 2 < bytes.Length; i += 3)
+                    {
+                        var blue = bytes[i];
+                        bytes[i] = bytes[i + 2];
+                        bytes[i + 2] = blue;
+                    }
+
                     return new MemoryStream(bytes, 0, bytes.Length, false, true);
                 }
                 finally
