@@ -18,7 +18,7 @@ namespace Evritro.Mps.PdfAnalyser.Filters
 
         public MemoryStream Decode(Stream stream)
         {
-            if (predictor == 0 || columns == 0)
+            if (predictor == 0 || predictor == 1 || columns == 0)
             {
                 if (stream is MemoryStream ms)
                 {
