@@ -231,7 +231,7 @@ namespace Evritro.Mps.PdfAnalyser {
             var first = tokens.FirstOrDefault();
             // For "TJ"
             if (first is ArrayToken array && operation.Code == "TJ") {
-                return array.Objects.OfType<StringToken>().Select(x => x.String).Aggregate((a, b) => a + b);
+                return array.Objects.OfType<StringToken>().Select(x => x.String).Aggregate("", (a, b) => a + b);
             }
 
             if (first is StringToken str) {
