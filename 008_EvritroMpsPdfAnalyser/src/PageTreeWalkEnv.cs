@@ -49,7 +49,7 @@ namespace Evritro.Mps.PdfAnalyser {
         }
 
         public PdfObject SearchColorSpaceInResources(string name) {
-            var item = (_resourceDictionary?.GetItem("/ColorSpace") as PdfDictionaryObject)?.GetItem(name);
+            var item = Resolver?.DereferenceTo<PdfDictionaryObject>(_resourceDictionary?.GetItem("/ColorSpace"))?.GetItem(name);
             if (item is PdfNameObject nameObj) {
                 return nameObj;
             }
@@ -73,11 +73,17 @@ namespace Evritro.Mps.PdfAnalyser {
         }
 
         public void SetCacheXObjectColorResult(string xObjName, bool isColor) {
-            CachedXObjectColorResult[xObjName] = isColor;
+            CachedXObjectColorResult[GetXObjectKey(xObjName)] = isColor;
         }
 
         public bool? GetCachedXObjectColorResult(string xObjName) {
-            return CachedXObjectColorResult.TryGetValue(xObjName, out var result) ? result : (bool?)null;
+            return CachedXObjectColorResult.TryGetValue(GetXObjectKey(xObjName), out var result) ? result : (bool?)null;
+        }
+
+        // The object reference the name stands for, so equal names in other resources do not share an entry.
+        private string GetXObjectKey(string name) {
+            var item = Resolver.DereferenceTo<PdfDictionaryObject>(_resourceDictionary?.GetItem("/XObject"))?.GetItem(name);
+            return item?.ToString() ?? Parent?.GetXObjectKey(name) ?? name;
         }
     }
 }

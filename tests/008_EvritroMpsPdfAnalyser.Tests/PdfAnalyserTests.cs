@@ -148,6 +148,24 @@ namespace Evritro.Mps.PdfAnalyser.Tests
         }
 
         [Fact]
+        public void EachPageUsesItsOwnImageOfTheSameName()
+        {
+            static string Image(string pixel) => "<< /Type /XObject /Subtype /Image /Width 8 /Height 1 /ColorSpace /DeviceRGB /BitsPerComponent 8 /Length 24 >>\nstream\n" +
+                                                 string.Concat(Enumerable.Repeat(pixel, 8)) + "\nendstream";
+            var text = System.Text.Encoding.Latin1.GetString(new PdfMaker { ExtraObject = Image("\u0080\u0080\u0080") }.Build("/X1 Do", "/X1 Do"));
+            // An update gives page 2 (object 7) another image under the same name.
+            var body = $"7 0 obj\n<< /Type /Page /Parent 2 0 R /Contents 8 0 R /Resources << /XObject << /X1 10 0 R >> >> >>\nendobj\n10 0 obj\n{Image("\u00ff\u0000\u0000")}\nendobj\n";
+            var prev = text.Substring(text.LastIndexOf("startxref") + 10).Split('\n')[0];
+            var update = $"xref\n7 1\n{text.Length:0000000000} 00000 n\r\n10 1\n{text.Length + body.IndexOf("10 0 obj"):0000000000} 00000 n\r\n" +
+                         $"trailer\n<< /Size 11 /Root 1 0 R /Prev {prev} >>\nstartxref\n{text.Length + body.Length}\n%%EOF\n";
+
+            var result = Analyse(PdfMaker.Latin1(text + body + update));
+
+            Assert.False(result.PageResults[0].IsColor);
+            Assert.True(result.PageResults[1].IsColor);
+        }
+
+        [Fact]
         public void ColourIsFoundInFormXObjects()
         {
             const string form = "<< /Type /XObject /Subtype /Form /BBox [0 0 10 10] /Length 27 >>\nstream\n0 0 1 rg 0 0 10 10 re f   \nendstream";
