@@ -123,6 +123,7 @@ namespace Evritro.Mps.PdfAnalyser.Tests
         [InlineData("BT /F1 12 Tf 1 0 0 rg 3 Tr (x) Tj ET", false)]
         [InlineData("BI /W 1 /H 1 /CS /RGB /BPC 8 /F /AHx ID 00ff00> EI", true)]
         [InlineData("BI /W 1 /H 1 /CS /G /BPC 8 /F /AHx ID 80> EI", false)]
+        [InlineData("BI /W 1 /H 1 /CS /G /BPC 8 ID \u0080 EI 1 0 0 rg 0 0 10 10 re f", true)]
         public void ColourIsFoundInPageContent(string content, bool isColor)
         {
             var result = Analyse(new PdfMaker().Build(content));

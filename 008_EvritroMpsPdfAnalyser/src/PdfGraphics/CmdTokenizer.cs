@@ -161,7 +161,7 @@ namespace Evritro.Mps.PdfAnalyser.PdfGraphics
             var list = new List<byte>();
             for (var rb = stream.ReadByte(); rb != -1; rb = stream.ReadByte())
             {
-                if (rb == '>' && PeekEndOfInlineImageData(stream))
+                if ((rb == '>' || PdfCommon.IsWhitespace(rb)) && PeekEndOfInlineImageData(stream))
                 {
                     _tokensReadyToYield.Enqueue(new InlineImageDataToken(list));
                     return;
