@@ -168,14 +168,15 @@ namespace Evritro.Mps.PdfAnalyser
             var decodeParams = Dictionary["/DecodeParms"] as PdfDictionaryObject;
             if (decodeParams != null)
             {
-                // Missing parameters default to 1. Predictor 1 means no prediction, so null is
-                // returned.
+                // Missing parameters default to 1, except bits per component, which defaults to 8.
+                // Predictor 1 means no prediction, so null is returned.
                 var predictor = decodeParams.GetItemAsInteger("/Predictor") ?? 1;
                 var columns = decodeParams.GetItemAsInteger("/Columns") ?? 1;
-                var bitsPerComponent = decodeParams.GetItemAsInteger("/Colors") ?? 1;
-                if (predictor > 1 && columns > 0 && bitsPerComponent > 0)
+                var colors = decodeParams.GetItemAsInteger("/Colors") ?? 1;
+                var bitsPerComponent = decodeParams.GetItemAsInteger("/BitsPerComponent") ?? 8;
+                if (predictor > 1 && columns > 0 && colors > 0 && bitsPerComponent > 0)
                 {
-                    return new Predictor(predictor, columns, bitsPerComponent);
+                    return new Predictor(predictor, columns, (colors * bitsPerComponent + 7) / 8);
                 }
             }
             return null;
