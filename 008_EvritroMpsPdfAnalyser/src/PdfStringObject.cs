@@ -211,9 +211,10 @@ namespace Evritro.Mps.PdfAnalyser
                     }
                     else if (curr == (int)'(')
                     {
-                        // Unescaped parentheses only adjust the nesting count; the string ends at
-                        // the ')' that balances the opening one.
+                        // Unescaped parentheses adjust the nesting count and are kept; the string
+                        // ends at the ')' that balances the opening one.
                         parenthesesNestedCount++;
+                        bytes.Add((byte)curr);
                     }
                     else if (curr == (int)')')
                     {
@@ -221,6 +222,7 @@ namespace Evritro.Mps.PdfAnalyser
                         {
                             return bytes.ToArray();
                         }
+                        bytes.Add((byte)curr);
                     }
                     else if (curr == '\r')
                     {
