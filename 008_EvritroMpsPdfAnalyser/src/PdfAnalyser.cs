@@ -177,8 +177,8 @@ namespace Evritro.Mps.PdfAnalyser
             // seen.
             for (var map = _xrefMap; rootRef == null && map != null; map = map.PrevMap)
             {
-                rootRef = map.Dictionary.GetItem("/Root") as PdfObjectReference;
-                infoRef = map.Dictionary.GetItem("/Info") as PdfObjectReference;
+                rootRef = map.Dictionary?.GetItem("/Root") as PdfObjectReference;
+                infoRef = map.Dictionary?.GetItem("/Info") as PdfObjectReference;
             }
             if (rootRef == null)
             {

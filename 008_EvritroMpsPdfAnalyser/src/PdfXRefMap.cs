@@ -138,7 +138,7 @@ namespace Evritro.Mps.PdfAnalyser
         /// <summary>
         /// Cryptor used to decrypt a protected document.
         /// </summary>
-        public IPdfCryptor Cryptor { get; }
+        public IPdfCryptor Cryptor { get; private set; }
 
         /// <summary>
         /// linked XRef Tables.
@@ -276,6 +276,12 @@ namespace Evritro.Mps.PdfAnalyser
 
                 last = current;
                 next = current.Dictionary?.GetItemAsInteger("/Prev");
+            }
+
+            // Retry the cryptor once the older maps are linked, as the encryption dictionary may lie in one of them
+            if (first != null && first.Cryptor == null && first.PrevMap != null)
+            {
+                first.Cryptor = first.BuildCryptor();
             }
 
             return first;
@@ -442,8 +448,8 @@ namespace Evritro.Mps.PdfAnalyser
 
         private IPdfCryptor BuildCryptor()
         {
-            var encryptReference = Dictionary.GetItem("/Encrypt") as PdfObjectReference;
-            var idObject = Dictionary["/ID"];
+            var encryptReference = Dictionary?.GetItem("/Encrypt") as PdfObjectReference;
+            var idObject = Dictionary?["/ID"];
 
             // Identifier array. The first element is used to compute file key.
             var hexBytes = (idObject as PdfStringObject)?.HexBytes ??

@@ -76,6 +76,21 @@ namespace Evritro.Mps.PdfAnalyser.Tests
         }
 
         [Fact]
+        public void EncryptedFileWithIncrementalUpdateOpens()
+        {
+            var text = System.Text.Encoding.Latin1.GetString(new PdfMaker { Encryption = "RC4" }.Build(Grey, Red));
+            var trailer = text.Substring(text.LastIndexOf("trailer"), text.LastIndexOf("startxref") - text.LastIndexOf("trailer"));
+            var prev = text.Substring(text.LastIndexOf("startxref") + 10).Split('\n')[0];
+            var update = $"xref\n1 1\n{text.IndexOf("1 0 obj"):0000000000} 00000 n\r\n{trailer.Replace(" >>", $" /Prev {prev} >>")}startxref\n{text.Length}\n%%EOF\n";
+
+            var result = Analyse(PdfMaker.Latin1(text + update));
+
+            Assert.Null(result.Exception);
+            Assert.Equal(1, result.PagesColor);
+            Assert.Equal("TestProducer", result.Producer);
+        }
+
+        [Fact]
         public void EncryptedFileWithUserPasswordCannotBeOpened()
         {
             var result = Analyse(new PdfMaker { Encryption = "RC4", UserPassword = "secret" }.Build(Red, Red));
