@@ -200,10 +200,21 @@ namespace FendeNor.Library.Helpers.PrintTicket
         {
             get
             {
-                return CommonFeatures.PageOrientation == null
+                // IPP orientation-requested codes: 3 portrait, 4 landscape, 5 reverse-landscape,
+                // 6 reverse-portrait. Unset or Unknown sends nothing.
+                int? orientation = CommonFeatures.PageOrientation switch
+                {
+                    System.Printing.PageOrientation.Portrait => 3,
+                    System.Printing.PageOrientation.Landscape => 4,
+                    System.Printing.PageOrientation.ReverseLandscape => 5,
+                    System.Printing.PageOrientation.ReversePortrait => 6,
+                    _ => (int?)null
+                };
+
+                return orientation == null
                     ? null
                     : new IppAttribute(IppAttributeTag.JobTemplate, IppAttributeTag.Enum, "orientation-requested",
-                        CommonFeatures.PageOrientation.Value.GetDisplayName().ToLower());
+                        orientation.Value);
             }
         }
 
