@@ -44,7 +44,7 @@ namespace FendeNor.Library.Helpers.PrintTicket
             {
                 if (XmlDocument.DocumentElement != null)
                 {
-                    XmlDocument.DocumentElement.InnerXml = s;
+                    XmlDocument.DocumentElement.InnerXml += s;
                 }
             }
 
