@@ -73,7 +73,9 @@ namespace Evritro.Mps.JsonRpc.Tests
         [Fact]
         public async Task ClientWithInvalidKeyIsRefused()
         {
-            await JoinAsync("printer-2", "wrong", "");
+            var client = await JoinAsync("printer-2", "wrong", "");
+            using (var cts = new CancellationTokenSource(Timeout))
+                Assert.Equal(WebSocketMessageType.Close, (await client.ReceiveAsync(new byte[16], cts.Token)).MessageType);
             await Task.Delay(300);
 
             Assert.Equal(0, _server.SessionCount);

@@ -430,6 +430,7 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                     {
                         Logger.Warning($"[WebSocketSession.OnMessage] Session {Constants.Forbidden}: {ex.Message}");
                         this._authenticateClientTask.TrySetResult(false);
+                        this._webSocket.CloseAsync(Constants.Forbidden);
                     }
 
                     return;
