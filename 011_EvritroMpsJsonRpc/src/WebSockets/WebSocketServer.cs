@@ -23,7 +23,7 @@ namespace Evritro.Mps.JsonRpc.WebSockets
         public void Start()
         {
             var listeningUri = ((this._listeningUri.Scheme == Uri.UriSchemeHttps || this._listeningUri.Scheme == "wss") ? "https://" : "http://")
-                             + this._listeningUri.Authority + this._listeningUri.LocalPath + "/";
+                             + this._listeningUri.Authority + this._listeningUri.LocalPath.TrimEnd('/') + "/";
 
             listeningUri = listeningUri.Replace("://localhost:", "://*:"); // auto wildcard
 
@@ -57,13 +57,17 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                                 var responseBuffer = Encoding.UTF8.GetBytes(statusMessage);
                                 ctx.Response.ContentLength64 = responseBuffer.Length;
                                 await ctx.Response.OutputStream.WriteAsync(responseBuffer, 0, responseBuffer.Length);
-                                ctx.Response.Close();
-                                continue;
                             }
+                            ctx.Response.Close();
+                            continue;
                         }
 
                         var nctx = await ctx.AcceptWebSocketAsync(null, TimeSpan.FromMinutes(1));
                         this._websocketSessionManager.HandOverAsync(new WebSocketWrapper(nctx.WebSocket));
+                    }
+                    else
+                    {
+                        ctx.Response.Close();
                     }
                 }
                 catch (HttpListenerException ex)
@@ -75,12 +79,12 @@ namespace Evritro.Mps.JsonRpc.WebSockets
                     }
 
                     Logger.Error("[WebSocketSessionManager.ListenerRoutine] HttpListenerException exit. {0}", ex.Message);
-                    break;
+                    if (!this._listener.IsListening) break;
                 }
                 catch (Exception ex)
                 {
                     Logger.Error("[WebSocketSessionManager.ListenerRoutine] exception exit. {0}", ex.Message);
-                    break;
+                    if (this._listenerStopRequested || !this._listener.IsListening) break;
                 }
             }
         }
