@@ -66,6 +66,29 @@ namespace PrintTracker.Tests
         }
 
         [Fact]
+        public void A_poll_reads_each_job_once_when_the_queue_fills_more_than_one_page()
+        {
+            PrinterInformation printer = TestSpooler.AddPrinter();
+            var reported = new BlockingCollection<PrintJobEventArgs>();
+            using (var watcher = new PrintJobWatcher(TimeSpan.FromSeconds(1)) { StalledJobCheckInterval = 2 })
+            {
+                watcher.StalledJobPurgeStates["Error"] = (PrintJobStatus)0x2;
+                watcher.NewPrintJob += (sender, e) => reported.Add(e);
+                for (int i = 0; i < 9; i++)
+                    TestSpooler.AddJob(printer, PrintJobStatus.Printing);
+                // The stalled job closes the first page of ten; the printed job is on the second.
+                TestSpooler.AddJob(printer, (PrintJobStatus)0x2);
+                TestSpooler.AddJob(printer, PrintJobStatus.Printed);
+                watcher.AddWatchedQueues(printer.QualifiedPrinterName);
+
+                // The printed job is reported once the first poll has read the whole queue, in
+                // which the stalled job was seen once: too few times to be deleted.
+                Assert.True(reported.TryTake(out _, 5000));
+                Assert.Equal(11, QueueLength(printer));
+            }
+        }
+
+        [Fact]
         public void A_queue_that_does_not_keep_printed_jobs_is_refused()
         {
             PrinterInformation printer = TestSpooler.AddPrinter(attributes: 0);

@@ -545,12 +545,10 @@ namespace ElteLix.PrintAgent.PrintTracker
                             jobsInfo = PrintJobInformation.ListPrintJobs(queueName, jobsIndex, 10);
                     }
 
-                    // Each page after the first starts at the last job of the previous page: with
-                    // pages of 10 the index moves by 9, so a page of 10 jobs is followed by a
-                    // request starting at its tenth job. One job is read twice per page boundary,
-                    // and the per-job status count still treats it as a single sighting per poll
-                    // only if the status changed.
-                    jobsIndex += jobsInfo.Count - 1;
+                    // Each page after the first starts just past the last job of the previous
+                    // page: with pages of 10 the index moves by 10, so each job is read once per
+                    // poll.
+                    jobsIndex += jobsInfo.Count;
                     jobStateList = GetQueueJobStateList(queueName, true);
                     foreach (PrintJobInformation jobInfo in jobsInfo)
                     {
