@@ -179,12 +179,14 @@ namespace PrnInstallLibrary
                 else
                 {
                     Logger.LogError($"[{nameof(PrnInstaller)}.{nameof(DoActionWithMutex)}] Did not receive a signal to start action after '{10}'");
+                    throw new TimeoutException($"[{nameof(PrnInstaller)}.{nameof(DoActionWithMutex)}] Did not receive a signal to start action '{description}' after '{10}' minutes");
                 }
             }
             catch (AbandonedMutexException)
             {
                 Logger.LogError($"[{nameof(PrnInstaller)}.{nameof(DoActionWithMutex)}] Abandoned mutex is detected, user needs to retry the action");
                 mutexAcquired = true;
+                throw;
             }
             finally
             {
