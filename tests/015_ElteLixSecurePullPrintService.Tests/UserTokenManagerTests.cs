@@ -53,7 +53,7 @@ namespace ElteLix.SecurePullPrint.Service.Tests
             var second = await manager.GetUserAccessTokenAsync(_user);
             Assert.NotNull(first);
             Assert.Equal(first, second);
-            Assert.NotEqual(info.RefreshToken, _identities.GetUserInfo(_user).RefreshToken); // rotated by the renewal
+            Assert.Equal(info.RefreshToken, _identities.GetUserInfo(_user).RefreshToken); // the renewal at sign-in is cached
 
             var forced = await manager.GetExistingUserAccessTokenAsync(_user, force: true);
             Assert.NotEqual(first, forced);
@@ -69,6 +69,9 @@ namespace ElteLix.SecurePullPrint.Service.Tests
             var first = await manager.GetExistingUserAccessTokenAsync(_user);
             var second = await manager.GetExistingUserAccessTokenAsync(_user);
             Assert.NotEqual(first, second);
+
+            _identities.GetUserInfo(_user); // validating the stored identity renews and rotates its refresh token
+            Assert.NotNull(await manager.GetExistingUserAccessTokenAsync(_user));
         }
 
         [Fact]

@@ -306,6 +306,10 @@ namespace ElteLix.SecurePullPrint.Service.OpenId
                 // Blocks synchronously because event handlers cannot be awaited.
                 token = RenewTokensAsync(e.User, e.RefreshToken).GetAwaiter().GetResult();
                 e.Revoked = token == null;
+                if (token != null)
+                {
+                    _tokens[key] = token;
+                }
 
                 // Keeps the original refresh token when renewal returns nothing.
                 e.RefreshToken = token?.RefreshToken ?? e.RefreshToken;
