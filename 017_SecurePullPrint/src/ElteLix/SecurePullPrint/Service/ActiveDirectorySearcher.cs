@@ -29,7 +29,7 @@ namespace ElteLix.SecurePullPrint.Service
             using(var keyOpenSub = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
             using (var reg = keyOpenSub.OpenSubKey(@"SOFTWARE\ElteLix\PrintAgent"))
             {
-                return (String)reg?.GetValue("AdEmailField", "UserPrincipalName");
+                return (String)reg?.GetValue("AdEmailField", "UserPrincipalName") ?? "UserPrincipalName";
             }
         });
         /// <summary>
@@ -249,7 +249,8 @@ namespace ElteLix.SecurePullPrint.Service
                 user = new DomainUser(user.Name, domainEntries.First().NetbiosName);
             }
 
-            var currentDomain = domainEntries.FirstOrDefault(x => string.Equals(x.NetbiosName, user.Domain, StringComparison.OrdinalIgnoreCase))
+            var currentDomain = domainEntries.FirstOrDefault(x => string.Equals(x.NetbiosName, user.Domain, StringComparison.OrdinalIgnoreCase)
+                                                                  || string.Equals(x.Name, user.Domain, StringComparison.OrdinalIgnoreCase))
                 ?? throw new InvalidOperationException($"User domain '{userPrincipalName}' not recognized.");
 
             // Allows 10 seconds here, longer than the 2 used for domain and e-mail lookups.
