@@ -41,6 +41,13 @@ namespace SecurePullPrint.Service.Windows.Tests
         }
 
         [Fact]
+        public void OptionWithoutName_LeavesTheOtherOptionsUsable()
+        {
+            var capabilities = new PrintCapabilities(XDocument.Parse(Capabilities.Replace(@"<psf:Option name=""ipp:Auto"" />", @"<psf:Option /><psf:Option name=""ipp:Auto"" />")));
+            Assert.True(capabilities.GetPrintFeature(PrintSchema.Psk + "JobOutputBin").IsOptionSupported(PrintSchema.Ipp + "Auto"));
+        }
+
+        [Fact]
         public void UnknownOrUnsupportedValues_FallBackToTheDefaultOption()
         {
             Assert.Equal("psk:AutoSelect", TicketOptions(new Dictionary<string, string> { ["media-source-default"] = "tray-11" })["psk:JobInputBin"]);

@@ -49,9 +49,11 @@ namespace SecurePullPrint.Service.Windows.IppPrintPreference
 
         private XName GetOptionName(XElement optionNode)
         {
-            // A missing name attribute becomes an empty qualified name. Prefixes not declared on
+            // A missing or empty name attribute gives a null name. Prefixes not declared on
             // the root fall back to the bare local name instead of throwing.
-            var optionName = PrintSchema.QNameToXName(optionNode.Attribute(XName.Get("name"))?.Value ?? string.Empty, ignoreMappingError: true, _aliasToNamespaceMap);
+            var qName = optionNode.Attribute(XName.Get("name"))?.Value;
+            if (string.IsNullOrEmpty(qName)) return null;
+            var optionName = PrintSchema.QNameToXName(qName, ignoreMappingError: true, _aliasToNamespaceMap);
             return optionName;
         }
 
@@ -103,7 +105,7 @@ namespace SecurePullPrint.Service.Windows.IppPrintPreference
 
         public override string ToString()
         {
-            return Name.LocalName + " " + DisplayName;
+            return Name?.LocalName + " " + DisplayName;
         }
     }
 
