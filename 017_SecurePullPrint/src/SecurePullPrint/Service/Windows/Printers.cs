@@ -359,19 +359,19 @@ namespace SecurePullPrint.Service.Windows
             // Create the print queue
             Logger.Log($"[Printer.CreateWfhDirectPrintQueue] Creating DirectPrint queue '{printer.QueueName}' PortType:{portType} OutputFormat:{outputFormat}");
             var ppdFile = PpdHelper.GetPpdFile(printer, PpdBuilder.Instance, true);
-            QueueRecovery.RunQueueAction(printer.QueueName, () =>
+            QueueRecovery.RunQueueAction(printer.OsQueueName, () =>
             {
                 printer.IsWfh = true;
                 // The secure queue path is reused for this queue, so any existing queue with this
                 // name would be deleted first; the name check above prevents that here.
-                CreateSecureQueue(printer.QueueName, printer.Description, portType.Value);
-                PpdHelper.ApplyPpdFile(printer.QueueName, ppdFile, true);
+                CreateSecureQueue(printer.OsQueueName, printer.Description, portType.Value);
+                PpdHelper.ApplyPpdFile(printer.OsQueueName, ppdFile, true);
 
                 // Tag the print queue with direct print data
-                SetDirectPrintTag(printer.QueueName, Printers.RegPrinterDriverData, JsonConvert.SerializeObject(printer));
+                SetDirectPrintTag(printer.OsQueueName, Printers.RegPrinterDriverData, JsonConvert.SerializeObject(printer));
                 if (!string.IsNullOrWhiteSpace(outputFormat))
                 {
-                    NativePrinter.SetPrinterTag(printer.QueueName, Printers.RegPrinterDriverData, "OutputFormat", outputFormat);
+                    NativePrinter.SetPrinterTag(printer.OsQueueName, Printers.RegPrinterDriverData, "OutputFormat", outputFormat);
                 }
             });
 
