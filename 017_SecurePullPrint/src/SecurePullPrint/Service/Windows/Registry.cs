@@ -176,7 +176,7 @@ namespace SecurePullPrint.Service.Windows
             {
                 // Backwards compatibility keys
                 var apis = (string[])agentSettingsKey?.GetValue("PublicAPIs");
-                if (apis is not null)
+                if (apis is not null && !IsBlueprintServerlessMode)
                 {
                     PublicApis = apis
                         .Where(api => api.Contains("="))
