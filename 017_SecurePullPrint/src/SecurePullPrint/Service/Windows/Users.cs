@@ -121,9 +121,9 @@ namespace SecurePullPrint.Service.Windows
                 using (var openSubKey = shellSubKey.CreateSubKey("open") ?? throw new Exception("Failed to create SubKey 'open'"))
                 using (var command = openSubKey.CreateSubKey("command") ?? throw new Exception("Failed to create SubKey 'command'"))
                 {
-                    // The executable path is quoted so spaces survive, and %1 receives the full
-                    // clicked URL after --SetupGuide.
-                    command.SetValue("", $"\"{exePath}\" --SetupGuide %1 --");
+                    // The executable path and %1 are quoted so spaces survive, and %1 receives the full
+                    // clicked URL, as one argument, after --SetupGuide.
+                    command.SetValue("", $"\"{exePath}\" --SetupGuide \"%1\" --");
                 }
             }
         }
