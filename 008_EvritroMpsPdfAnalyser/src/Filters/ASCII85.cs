@@ -11,7 +11,7 @@ namespace Evritro.Mps.PdfAnalyser.Filters
         {
             var n = 0;
             var acc = 0U;
-            var array = new MemoryStream();
+            var output = new MemoryStream();
 
             while (true)
             {
@@ -22,10 +22,10 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                     n++;
                     if (n == 5)
                     {
-                        array.WriteByte((byte)(acc >> 24));
-                        array.WriteByte((byte)((acc & 16711680) >> 16));
-                        array.WriteByte((byte)((acc & 65280) >> 8));
-                        array.WriteByte((byte)(acc & 255U));
+                        output.WriteByte((byte)(acc >> 24));
+                        output.WriteByte((byte)((acc & 16711680) >> 16));
+                        output.WriteByte((byte)((acc & 65280) >> 8));
+                        output.WriteByte((byte)(acc & 255U));
                         n = 0;
                         acc = 0U;
                     }
@@ -36,10 +36,10 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                     {
                         throw new InvalidOperationException($"ASCII85.Decode - Unexpected position of 'z' {n}");
                     }
-                    array.WriteByte(0);
-                    array.WriteByte(0);
-                    array.WriteByte(0);
-                    array.WriteByte(0);
+                    output.WriteByte(0);
+                    output.WriteByte(0);
+                    output.WriteByte(0);
+                    output.WriteByte(0);
                 }
                 else if (readByte == '~' && stream.ReadByte() == '>')
                 {
@@ -60,12 +60,12 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                 }
                 for (int j = 0; j < n - 1; j++)
                 {
-                    array.WriteByte((byte)(acc >> 24));
+                    output.WriteByte((byte)(acc >> 24));
                     acc <<= 8;
                 }
             }
 
-            return new MemoryStream(array.GetBuffer(), 0, (int)array.Length, false, true);
+            return new MemoryStream(output.GetBuffer(), 0, (int)output.Length, false, true);
         }
     }
 }

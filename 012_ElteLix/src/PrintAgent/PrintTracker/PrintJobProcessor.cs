@@ -49,14 +49,14 @@ namespace ElteLix.PrintAgent.PrintTracker
             RefreshJobTagEventArgs e = new RefreshJobTagEventArgs(jobTag);
             this.OnRefreshJobTag(e);
             jobTag = e.JobTag;
-            bool flag = this.ProcessJobTag(printJobInfo);
+            bool isTaggedJob = this.ProcessJobTag(printJobInfo);
             // Only fills the domain when the job did not already carry one; a domain found in the
             // PJL header later still overrides it.
             printJobInfo.UserDomainName = printJobInfo.UserDomainName ?? userDomainRetriever.GetUserDomain(printJobInfo.UserName, true);
             ProcessJobUserName(printJobInfo, spoolFileName);
             // A tagged job is still written out: the batch holds the logical printer details with
             // an empty PrintJobBatch, but no spool copy is made and no monitoring starts.
-            if (flag)
+            if (isTaggedJob)
             {
                 Log.ReportInfo("[PrintJobProcessor.CaptureJob] Ignoring job with ID {0} for printer '{1}'.", printJobInfo.JobId, printJobInfo.QualifiedName);
             }
@@ -65,13 +65,13 @@ namespace ElteLix.PrintAgent.PrintTracker
             string profilerSpoolFileExtension = SR.ProfilerSpoolFileExtension;
             PrintJobInfo printJobElement = null;
             Guid jobGuid = Guid.NewGuid();
-            string text = Path.Combine(trackerSpoolDirectory, jobGuid.ToString());
-            string text2 = text + profilerSpoolFileExtension;
+            string jobFileBase = Path.Combine(trackerSpoolDirectory, jobGuid.ToString());
+            string spoolCopyFileName = jobFileBase + profilerSpoolFileExtension;
             // The GUID names the spool copy, the temp file and the final batch, and is also passed
             // to the device monitor, so all of them can be matched to one job.
-            if (!flag)
+            if (!isTaggedJob)
             {
-                printJobElement = new PrintJobInfo(printJobInfo, text2, jobGuid);
+                printJobElement = new PrintJobInfo(printJobInfo, spoolCopyFileName, jobGuid);
                 Log.ReportDebug(5, "[PrintJobProcessor.CaptureJob] Informing PrintAgent of Job {0} at device {1}", jobGuid.ToString(), printJobInfo.PrinterName);
                 IDeviceMonitorService deviceMonitorService = (IDeviceMonitorService)new TaskMasterControllerClass().GetHostedTask("ElteLix.ProfilerControlTask");
                 deviceMonitorService.StartMonitoringJob(printJobInfo.PrinterName, jobGuid.ToString());
@@ -84,12 +84,12 @@ namespace ElteLix.PrintAgent.PrintTracker
                 Log.ReportDebug(10, "[PrintJobProcessor.CaptureJob] Querying attributes for job ID {0} for printer '{1}'.", printJobInfo.JobId, printJobInfo.QualifiedName);
                 printJobInfo.QueryJobAttributes(logicalPrinterAdditions.Driver.ConfigFile);
             }
-            if (!flag)
+            if (!isTaggedJob)
             {
-                File.Copy(spoolFileName, text2, true);
+                File.Copy(spoolFileName, spoolCopyFileName, true);
                 // The extractor reads the copied spool file, not the live Windows one, with a
                 // limit of 1048576 bytes (1 MiB).
-                var pjlContentExtractor = new PjlContentExtractor(text2, message => Log.ReportDebug(10, message), null, 1048576);
+                var pjlContentExtractor = new PjlContentExtractor(spoolCopyFileName, message => Log.ReportDebug(10, message), null, 1048576);
 
                 pjlContentExtractor.ExtractIfEnabled(printJobInfo.DocumentName, out var pjlUser, out var pjlDomain, out var pjlDocumentName);
 
@@ -99,14 +99,14 @@ namespace ElteLix.PrintAgent.PrintTracker
                 printJobInfo.UserName =  pjlUser ?? printJobInfo.UserName;
                 printJobInfo.UserDomainName = pjlDomain ?? printJobInfo.UserDomainName;
             }
-            string text3 = text + profilerTempFileExtension;
-            string text4 = text + profilerCompositeBatchFileExtension;
+            string tempBatchFileName = jobFileBase + profilerTempFileExtension;
+            string batchFileName = jobFileBase + profilerCompositeBatchFileExtension;
             try
             {
                 // FileMode.CreateNew throws if a file with this GUID name already exists, so an
                 // earlier batch is never overwritten; the catch then deletes both copies and
                 // rethrows.
-                using (FileStream fileStream = File.Open(text3, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+                using (FileStream fileStream = File.Open(tempBatchFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None))
                 {
                     using (XmlWriter xmlWriter = XmlWriter.Create(fileStream, xmlWriterSettings))
                     {
@@ -129,19 +129,19 @@ namespace ElteLix.PrintAgent.PrintTracker
                 }
                 // The batch only gets its final extension once the XML is complete and closed, so
                 // a reader that looks for that extension never sees a half-written file.
-                File.Move(text3, text4);
+                File.Move(tempBatchFileName, batchFileName);
                 if (printJobElement != null)
                 {
-                    Log.ReportDebug(5, "[PrintJobProcessor.CaptureJob] Captured job ID {0} ('{1}') with GUID '{2}' for user '{3}' to file '{4}'.  Spool file: '{5}'.", printJobInfo.JobId, printJobInfo.DocumentName, printJobElement.JobGuid, printJobInfo.UserName, text4, spoolFileName);
+                    Log.ReportDebug(5, "[PrintJobProcessor.CaptureJob] Captured job ID {0} ('{1}') with GUID '{2}' for user '{3}' to file '{4}'.  Spool file: '{5}'.", printJobInfo.JobId, printJobInfo.DocumentName, printJobElement.JobGuid, printJobInfo.UserName, batchFileName, spoolFileName);
                 }
             }
             catch (Exception ex)
             {
-                Log.ReportError("An error occurred while writing the temporary composite batch file '{0}': {1}", text3, ex.Message);
+                Log.ReportError("An error occurred while writing the temporary composite batch file '{0}': {1}", tempBatchFileName, ex.Message);
                 Log.ReportException(ex);
-                Log.ReportWarning("Deleting temporary composite batch file '{0}' and spool file '{1}'.", text3, text2);
-                FileOperations.DeleteFileNoThrow(text2);
-                FileOperations.DeleteFileNoThrow(text3);
+                Log.ReportWarning("Deleting temporary composite batch file '{0}' and spool file '{1}'.", tempBatchFileName, spoolCopyFileName);
+                FileOperations.DeleteFileNoThrow(spoolCopyFileName);
+                FileOperations.DeleteFileNoThrow(tempBatchFileName);
                 throw;
             }
         }
@@ -253,13 +253,13 @@ namespace ElteLix.PrintAgent.PrintTracker
         /// </summary>
         private bool ProcessJobTag(PrintJobInformation jobInfo)
         {
-            bool flag = false;
+            bool isTagged = false;
             if (!string.IsNullOrEmpty(jobTag))
             {
                 Log.ReportDebug(10, "[PrintJobProcessor.ProcessJobTag] Using job tag '{0}'.", jobTag);
-                flag = jobInfo.DocumentName.EndsWith(jobTag, StringComparison.Ordinal);
+                isTagged = jobInfo.DocumentName.EndsWith(jobTag, StringComparison.Ordinal);
             }
-            return flag;
+            return isTagged;
         }
         
         /// <summary>
