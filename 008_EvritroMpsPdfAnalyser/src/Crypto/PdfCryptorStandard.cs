@@ -117,9 +117,9 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
             {
                 // In AES data, the first 16 bytes are the IV and the rest is ciphertext. Fewer
                 // than 16 bytes gives a negative count, which throws.
-                var numArray = data.Take(16).ToArray();
+                var iv = data.Take(16).ToArray();
                 using (var aes = Aes.Create())
-                using (var cryptoTransform = aes.CreateDecryptor(contextKey, numArray))
+                using (var cryptoTransform = aes.CreateDecryptor(contextKey, iv))
                 {
                     return cryptoTransform.TransformFinalBlock(data.Array, data.Offset + 16, data.Count - 16);
                 }
@@ -190,8 +190,8 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
         {
             using (var md5 = MD5.Create())
             {
-                byte[] array = PadPassword(password);
-                md5.TransformBlock(array, 0, array.Length, null, 0);
+                byte[] paddedPassword = PadPassword(password);
+                md5.TransformBlock(paddedPassword, 0, paddedPassword.Length, null, 0);
                 md5.TransformBlock(OwnerKeyHash, 0, OwnerKeyHash.Length, null, 0);
                 // /P is hashed as four little-endian bytes on little-endian machines.
                 md5.TransformBlock(BitConverter.GetBytes(Permission), 0, 4, null, 0);
@@ -200,17 +200,17 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
                 // is 0.
                 md5.TransformBlock(BitConverter.GetBytes(-1), 0, EncryptMetadata ? 0 : 4, null, 0);
                 md5.TransformFinalBlock(new byte[0], 0, 0);
-                var numArray1 = md5.Hash;
+                var hash = md5.Hash;
                 // Key length in bytes, e.g. 40 bits gives 5 and 128 bits gives 16.
                 int length = KeyLengthInBits / 8;
                 // Revision 3 and above re-hash the first key-length bytes 50 times.
                 for (int i = 0; i < 50 && Revision >= 3; ++i)
                 {
                     md5.Initialize();
-                    numArray1 = md5.ComputeHash(numArray1.Take(length).ToArray());
+                    hash = md5.ComputeHash(hash.Take(length).ToArray());
                 }
 
-                return numArray1.Take(length).ToArray();
+                return hash.Take(length).ToArray();
             }
         }
 
@@ -226,19 +226,18 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
             using (var md5 = MD5.Create())
             {
                 userKey = userKey ?? CalculateUserKey(password);
-                var numArray1 = PadPassword(password);
-                var numArray2 = md5.ComputeHash(numArray1.Concat(DocumentId).ToArray());
+                var paddedPassword = PadPassword(password);
+                var hash = md5.ComputeHash(paddedPassword.Concat(DocumentId).ToArray());
                 int round = 0;
                 // Twenty RC4 passes, each keyed with every key byte XORed with the round number
                 // 0..19.
                 while (round < 20)
                 {
-                    new RC4(userKey.Select(x => (byte)(x ^ round)).ToArray()).Encrypt(numArray2);
-                    int num = round;
-                    round = num + 1;
+                    new RC4(userKey.Select(x => (byte)(x ^ round)).ToArray()).Encrypt(hash);
+                    round++;
                 }
 
-                return numArray2;
+                return hash;
             }
         }
 
@@ -247,9 +246,9 @@ namespace Evritro.Mps.PdfAnalyser.Crypto
             // Any exception, such as a missing /O, /U or ID, counts as a failed match.
             try
             {
-                var numArray = CalculateUserKey(password);
-                if (CalculateUserKeyHash_First16Bytes(null, numArray).SequenceEqual(UserKeyHash.Take(16)))
-                    _userKey = numArray;
+                var userKey = CalculateUserKey(password);
+                if (CalculateUserKeyHash_First16Bytes(null, userKey).SequenceEqual(UserKeyHash.Take(16)))
+                    _userKey = userKey;
             }
             catch
             {
