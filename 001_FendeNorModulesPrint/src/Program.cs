@@ -195,14 +195,14 @@ namespace FendeNor.Modules.Print
 
             if (directPrintAttribute != null)
             {
-                var p1 = ippPrintTicket.CustomAttributes.FirstOrDefault(p => p.Name == "smi14524-printer-url");
-                if (p1 == null)
+                var printerUrlAttribute = ippPrintTicket.CustomAttributes.FirstOrDefault(p => p.Name == "smi14524-printer-url");
+                if (printerUrlAttribute == null)
                 {
                     throw new Exception("Direct Print attribute not found");
                 }
                 // DecodeName turns _xHHHH_ escapes back into characters before the value is parsed
                 // as a URI.
-                var directPrintUrl = XmlConvert.DecodeName(p1.Values[0].ToString()) 
+                var directPrintUrl = XmlConvert.DecodeName(printerUrlAttribute.Values[0].ToString()) 
                                      ?? throw new InvalidOperationException("Direct Print attribute value not set");
                 _logger?.LogDebug($"Direct Print Url: {directPrintUrl}");
 

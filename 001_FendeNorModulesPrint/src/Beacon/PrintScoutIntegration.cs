@@ -243,11 +243,11 @@ namespace FendeNor.Modules.Print.Beacon
                     {
                         // Pins the buffer so JOB_INFO_1 can be read from its address. The handle is
                         // released right after the struct is copied out.
-                        var hGlobal = GCHandle.Alloc(data, GCHandleType.Pinned);
+                        var pinnedData = GCHandle.Alloc(data, GCHandleType.Pinned);
                         var jobInfo1 =
                             (NativeMethods.JobInfo1)
-                                Marshal.PtrToStructure(hGlobal.AddrOfPinnedObject(), typeof(NativeMethods.JobInfo1));
-                        hGlobal.Free();
+                                Marshal.PtrToStructure(pinnedData.AddrOfPinnedObject(), typeof(NativeMethods.JobInfo1));
+                        pinnedData.Free();
                         // TotalPages takes precedence. PagesPrinted is used only when TotalPages is
                         // not positive, and both at zero give null.
                         if (jobInfo1.TotalPages > 0)

@@ -178,8 +178,8 @@ namespace FendeNor.Modules.Print.Blueprint
                 
                 _logger.LogDebug($"ProcessedJob = {processedJob}");
 
-                var t = XDocument.Parse(processedJob).Element(Pj + "PrintJob");
-                var toner = t?.Element(Pj + "Toner");
+                var processedPrintJob = XDocument.Parse(processedJob).Element(Pj + "PrintJob");
+                var toner = processedPrintJob?.Element(Pj + "Toner");
                 var tonerSaving = toner?.Element(Pj + "Saving")?.Value;
                 var tonerCoverage = toner?.Element(Pj + "Coverage")?.Value;
                 // Added only when the caller passes a collection. A non-integer figure throws here
@@ -197,7 +197,7 @@ namespace FendeNor.Modules.Print.Blueprint
                 }
 
                 // Parse the response
-                var resultsXml = t?.Element(Pr + "PolicyResults");
+                var resultsXml = processedPrintJob?.Element(Pr + "PolicyResults");
                 // A reply without PolicyResults carries no verdict.
                 if (resultsXml == null) return (new PolicyResults());
 
