@@ -34,8 +34,8 @@ namespace FendeNor.Modules.Print.Rasterizer
             _buffer = new int[Math.Min(4 * 1024 * 1024 / _strideInPixels * _strideInPixels, _strideInPixels * _bitmap.PixelHeight)];
         }
 
-        public int Width => (int)_bitmap.PixelWidth;
-        public int Height => (int)_bitmap.PixelHeight;
+        public int Width => _bitmap.PixelWidth;
+        public int Height => _bitmap.PixelHeight;
         public int Dpi => (int)_bitmap.DpiX;
 
         public void Dispose()
