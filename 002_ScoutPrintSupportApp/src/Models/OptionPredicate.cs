@@ -63,16 +63,16 @@ namespace ScoutPrintSupportApp.Models
             }
 
             // strip the namespace if any
-            var qualifiedName = Namespaces.Resolve(selectedOption).Item1;
+            var optionName = Namespaces.Resolve(selectedOption).Item1;
 
-            if (qualifiedName == TrueOptionName)
+            if (optionName == TrueOptionName)
             {
                 return true;
             }
 
             // The predicate receives the raw, still-prefixed selected option, not the stripped
             // name.
-            return qualifiedName == FalseOptionName ? false : OptionalPredicate?.Invoke(selectedOption, availableOptions);
+            return optionName == FalseOptionName ? false : OptionalPredicate?.Invoke(selectedOption, availableOptions);
         }
     }
 }

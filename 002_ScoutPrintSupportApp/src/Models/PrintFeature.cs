@@ -138,9 +138,9 @@ namespace ScoutPrintSupportApp.Models
         {
             var asOptions = ticketHolder.GetFeatureAsOptions(name, displayNameProvider: null);
 
-            IEnumerable<IPrintOption> defaultOptions = asOptions?.AvailableOptions;
+            IEnumerable<IPrintOption> availableOptions = asOptions?.AvailableOptions;
 
-            PrintOptions = new List<IPrintOption>(defaultOptions ?? Enumerable.Empty<IPrintOption>());
+            PrintOptions = new List<IPrintOption>(availableOptions ?? Enumerable.Empty<IPrintOption>());
 
             SelectedOption = asOptions?.SelectedOption;
 
