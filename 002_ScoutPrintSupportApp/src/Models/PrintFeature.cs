@@ -46,11 +46,10 @@ namespace ScoutPrintSupportApp.Models
 
             // No selection leaves the toggle null, which GetUnderlyingOptionName turns back into
             // null.
-            bool? value = selectedOption != null
+            Value = selectedOption != null
                 ? optionPredicate.IsTrue(selectedOption.Name, options.Select(x => x.Name))
                 : null;
 
-            Value = value;
             // The toggle is enabled only when the printer offers both the true and the false
             // option; offering just one of them disables it.
             IsEnabled = featureAsOptions is not null && CheckForTrueFalseOption(options, optionPredicate);
