@@ -44,44 +44,44 @@ namespace FendeNor.ConfigurationTool
 
             var result = CommandLine.Parser.Default.ParseArguments<Options>(args);
 
-            bool parseSuccess = true;
-            Options result2 = null;
-            // WithParsed runs only on a successful parse, so result2 stays null for help, version
+            bool succeeded = true;
+            Options options = null;
+            // WithParsed runs only on a successful parse, so options stays null for help, version
             // or invalid arguments.
-            result.WithParsed(o => result2 = o);
+            result.WithParsed(o => options = o);
 
             // A failed parse exits with 1; a help or version request is no failure and exits with 0.
-            if (result2 == null)
+            if (options == null)
             {
                 var errors = ((NotParsed<Options>)result).Errors;
                 Environment.ExitCode = errors.IsHelp() || errors.IsVersion() ? 0 : 1;
                 return;
             }
 
-            if (!string.IsNullOrEmpty(result2.InstallDriver))
+            if (!string.IsNullOrEmpty(options.InstallDriver))
             {
-                parseSuccess = RunInstallDriver(result2.InstallDriver);
+                succeeded = RunInstallDriver(options.InstallDriver);
             }
-            // Each action overwrites parseSuccess, so the exit code reflects the last action that
+            // Each action overwrites succeeded, so the exit code reflects the last action that
             // ran.
-            if (result2.DeletePrinters)
+            if (options.DeletePrinters)
             {
-                parseSuccess = RunDeletePrinters();
+                succeeded = RunDeletePrinters();
             }
-            if (result2.CreatePrinter)
+            if (options.CreatePrinter)
             {
                 // Adding a printer needs a destination, which is checked here rather than by the
                 // parser, so it exits with 1 before any installer call.
-                if (string.IsNullOrEmpty(result2.OutputDevice))
+                if (string.IsNullOrEmpty(options.OutputDevice))
                 {
                     Console.WriteLine("OutputDevice argument not supplied");
                     Environment.ExitCode = 1;
                     return;
                 }
-                parseSuccess = RunCreatePrinter(result2.Name, result2.OutputDevice);
+                succeeded = RunCreatePrinter(options.Name, options.OutputDevice);
             }
 
-            Environment.ExitCode = parseSuccess ? 0 : 1;
+            Environment.ExitCode = succeeded ? 0 : 1;
         }
 
         private static bool RunDeletePrinters()
