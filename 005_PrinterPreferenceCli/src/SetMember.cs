@@ -104,7 +104,7 @@ namespace PrinterPreferenceCli
                     break;
             }
 
-            var property = propertyFunc.Parameters.Single();
+            var entityParameter = propertyFunc.Parameters.Single();
             var arg = Expression.Variable(typeof(TProperty), "model");
 
             // The member must be writable and accept a TProperty value, or Expression.Assign
@@ -113,7 +113,7 @@ namespace PrinterPreferenceCli
                 .Lambda<Action<T, TProperty>>(
                     Expression.Assign(memberSelectorExpression ?? throw new InvalidOperationException(),
                         arg),
-                    property,
+                    entityParameter,
                     arg);
 
             setter.Compile()(entity, valueToSet);

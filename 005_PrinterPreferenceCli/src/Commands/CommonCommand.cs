@@ -29,9 +29,9 @@ namespace PrinterPreferenceCli.Commands
             if (settings.Scope == PrinterUtils.Scope.Printer)
             {
                 var identity = WindowsIdentity.GetCurrent();
-                var isUAC = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+                var isAdministrator = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
 
-                if (!isUAC)
+                if (!isAdministrator)
                 {
                     Log.Error("Administration rights required to set printer defaults!");
 

@@ -172,23 +172,23 @@ public abstract class PreferencesCommand<TSettings> : QueueCommand<TSettings>
         XmlDocument xmlDocument, XmlNamespaceManager xmlNamespaceManager, TSettings settings, string featureName,
         Func<object[]> featureOptions)
     {
-        var jobInputBinOptions = featureOptions();
+        var candidateOptions = featureOptions();
 
-        foreach (object option in jobInputBinOptions)
+        foreach (object option in candidateOptions)
         {
-            XmlNode? selectSingleNode = xmlDocument.SelectSingleNode(
+            XmlNode? optionNode = xmlDocument.SelectSingleNode(
                 $"//psf:Feature[substring-after(@name,':')='{featureName}']/psf:Option[substring-after(@name,':')='{option}']",
                 xmlNamespaceManager);
 
-            if (selectSingleNode is not null)
+            if (optionNode is not null)
             {
-                settings.ValidatedFeatures.Add(featureName, selectSingleNode.Attributes!["name"].Value!);
+                settings.ValidatedFeatures.Add(featureName, optionNode.Attributes!["name"].Value!);
 
                 return ValidationResult.Success();
             }
         }
 
-        object? requestedOption = jobInputBinOptions.Length > 0 ? jobInputBinOptions[0] : null;
+        object? requestedOption = candidateOptions.Length > 0 ? candidateOptions[0] : null;
 
         Log.Error("Requested {FeatureName} option {FeatureOption} is not valid", featureName, requestedOption);
 
