@@ -49,10 +49,10 @@ namespace FendeNor.Library.Helpers.PrintTicket
                 newCollection.Add(attribute);
             }
 
-            var customAttribute = ticket.CustomAttributes;
-            if (customAttribute != null)
+            var customAttributes = ticket.CustomAttributes;
+            if (customAttributes != null)
             {
-                newCollection.Add(customAttribute);
+                newCollection.Add(customAttributes);
             }
 
             return newCollection;

@@ -334,19 +334,19 @@ namespace FendeNor.Library.Helpers.PrintTicket
                 return IppFinishings.None;
             }
 
-            if (System.Enum.TryParse(keyword, true, out IppFinishings f))
+            if (System.Enum.TryParse(keyword, true, out IppFinishings parsedFinishing))
             {
-                return f;
+                return parsedFinishing;
             }
 
-            if (EnumExtensions.TryGetEnumFromName<IppFinishings>(keyword, out IppFinishings f2))
+            if (EnumExtensions.TryGetEnumFromName<IppFinishings>(keyword, out IppFinishings namedFinishing))
             {
-                return f2;
+                return namedFinishing;
             }
 
-            if (IppFinishingsExtensions.TryGetEnumFromPddKeyword<IppFinishings>(keyword, predicate, out IppFinishings f3))
+            if (IppFinishingsExtensions.TryGetEnumFromPddKeyword<IppFinishings>(keyword, predicate, out IppFinishings pddFinishing))
             {
-                return f3;
+                return pddFinishing;
             }
 
             return IppFinishings.None;
