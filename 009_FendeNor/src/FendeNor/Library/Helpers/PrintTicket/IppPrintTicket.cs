@@ -358,11 +358,9 @@ namespace FendeNor.Library.Helpers.PrintTicket
             {
                 // Re-reads the ticket XML on every get. Returns an empty list, never null, when
                 // there are no custom features.
-                var list = CustomAttributeProperties.Select(p =>
+                return CustomAttributeProperties.Select(p =>
                     new IppAttribute(p.IppGroup, p.IppType, p.IppName, p.IppValue))
                     .ToList();
-
-                return list;
             }
         }
 
