@@ -34,9 +34,9 @@ namespace FendeNor.Library.Ipp.Extensions
     {
         public bool Equals(Uri x, Uri y)
         {
-            var s = x?.GetComponents(UriComponents.Host, UriFormat.UriEscaped);
-            var yUriTarget = y?.GetComponents(UriComponents.Host, UriFormat.UriEscaped);
-            return string.Equals(s, yUriTarget, StringComparison.InvariantCultureIgnoreCase);
+            var xHost = x?.GetComponents(UriComponents.Host, UriFormat.UriEscaped);
+            var yHost = y?.GetComponents(UriComponents.Host, UriFormat.UriEscaped);
+            return string.Equals(xHost, yHost, StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

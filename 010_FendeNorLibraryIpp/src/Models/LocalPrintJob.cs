@@ -28,15 +28,15 @@ namespace FendeNor.Library.Ipp.Models
         {
             // Only the first status message is shown. Blank or missing messages fall back to the
             // status code alone.
-            var firstOrDefault = response.GetStatusMessages().FirstOrDefault();
-            if (string.IsNullOrWhiteSpace(firstOrDefault))
+            var firstStatusMessage = response.GetStatusMessages().FirstOrDefault();
+            if (string.IsNullOrWhiteSpace(firstStatusMessage))
             {
                 // A null response is logged as an internal server error.
                 logger.LogError($"[Job: {localPrintJob}] {message}; [{(response?.StatusCode ?? IppStatusCode.ServerErrorInternalError).GetDisplayName()}]", args);
             }
             else
             {
-                logger.LogError($"[Job: {localPrintJob}] {message}; [{(response?.StatusCode ?? IppStatusCode.ServerErrorInternalError).GetDisplayName()}; {firstOrDefault}]", args);
+                logger.LogError($"[Job: {localPrintJob}] {message}; [{(response?.StatusCode ?? IppStatusCode.ServerErrorInternalError).GetDisplayName()}; {firstStatusMessage}]", args);
             }
         }
 
@@ -48,11 +48,11 @@ namespace FendeNor.Library.Ipp.Models
                 .FindAttribute("job-error-action", IppAttributeTag.Operation, IppAttributeTag.Keyword)?
                 .GetValueAt<Keyword>(0).Value;
             // With no keyword set, the job defaults to abort-job.
-            string errorJobState = string.IsNullOrWhiteSpace(jobAttributesErrorActionKeyword) ? "abort-job" : jobAttributesErrorActionKeyword;
+            string errorAction = string.IsNullOrWhiteSpace(jobAttributesErrorActionKeyword) ? "abort-job" : jobAttributesErrorActionKeyword;
 
              // Only abort-job, in any case, maps to Cancelled. Every other keyword leaves the job
              // Pending so it can be retried or held.
-             return StringComparer.OrdinalIgnoreCase.Equals(errorJobState, "abort-job")
+             return StringComparer.OrdinalIgnoreCase.Equals(errorAction, "abort-job")
                 ? IppJobState.Cancelled
                 : IppJobState.Pending;
         }

@@ -124,12 +124,12 @@ namespace FendeNor.Library.Ipp.Services
             // The authentication clients are keyed by the output device looked up from Name, not
             // by Uri, so the two can differ.
             var deviceUrl = DeviceHelper.GetOutputDevice(Name);
-            var uri1 = new Uri(deviceUrl);
+            var deviceUri = new Uri(deviceUrl);
 
             // An ipp or ipps scheme is converted with ChangeScheme, because the token and basic
             // clients are given this address rather than the IPP one; any other scheme passes
             // through unchanged.
-            _deviceUrl = uri1.Scheme.StartsWith("ipp") ? deviceUrl.ChangeScheme() : deviceUrl;
+            _deviceUrl = deviceUri.Scheme.StartsWith("ipp") ? deviceUrl.ChangeScheme() : deviceUrl;
         }
 
         public string Name { get; }

@@ -31,10 +31,10 @@ namespace FendeNor.Library.Ipp.Services
         }
 
         public LocalPrintJob Job;
-        public async Task BeginPrintDocumentReleaseAsync(LocalPrintJob @object)
+        public async Task BeginPrintDocumentReleaseAsync(LocalPrintJob localPrintJob)
         {
             // Job stays assigned after the call returns, so a later call replaces it.
-            Job = @object;
+            Job = localPrintJob;
             _logger.LogInformation($"[Job {Job}]");
 
             OutputDevice outputDevice = Job.PrinterConnection.OutputDevice;
