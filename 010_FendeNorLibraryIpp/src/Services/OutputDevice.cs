@@ -173,7 +173,7 @@ namespace FendeNor.Library.Ipp.Services
         /// Created once and reused for every request; ConnectionUri and Attributes must be set
         /// before first use, because later changes are not reflected.
         /// </summary>
-        public IAuthenticationProvider AuthProvider => _authProvider ?? (_authProvider = GetAuthenticationProviderAsync());
+        public IAuthenticationProvider AuthProvider => _authProvider ?? (_authProvider = GetAuthenticationProvider());
 
         public override string ToString()
         {
@@ -181,10 +181,10 @@ namespace FendeNor.Library.Ipp.Services
         }
 
         /// <summary>
-        /// Despite its name, this runs synchronously. Any authentication type other than token or
-        /// basic falls back to the default provider, which sends no credentials.
+        /// Any authentication type other than token or basic falls back to the default provider,
+        /// which sends no credentials.
         /// </summary>
-        private IAuthenticationProvider GetAuthenticationProviderAsync()
+        private IAuthenticationProvider GetAuthenticationProvider()
         {
             _logger.LogDebug($"URI Supported {PrinterUriSupported}");
             _logger.LogDebug($"Connection URI {ConnectionUri}");
