@@ -187,13 +187,13 @@ namespace FendeNor
             {
                 // Both async operations report the same fixed HRESULT when they complete, whatever
                 // the ticket holds.
-                ppAsyncOperation = new MyPrintSchemaAsyncOperation(this, 0x00040001);
+                ppAsyncOperation = new MyPrintSchemaAsyncOperation(this, (int)HRESULT.S_PT_NO_CONFLICT);
             }
 
             public void CommitAsync(IPrintSchemaTicket pPrintTicketCommit, out PrintSchemaAsyncOperation ppAsyncOperation)
             {
                 // The completed event carries the ticket passed in, not this ticket.
-                ppAsyncOperation = new MyPrintSchemaAsyncOperation(pPrintTicketCommit, 0x00040001);
+                ppAsyncOperation = new MyPrintSchemaAsyncOperation(pPrintTicketCommit, (int)HRESULT.S_PT_NO_CONFLICT);
             }
 
             public void NotifyXmlChanged()
