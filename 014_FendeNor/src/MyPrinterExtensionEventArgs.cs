@@ -288,8 +288,7 @@ namespace FendeNor
                 /// </summary>
                 internal IPrintSchemaOption[] GetOptions()
                 {
-                    var ret = _options.Values.ToArray();
-                    return ret;
+                    return _options.Values.ToArray();
                 }
                 public object XmlNode => null;
                 public string Name { get; }
