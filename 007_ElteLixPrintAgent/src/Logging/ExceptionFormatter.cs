@@ -14,10 +14,10 @@ namespace ElteLix.PrintAgent.Logging {
 		public static readonly ICustomFormatter Instance = new ExceptionFormatter();
 
 		public string Format(string format, object arg, IFormatProvider formatProvider) {
-			Exception exc1 = arg as Exception;
+			Exception exception = arg as Exception;
 			// Messages for AggregateException exposed through the InnerExceptions property.
-			if(exc1 != null && exc1 is AggregateException) {
-				return ((AggregateException)exc1).InnerExceptions.Select(e=> e.ToLoggableString()).Join(TextSeparator);
+			if(exception != null && exception is AggregateException) {
+				return ((AggregateException)exception).InnerExceptions.Select(e=> e.ToLoggableString()).Join(TextSeparator);
 			}
 			if(arg is SqlException) {
 				SqlException sqlException = (SqlException)arg;
