@@ -319,7 +319,6 @@ namespace ElteLix.PrintAgent
                 SettingsManager.UpdateFendeNorerInfo(SettingsManager.Settings.Blueprint.DefaultPrintAgentCertificateId);
             }
 
-            var s_job = id;
             var beacon = FendeNorService.InstanceOrNull();
             var printer_name = LocalConfig.Current.FendeNorerName ?? SettingsManager.Settings.Blueprint.FendeNorerName;
 
@@ -328,7 +327,7 @@ namespace ElteLix.PrintAgent
                 Log.Info("error posting job to beacon, because beacon service couldn't be found");
                 PublishJobUpload(new
                 {
-                    jobunid = s_job,
+                    jobunid = id,
                     printer_name = printer_name,
                     raw_request_patch = true
                 });
@@ -403,8 +402,7 @@ namespace ElteLix.PrintAgent
             {
                 if (!Constants.FendeNorerNameRegex.IsMatch(printerName)) return false;
 
-                var getIsSecureDirect = BlueprintGetIsSecureDirect.Invoke(printerName).IsSecureDirect;
-                return getIsSecureDirect;
+                return BlueprintGetIsSecureDirect.Invoke(printerName).IsSecureDirect;
             }
             catch
             {
