@@ -98,9 +98,9 @@ namespace ElteLix.PrintAgent.PolicyService
                 return; // The remoteUser can be "NT AUTHORITY\\SYSTEM", since CDCS service is part of "LocalSystem" and it forwards the IPP notification to the Agent here.
 
             var expectedUsername = username + "@";
-            var expectedEndsWith = domain + "\\" + username;
+            var expectedDomainUser = domain + "\\" + username;
             
-            var status = remoteUser.Equals(expectedEndsWith, StringComparison.InvariantCultureIgnoreCase)
+            var status = remoteUser.Equals(expectedDomainUser, StringComparison.InvariantCultureIgnoreCase)
                      || IsMatchingPrincipalName(remoteUser, username, domain);
 
             if (!status)
