@@ -97,7 +97,7 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                         for (var j = 0; j < currLine.Length; j++)
                         {
                             var index = j % prevLine.Length;
-                            currLine[j] = prevLine[index] = (byte)((line[j + 1] + (int)((prevLine[index] + currLine[j]) / 2)) & 0xff);
+                            currLine[j] = prevLine[index] = (byte)((line[j + 1] + ((prevLine[index] + currLine[j]) / 2)) & 0xff);
                         }
                         break;
 
@@ -109,7 +109,7 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                             var index = j % prevLine.Length;
                             int a = prevLine[index], b = upper[j], c = (j < colors) ? 0 : upper[j - colors];
                             var value = Paeth(a, b, c);
-                            currLine[j] = prevLine[index] = (byte)((line[j + 1] + (int)value) & 0xff);
+                            currLine[j] = prevLine[index] = (byte)((line[j + 1] + value) & 0xff);
                         }
                         break;
 
