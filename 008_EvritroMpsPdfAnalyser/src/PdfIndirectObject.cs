@@ -80,11 +80,11 @@ namespace Evritro.Mps.PdfAnalyser
 
             indirectObject.Object = obj;
 
-            var tailerStart = stream.MoveToNextTokenByte();
+            var endTokenStart = stream.MoveToNextTokenByte();
             if (Encoding.ASCII.GetString(stream.ReadAllBytes(6)) != "endobj")
             {
                 throw new InvalidOperationException($"{nameof(PdfIndirectObject)}.{nameof(Read)} - " +
-                                                    $"Invalid end token at {tailerStart}.");
+                                                    $"Invalid end token at {endTokenStart}.");
             }
             return indirectObject;
         }

@@ -29,18 +29,18 @@ namespace Evritro.Mps.PdfAnalyser
         public static PdfObjectReference ReadObjectReference(Stream stream)
         {
             var startPosition = stream.MoveToNextTokenByte();
-            var containers = new List<byte>();
+            var tokenBytes = new List<byte>();
 
             // At most 32 bytes are read. A token with no 'R' among them raises the error.
-            while (containers.Count < 32)
+            while (tokenBytes.Count < 32)
             {
                 var val = stream.ReadByte();
-                containers.Add((byte) val);
+                tokenBytes.Add((byte) val);
                 // 82 is ASCII 'R', so the scan stops at the first 'R'. "12 0 R" splits into "12",
                 // "0" and "R"; any spacing other than single spaces fails the split.
                 if (val == 82)
                 {
-                    var all = Encoding.ASCII.GetString(containers.ToArray()).Split(' ');
+                    var all = Encoding.ASCII.GetString(tokenBytes.ToArray()).Split(' ');
 
                     if (all.Length != 3 || !int.TryParse(all[0], out int objectNumber) ||
                         !int.TryParse(all[1], out int objectGeneration) || all[2] != "R")

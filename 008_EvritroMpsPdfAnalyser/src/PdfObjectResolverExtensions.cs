@@ -46,8 +46,8 @@ namespace Evritro.Mps.PdfAnalyser
 
         public static T DereferenceTo<T>(this IPdfObjectResolver resolver, PdfObject obj) where T : PdfObject
         {
-            if (obj is T obj2)
-                return obj2;
+            if (obj is T typedObj)
+                return typedObj;
 
             if (obj is PdfObjectReference objRef)
                 return Dereference(resolver, objRef) as T;

@@ -10,7 +10,7 @@ namespace Evritro.Mps.PdfAnalyser.Filters
         public MemoryStream Decode(Stream stream)
         {
             var output = new MemoryStream();
-            var byte2 = -1;
+            var highNibble = -1;
 
             while (true)
             {
@@ -24,18 +24,18 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                 else if (readByte >= 'a' && readByte <= 'f') readByte = readByte - 'a' + 10;
                 else throw new InvalidOperationException($"ASCIIHex.Decode - Invalid char '{(char)readByte}'.");
 
-                if (byte2 != -1)
+                if (highNibble != -1)
                 {
-                    output.WriteByte((byte)(byte2 * 16 + readByte));
-                    byte2 = -1;
+                    output.WriteByte((byte)(highNibble * 16 + readByte));
+                    highNibble = -1;
                 }
                 else
                 {
-                    byte2 = readByte;
+                    highNibble = readByte;
                 }
             }
 
-            if (byte2 != -1) output.WriteByte((byte)(byte2 * 16));
+            if (highNibble != -1) output.WriteByte((byte)(highNibble * 16));
 
             output.Position = 0;
             return output;

@@ -24,11 +24,11 @@ namespace Evritro.Mps.PdfAnalyser.Filters
                 }
                 else
                 {
-                    var readByte2 = (byte)stream.ReadByte();
-                    var readByte22 = 257 - readByte;
-                    for (int i = 0; i < readByte22; i++)
+                    var repeatedByte = (byte)stream.ReadByte();
+                    var repeatCount = 257 - readByte;
+                    for (int i = 0; i < repeatCount; i++)
                     {
-                        output.WriteByte(readByte2);
+                        output.WriteByte(repeatedByte);
                     }
                 }
             }
