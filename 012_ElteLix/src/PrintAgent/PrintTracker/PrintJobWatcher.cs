@@ -400,14 +400,14 @@ namespace ElteLix.PrintAgent.PrintTracker
 
             if (!stalledJob)
             {
-                foreach (KeyValuePair<string, PrintJobStatus> state2 in StalledJobPurgeStates)
+                foreach (KeyValuePair<string, PrintJobStatus> purgeState in StalledJobPurgeStates)
                 {
                     // The match is on the whole status value, not on single flags, so a status
                     // with any extra flag set is not treated as stalled.
-                    if (state2.Value == jobInfo.Status)
+                    if (purgeState.Value == jobInfo.Status)
                     {
                         Log.ReportDebug(5, "[PrintJobWatcher.CheckStalledJob] Job ID {0} for queue '{1}' is being considered stalled because its status is {2} (0x{2:x}) [{3}].",
-                            jobInfo.JobId, jobInfo.PrinterName, state2.Value, state2.Key);
+                            jobInfo.JobId, jobInfo.PrinterName, purgeState.Value, purgeState.Key);
                         stalledJob = true;
                         break;
                     }
