@@ -173,7 +173,7 @@ namespace PrnInstallLibrary
             var err = Marshal.GetLastWin32Error();
             // Any error other than insufficient buffer is a real lookup failure, such as an
             // unknown account.
-            if (err != 122/*ERROR_INSUFFICIENT_BUFFER*/)
+            if (err != Constants.ERROR_INSUFFICIENT_BUFFER)
                 throw new System.ComponentModel.Win32Exception(err);
 
             // The first call set cchReferencedDomainName to the needed character count, so the
