@@ -26,8 +26,8 @@ namespace ElteLix.SecurePullPrint.Service
         /// </summary>
         private static readonly Lazy<String> EmailField = new Lazy<String>(() =>
         {
-            using(var keyOpenSub = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
-            using (var reg = keyOpenSub.OpenSubKey(@"SOFTWARE\ElteLix\PrintAgent"))
+            using(var hklm32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
+            using (var reg = hklm32.OpenSubKey(@"SOFTWARE\ElteLix\PrintAgent"))
             {
                 return (String)reg?.GetValue("AdEmailField", "UserPrincipalName") ?? "UserPrincipalName";
             }
@@ -428,13 +428,13 @@ namespace ElteLix.SecurePullPrint.Service
         private static string GetNetbiosDomainName(String ncName, string target)
         {
             // With no target, the RootDSE of the default domain is used.
-            var path1 = target == null ? "LDAP://RootDSE" : $"LDAP://{target}/RootDSE";
+            var rootDsePath = target == null ? "LDAP://RootDSE" : $"LDAP://{target}/RootDSE";
 
             // The crossRef whose ncName equals the domain's DN holds that domain's NetBIOS name in
             // the configuration partition.
             var queryString = "(&(objectCategory=crossRef)(ncName=" + EscapeRFC2254SpecialChars(ncName) + "))";
 
-            using (var rootDse = new DirectoryEntry(path1))
+            using (var rootDse = new DirectoryEntry(rootDsePath))
             using (var configurationEntry = new DirectoryEntry($"LDAP://cn=Partitions,{rootDse.Properties["configurationNamingContext"].Value}"))
             using (var search = new DirectorySearcher(configurationEntry, queryString, new[] { "netbiosname" }))
             {

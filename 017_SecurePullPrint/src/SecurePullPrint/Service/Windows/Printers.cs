@@ -905,30 +905,30 @@ namespace SecurePullPrint.Service.Windows
         {
             try
             {
-                var tokenPriv = 0;
-                var tokenPrivilegesBuffer = new NativeMethods.TOKEN_PRIVILEGES();
-                var tokenPrivilegesBuffer2 = new NativeMethods.TOKEN_PRIVILEGES();
-                var luid = new NativeMethods.LUID();
-                var luid2 = new NativeMethods.LUID();
+                var tokenHandle = 0;
+                var restorePrivileges = new NativeMethods.TOKEN_PRIVILEGES();
+                var backupPrivileges = new NativeMethods.TOKEN_PRIVILEGES();
+                var restoreLuid = new NativeMethods.LUID();
+                var backupLuid = new NativeMethods.LUID();
 
-                var success = NativeMethods.LookupPrivilegeValue(null, "SeRestorePrivilege", ref luid) &
-                              NativeMethods.LookupPrivilegeValue(null, "SeBackupPrivilege", ref luid2);
+                var success = NativeMethods.LookupPrivilegeValue(null, "SeRestorePrivilege", ref restoreLuid) &
+                              NativeMethods.LookupPrivilegeValue(null, "SeBackupPrivilege", ref backupLuid);
 
-                tokenPrivilegesBuffer.PrivilegeCount = 1;
+                restorePrivileges.PrivilegeCount = 1;
                 // An Attributes value of 2 marks the privilege as enabled in the token. Restore
                 // and backup privileges are both needed to load another user's NTUSER.DAT.
-                tokenPrivilegesBuffer.Attributes = 2;
-                tokenPrivilegesBuffer.Luid = luid;
+                restorePrivileges.Attributes = 2;
+                restorePrivileges.Luid = restoreLuid;
 
-                tokenPrivilegesBuffer2.PrivilegeCount = 1;
-                tokenPrivilegesBuffer2.Attributes = 2;
-                tokenPrivilegesBuffer2.Luid = luid2;
+                backupPrivileges.PrivilegeCount = 1;
+                backupPrivileges.Attributes = 2;
+                backupPrivileges.Luid = backupLuid;
 
                 // Non-short-circuiting & is used, so every call runs even after an earlier one
                 // fails, and the result is true only if all of them succeed.
-                success &=  NativeMethods.OpenProcessToken(NativeMethods.GetCurrentProcess(), 0x0020 | 0x0008, ref tokenPriv) &
-                            NativeMethods.AdjustTokenPrivileges(tokenPriv, 0, ref tokenPrivilegesBuffer, 1024, 0, 0) &
-                            NativeMethods.AdjustTokenPrivileges(tokenPriv, 0, ref tokenPrivilegesBuffer2, 1024, 0, 0);
+                success &=  NativeMethods.OpenProcessToken(NativeMethods.GetCurrentProcess(), 0x0020 | 0x0008, ref tokenHandle) &
+                            NativeMethods.AdjustTokenPrivileges(tokenHandle, 0, ref restorePrivileges, 1024, 0, 0) &
+                            NativeMethods.AdjustTokenPrivileges(tokenHandle, 0, ref backupPrivileges, 1024, 0, 0);
                 return success;
             }
             catch (Exception ex)
