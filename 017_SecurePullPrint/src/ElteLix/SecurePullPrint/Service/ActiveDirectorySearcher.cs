@@ -349,7 +349,7 @@ namespace ElteLix.SecurePullPrint.Service
                                 continue;
                             }
 
-                            //HACK PSPP-21322 vmus* due to tests environment
+                            //HACK vmus* due to tests environment
                             if (relationship.TargetName.StartsWith("vmus"))
                             {
                                 continue;
