@@ -421,7 +421,7 @@ namespace SecurePullPrint.UserAgent
             return packages.FirstOrDefault();
         }
 
-        private async Task<ExitCode> StagePackageAsync(string packagePth)
+        private async Task<ExitCode> StagePackageAsync(string packagePath)
         {
             if (!IsAdmin)
             {
@@ -429,7 +429,7 @@ namespace SecurePullPrint.UserAgent
             }
             
             var options = DeploymentOptions.None;
-            var packageSource = FromFilePath(packagePth);
+            var packageSource = FromFilePath(packagePath);
             var result = await Manager.StagePackageAsync(packageSource, Enumerable.Empty<Uri>(), options).AsTask();
 
             return CheckResult(result, nameof(StagePackageAsync));

@@ -71,8 +71,8 @@ namespace SecurePullPrint.UserAgent
             if (args.Contains("/InstallPsa", ComparerIgnoreCase))
             {
                 // The value is whatever follows the first colon; without a colon it is null.
-                var packagePth = GetArgumentValue("/PackagePath", args);
-                return appxManager.InstallPsa(packagePth);
+                var packagePath = GetArgumentValue("/PackagePath", args);
+                return appxManager.InstallPsa(packagePath);
             }
 
             if (args.Contains("/UninstallPsa", ComparerIgnoreCase))
