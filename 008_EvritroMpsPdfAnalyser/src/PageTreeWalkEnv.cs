@@ -64,12 +64,12 @@ namespace Evritro.Mps.PdfAnalyser {
 
         public PdfStreamObject SearchXObjectInResources(string name)
         {
-            var item = (Resolver.DereferenceTo<PdfDictionaryObject>(_resourceDictionary?.GetItem("/XObject")))?.GetItem(name);
-            if (item != null) {
-                return Resolver?.DereferenceTo<PdfStreamObject>(item);
-            }
+            return Resolver?.DereferenceTo<PdfStreamObject>(FindXObjectItem(name));
+        }
 
-            return Parent?.SearchXObjectInResources(name);
+        // The entry of this name, as it stands (an object reference), in the nearest resources that hold it.
+        private PdfObject FindXObjectItem(string name) {
+            return Resolver.DereferenceTo<PdfDictionaryObject>(_resourceDictionary?.GetItem("/XObject"))?.GetItem(name) ?? Parent?.FindXObjectItem(name);
         }
 
         public void SetCacheXObjectColorResult(string xObjName, bool isColor) {
@@ -82,8 +82,7 @@ namespace Evritro.Mps.PdfAnalyser {
 
         // The object reference the name stands for, so equal names in other resources do not share an entry.
         private string GetXObjectKey(string name) {
-            var item = Resolver.DereferenceTo<PdfDictionaryObject>(_resourceDictionary?.GetItem("/XObject"))?.GetItem(name);
-            return item?.ToString() ?? Parent?.GetXObjectKey(name) ?? name;
+            return FindXObjectItem(name)?.ToString() ?? name;
         }
     }
 }
