@@ -45,9 +45,9 @@ namespace FendeNor.Install.Printer
         }
 
         /// <summary>
-        /// Adds a printer on the FendeNor driver; the driver must be installed and the name unused.
+        /// Adds a printer on the FendeNor driver that prints to the destination; the driver must be installed and the name unused.
         /// </summary>
-        public bool AddFendeNorPrinter(string name)
+        public bool AddFendeNorPrinter(string name, string outputDevice)
         {
             var state = Load();
             if (state.DriverInf == null)
@@ -69,8 +69,9 @@ namespace FendeNor.Install.Printer
             }
 
             state.Printers.Add(name);
+            state.Destinations[name] = outputDevice;
             Save(state);
-            _log($"Added printer '{name}' on '{DriverName}'.");
+            _log($"Added printer '{name}' on '{DriverName}', printing to '{outputDevice}'.");
             return true;
         }
 
@@ -92,6 +93,7 @@ namespace FendeNor.Install.Printer
             }
 
             state.Printers.Clear();
+            state.Destinations.Clear();
             Save(state);
             return true;
         }
@@ -112,6 +114,7 @@ namespace FendeNor.Install.Printer
         {
             public string DriverInf { get; set; }
             public List<string> Printers { get; set; } = new List<string>();
+            public Dictionary<string, string> Destinations { get; set; } = new Dictionary<string, string>();
         }
     }
 }

@@ -36,6 +36,7 @@ namespace FendeNor.ConfigurationTool.Tests
             var add = Run("-a", "-n", "Office", "-o", "ipp://printer.example/ipp/print");
             Assert.Equal(0, add.ExitCode);
             Assert.Contains("Virtual printer installed.", add.Output);
+            Assert.Contains("printing to 'ipp://printer.example/ipp/print'", add.Output);
             Assert.Equal(1, Run("-a", "-n", "Office", "-o", "ipp://printer.example/ipp/print").ExitCode);
 
             var delete = Run("-d");

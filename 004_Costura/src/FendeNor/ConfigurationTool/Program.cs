@@ -103,12 +103,12 @@ namespace FendeNor.ConfigurationTool
         }
 
         /// <summary>
-        /// Only the name reaches AddFendeNorPrinter; outputDevice is accepted but not passed on.
+        /// The printer is created on the FendeNor driver and prints to outputDevice.
         /// </summary>
         private static bool RunCreatePrinter(string name, string outputDevice)
         {
             var installer = new FendeNorInstaller(Log);
-            if (!installer.AddFendeNorPrinter(name))
+            if (!installer.AddFendeNorPrinter(name, outputDevice))
             {
                 Console.WriteLine("Could not add printer.");
                 return false;
