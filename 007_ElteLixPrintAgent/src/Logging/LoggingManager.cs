@@ -53,13 +53,14 @@ namespace ElteLix.PrintAgent.Logging
         /// </summary>
         private void ReadSettings()
         {   
-            // Signals the change event for the agent key before levels are reapplied.
-            Registry.LocalMachine.GetChangeEvent(Registry.KeyPrintAgent)
-                .SetValue(true);
             var serviceLoggingLevel = (AgentSettings.LoggingLevel?)Registry.LocalMachine.GetIntValue(Registry.KeyPrintAgentLogging, Registry.ValueServiceVerbose, null);
             var injectedLoggingLevel = (AgentSettings.LoggingLevel?)Registry.LocalMachine.GetIntValue(Registry.KeyPrintAgentLogging, Registry.ValueInjectedVerbose, null);
             //Runtime changes to datalog and logging
             ChangeLogging(serviceLoggingLevel ?? AgentSettings.LoggingLevel.Default, injectedLoggingLevel ?? AgentSettings.LoggingLevel.Default);
+            // Signals the change event for the agent key once the levels are written, so its
+            // readers reload the new ones.
+            Registry.LocalMachine.GetChangeEvent(Registry.KeyPrintAgent)
+                .SetValue(true);
         }
        
         //Helper to change logging level across datalog c++ file logging and C# file logging
