@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using SecurePullPrint.Service.Windows.Ipc;
 using Xunit;
 
@@ -69,14 +67,10 @@ namespace SecurePullPrint.Service.Windows.Tests
                     Assert.Equal("", console); // everything went to the pipe
                 }
 
-                var deadline = DateTime.UtcNow.AddSeconds(20);
-                while (!lines.Any(l => l.StartsWith("Result:")) && DateTime.UtcNow < deadline)
-                {
-                    Thread.Sleep(50);
-                }
+                // The executor has exited; its last line is handed on before the wait ends.
+                Assert.True(reader.WaitForOtherPartyClosed(TimeSpan.FromSeconds(20)));
+                Assert.Contains(lines, l => l.StartsWith("Result:"));
             }
-
-            Assert.Contains(lines, l => l.StartsWith("Result:"));
         }
     }
 }

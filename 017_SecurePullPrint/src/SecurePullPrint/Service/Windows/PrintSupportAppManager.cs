@@ -104,8 +104,10 @@ namespace SecurePullPrint.Service.Windows
                         Logger.Log($"[{nameof(PrintSupportAppManager)}.{nameof(TryInstallPsaApp)}] Executor has exited. Exit code:{p.ExitCode}");
                         if (p.ExitCode == 0)
                         {
-                            // A missing name in the output leaves the previous package info
-                            // unchanged.
+                            // The executor's last lines may still be in the pipe when it has
+                            // exited, so they are read before the name is used. A missing name
+                            // in the output leaves the previous package info unchanged.
+                            pipeReader.WaitForOtherPartyClosed(TimeSpan.FromSeconds(10));
                             UpdatePackageInfo(packageFullName);
                         }
                     }

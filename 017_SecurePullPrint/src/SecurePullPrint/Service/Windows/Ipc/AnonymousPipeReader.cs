@@ -75,6 +75,15 @@ namespace SecurePullPrint.Service.Windows.Ipc
             }
         }
 
+        /// <summary>
+        /// Waits until the other side has closed and each line it wrote has been passed to the
+        /// callback; false when the timeout passes first.
+        /// </summary>
+        public bool WaitForOtherPartyClosed(TimeSpan timeout)
+        {
+            return _receiverTask?.Wait(timeout) ?? true;
+        }
+
         public void Dispose()
         {
             Stop();
