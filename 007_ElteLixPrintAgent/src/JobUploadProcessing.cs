@@ -421,8 +421,8 @@ namespace ElteLix.PrintAgent
             public DateTime ReleaseTime
             {
                 // A missing value reads as 0001-01-01, which callers compare to DateTime.MinValue
-                // to mean "not held".
-                get => DateTime.Parse(_releaseTime ?? new DateTime(1, 1, 1).ToString("o"));
+                // to mean "not held". A stored UTC time is read back as UTC.
+                get => DateTime.Parse(_releaseTime ?? new DateTime(1, 1, 1).ToString("o"), null, System.Globalization.DateTimeStyles.RoundtripKind);
                 set => _releaseTime = value.ToString("o");
             }
 

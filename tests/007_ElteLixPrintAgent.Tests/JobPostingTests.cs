@@ -158,6 +158,10 @@ public sealed class JobPostingTests : IDisposable
     [Fact]
     public void Pump_posts_upload_records_and_drops_expired_held_jobs()
     {
+        // Release times are kept in UTC; a machine east of UTC must not shift them.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
         foreach (var folder in new[] { config.SpoolQueueTrackerUploadPath, config.SpoolQueueTrackerIppUploadPath })
             foreach (var file in Directory.GetFiles(folder)) File.Delete(file);
 
@@ -177,6 +181,8 @@ public sealed class JobPostingTests : IDisposable
         var heldRecord = WriteRecord(config.SpoolQueueTrackerUploadPath, held, DateTime.UtcNow.AddHours(-1), compress: true);
 
         JobUploadProcessing.Instance.Pump();
+        Environment.SetEnvironmentVariable("TZ", zone);
+        TimeZoneInfo.ClearCachedData();
 
         // The pump queued the job's device for collection, so the device monitor reads its counter for the next job.
         var monitor = new ElteLix.PrintAgent.Interop.PrintAgentInterop().DeviceMonitor;
