@@ -191,11 +191,10 @@ namespace ElteLix.PrintAgent
             // Convert.ToInt32 maps a missing (null) value to 0, i.e. not faulted.
             faulted = Convert.ToInt32(faultValue);
 
-            // ToString on a missing value throws, so AgentFaultReason must exist whenever this is
-            // called.
-            reason = RegistryOperations.ReadRegistryValue(
+            // A missing reason reads as empty.
+            reason = Convert.ToString(RegistryOperations.ReadRegistryValue(
                 AgentRegistry.PrintAgentRegistryKey,
-                RegValue.AgentFaultReason).ToString();
+                RegValue.AgentFaultReason));
         }
 
         public override bool MachineRequiresReboot()
