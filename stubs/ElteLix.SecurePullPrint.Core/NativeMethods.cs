@@ -1,5 +1,5 @@
 // Stand-in for ElteLix.SecurePullPrint.Core.NativeMethods (maker's library, not in the repository): the advapi32
-// and kernel32 calls used to load user hives.
+// and kernel32 calls used to load and unload user hives.
 using System;
 using System.Runtime.InteropServices;
 
@@ -24,6 +24,9 @@ namespace ElteLix.SecurePullPrint.Core
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern int RegLoadKey(uint hKey, string lpSubKey, string lpFile);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern int RegUnLoadKey(uint hKey, string lpSubKey);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern bool LookupPrivilegeValue(string lpSystemName, string lpName, ref LUID lpLuid);

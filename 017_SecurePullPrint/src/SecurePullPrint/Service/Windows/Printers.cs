@@ -805,6 +805,7 @@ namespace SecurePullPrint.Service.Windows
                             // restored. Other entries are logged and left alone.
                             if (deviceValue.Contains("Evritro Secure Printer"))
                             {
+                                var hiveLoaded = false;
                                 using (var hkeyCurrentUser = userProfilesKey.OpenSubKey(sid ?? "", false))
                                 {
                                     if (hkeyCurrentUser == null)
@@ -826,8 +827,8 @@ namespace SecurePullPrint.Service.Windows
                                                 Logger.Log($"Loading registry hive '{ntuserHive}'");
                                                 // The hive is loaded under HKEY_USERS\<sid>, so the
                                                 // OpenSubKey call below finds it at the same path as
-                                                // a logged-on user's hive. The hive is not unloaded
-                                                // here.
+                                                // a logged-on user's hive. It is unloaded again once
+                                                // the default is restored.
                                                 var result = NativeMethods.RegLoadKey(unchecked((uint) RegistryHive.Users), sid, ntuserHive);
 
                                                 if (result != 0)
@@ -837,27 +838,38 @@ namespace SecurePullPrint.Service.Windows
                                                     // backup file are still processed.
                                                     continue;
                                                 }
+                                                hiveLoaded = true;
                                             }
                                         }
                                     }
                                 }
-                                using (var windowsMainKey = userProfilesKey.OpenSubKey(sid + @"\Software\Microsoft\Windows NT\CurrentVersion\Windows", true))
+                                try
                                 {
-                                    // Check the registry for the default printer
-                                    if (windowsMainKey == null)
+                                    using (var windowsMainKey = userProfilesKey.OpenSubKey(sid + @"\Software\Microsoft\Windows NT\CurrentVersion\Windows", true))
                                     {
-                                        Logger.LogError($"Could not access sub key of user '{sid}'");
-                                        continue;
+                                        // Check the registry for the default printer
+                                        if (windowsMainKey == null)
+                                        {
+                                            Logger.LogError($"Could not access sub key of user '{sid}'");
+                                            continue;
+                                        }
+
+                                        var registryValue = (string) windowsMainKey.GetValue("Device");
+
+                                        // Writes only when the value differs, which avoids needless
+                                        // changes to the user hive.
+                                        if (registryValue != deviceValue)
+                                        {
+                                            Logger.Log($"Setting User '{sid}' default to '{deviceValue}'");
+                                            windowsMainKey.SetValue("Device", deviceValue);
+                                        }
                                     }
-
-                                    var registryValue = (string) windowsMainKey.GetValue("Device");
-
-                                    // Writes only when the value differs, which avoids needless
-                                    // changes to the user hive.
-                                    if (registryValue != deviceValue)
+                                }
+                                finally
+                                {
+                                    if (hiveLoaded)
                                     {
-                                        Logger.Log($"Setting User '{sid}' default to '{deviceValue}'");
-                                        windowsMainKey.SetValue("Device", deviceValue);
+                                        NativeMethods.RegUnLoadKey(unchecked((uint) RegistryHive.Users), sid);
                                     }
                                 }
                             }
