@@ -584,8 +584,9 @@ namespace Evritro.Mps.PdfAnalyser
                     return null;
                 }
                 // Strings may be stored indirectly, so references are resolved until a string or a
-                // non-string is reached.
-                return GetString(Resolve(or)?.Object);
+                // non-string is reached; a chain that comes back to a reference seen before ends
+                // with null.
+                return GetString(_xrefMap.Dereference(or));
             }
 
             return so.Value;

@@ -26,7 +26,7 @@ namespace Evritro.Mps.PdfAnalyser
                     references = references ?? new List<PdfObjectReference> { objRef };
                     // A reference that repeats one seen earlier in the chain ends with null
                     // instead of looping forever.
-                    if (references.Any(x => x == nextObjRef)) return null; // already processed reference
+                    if (references.Any(x => x.Equals(nextObjRef))) return null; // already processed reference
                     references.Add(nextObjRef);
                     objRef = nextObjRef;
                     continue;

@@ -125,6 +125,13 @@ namespace Evritro.Mps.PdfAnalyser.Tests
             Assert.NotNull(damagedPage.Exception);
             Assert.Equal(2, damagedPage.PageResults.Count);
             Assert.Equal("Legal Portrait", damagedPage.PageResults[1].PaperSize.ToString());
+
+            // The producer points at an object that refers to itself: it reads as no producer.
+            var looped = System.Text.Encoding.Latin1.GetString(new PdfMaker { ExtraObject = "4 0 R" }.Build(Grey));
+            var selfReference = Analyse(PdfMaker.Latin1(looped.Replace("/Producer (TestProducer)", "/Producer 4 0 R         ")));
+            Assert.Null(selfReference.Exception);
+            Assert.Null(selfReference.Producer);
+            Assert.Equal("TestCreator", selfReference.Creator);
         }
 
         [Theory]
