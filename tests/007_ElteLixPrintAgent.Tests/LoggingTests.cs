@@ -45,5 +45,25 @@ namespace ElteLix.PrintAgent.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void RotatingWithoutASizeLimitKeepsTheArchivedLog()
+        {
+            var folder = NewFolder();
+            using var fileLogger = new FileLogger("agent", folder, false, true, -1);
+            try
+            {
+                fileLogger.RotateNow();
+                Assert.True(SpinWait.SpinUntil(() => !File.Exists(fileLogger.LogFilename), TimeSpan.FromSeconds(10)));
+                // The archive folder is tidied 100 ms after the move.
+                Thread.Sleep(1000);
+                Assert.Single(Directory.GetFiles(fileLogger.LogArchiveFolder, "agent.log", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                fileLogger.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -210,8 +210,7 @@ namespace ElteLix.PrintAgent.Logging {
 					.ToArray();
 
 				// Archives are kept while the running total stays under MaxLogSizeInBytes; once it
-				// is reached, the rest are deleted. -1 means no limit and deletes every archive
-				// folder, but no zip.
+				// is reached, the rest are deleted. -1 means no limit and keeps every archive.
 				long scannedLogsSize = 0;
 				const long KNoLogSizeLimit = -1;
 				foreach (DirectoryInfoWrapper log in archive.GetDirectories().OrderByDescending(d => d.FullName))
@@ -224,6 +223,10 @@ namespace ElteLix.PrintAgent.Logging {
 						{
 							continue;
 						}
+					}
+					else
+					{
+						continue;
 					}
 
 					PsUtils.PatientDirectoryDelete(log.FullName, integrateSubFolders: true);
